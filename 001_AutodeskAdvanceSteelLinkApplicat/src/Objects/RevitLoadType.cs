@@ -1,0 +1,9 @@
+namespace Autodesk.AdvanceSteelLink.Application.Objects
+{
+    public enum RevitLoadType
+    {
+        PointLoad,
+        LineLoad,
+        AreaLoad
+    }
+}

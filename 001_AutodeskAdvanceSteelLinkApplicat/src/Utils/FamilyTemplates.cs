@@ -1,0 +1,21 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.IO;
+using System.Reflection;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+
+
+namespace Autodesk.AdvanceSteelLink.Application.Utils
+{
+    static class FamilyTemplates
+    {
+        public static string GetDirectory(UIApplication app)
+        {
+            string strRet = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            strRet += @"\" + HardcodedValues.FamilyTemplatesDir + @"\";
+            return strRet;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+using Autodesk.AdvanceSteelLink.Mapping.Utils;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.AdvanceSteelLink.Application.Utils
+{
+    public static class FloorTypeCreator
+    {
+        public static FloorType Create(Document doc, FloorType defaultType, string name, double thickness, ElementId materialId)
+        {
+            if (doc == null || defaultType == null || string.IsNullOrEmpty(name) || RevitLinkUtils.ISEQUAL(thickness, 0.0) || materialId == null || materialId == ElementId.InvalidElementId)
+                return null;
+
+            FloorType result = null;
+            try
+            {
+                result = (FloorType)defaultType.Duplicate(name);
+
+                CompoundStructure compStr = CompoundStructure.CreateSingleLayerCompoundStructure(MaterialFunctionAssignment.Structure, thickness, materialId);
+                compStr.EndCap = EndCapCondition.NoEndCap;
+                result.SetCompoundStructure(compStr);
+            }
+            catch (Exception)
+            {
+
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Autodesk.AdvanceSteelLink.Mapping.FamilyProfile
+{
+  public interface IFamilyProfileDataProvider
+  {
+    FamilyProfileData GetProfileData();
+  }
+}

@@ -1,0 +1,50 @@
+using System.Runtime;
+
+namespace Autodesk.AdvanceSteelLink.Mapping
+{
+  public enum GeomRefAxis
+  {
+    eTopLeft = 0,
+    eTop = 1,
+    eTopRight = 2,
+    eMidLeft = 3,
+    eCenter = 4,
+    eMidRight = 5,
+    eBottomLeft = 6,
+    eBottom = 7,
+    eBottomRight = 8,
+    eContourCenter = 9
+  }
+
+  public enum Country
+  {
+    Unknown = 0,
+    UK = 1,
+    Canada = 2,
+    France = 3,
+    Romania = 4,
+    US = 5,
+    Germany = 6,
+    Australia = 7,
+    Czech = 8,
+    Polish = 9,
+    Italy = 10,
+    Russia = 11,
+    Spain = 12,
+    Benelux = 13,
+    China = 14,
+    Hungary = 15,
+    Japan = 16
+
+  };
+
+  public enum RevitVersion
+  {
+    kUnknown = 1,
+    k2009 = 2,
+    k2010 = 3,
+    k2011 = 4,
+    k2012 = 5,
+    k2013 = 6
+  }
+}
