@@ -1,8 +1,6 @@
 using System;
-using Autodesk.AdvanceSteel.Profiles;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure.StructuralSections;
 using Autodesk.Revit.DB.Steel;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;

@@ -134,7 +134,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
             return dir.IsParallelTo(XYZvec, 1.0e-8);
         }
 
-        public static bool IsParallelTo(this XYZ thisVect, XYZ vec, double tol)
+        public static bool IsParallelTo(this XYZ thisVect, XYZ vec, double tol = 0.0001)
         {
             if (thisVect.IsZeroLength() || vec.IsZeroLength())
                 return false;

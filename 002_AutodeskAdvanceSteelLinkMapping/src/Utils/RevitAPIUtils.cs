@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.Revit.DB.Steel;
-using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using Autodesk.Revit.DB.Analysis;
 
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using static Autodesk.AdvanceSteelLink.Mapping.Utils.ParameterUtils;
@@ -174,6 +171,37 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       }
     }
 
+
+    /// <summary>
+    /// The middle of the element's location when it is an arc; null for a straight element.
+    /// </summary>
+    public static XYZ? GetMidPoint(FamilyInstance element)
+    {
+      if (element?.Location is LocationCurve location && location.Curve is Arc arc)
+        return arc.Evaluate(0.5, true);
+      return null;
+    }
+
+    /// <summary>
+    /// The same angle brought into [0, 2 pi).
+    /// </summary>
+    public static double SetAngleRange(double angle)
+    {
+      angle %= 2 * Math.PI;
+      return angle < 0 ? angle + 2 * Math.PI : angle;
+    }
+
+    /// <summary>
+    /// The analytical element of a physical one, or the physical element of an analytical one;
+    /// null when it has none or it is of another type.
+    /// </summary>
+    public static T GetCounterPart<T>(this Element element, Document doc) where T : Element
+    {
+      if (element == null || doc == null)
+        return null;
+      var manager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
+      return manager == null ? null : doc.GetElement(manager.GetAssociatedElementId(element.Id)) as T;
+    }
 
     public static XYZ? GetNormalFromAngle(FamilyInstance familyInstance, Document doc, double angle)
     {

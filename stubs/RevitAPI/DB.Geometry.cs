@@ -1,0 +1,274 @@
+// Stand-in for the host CAD application's API: points, vectors, transforms, lines, arcs and
+// planes with their real arithmetic (internal units are feet, angles are radians).
+using System;
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+  public class XYZ
+  {
+    public XYZ() { }
+    public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+    public double X { get; }
+    public double Y { get; }
+    public double Z { get; }
+    public double this[int index] => index == 0 ? X : index == 1 ? Y : index == 2 ? Z : throw new ArgumentOutOfRangeException(nameof(index));
+
+    public static XYZ Zero => new XYZ(0, 0, 0);
+    public static XYZ BasisX => new XYZ(1, 0, 0);
+    public static XYZ BasisY => new XYZ(0, 1, 0);
+    public static XYZ BasisZ => new XYZ(0, 0, 1);
+
+    public XYZ Add(XYZ v) => new XYZ(X + v.X, Y + v.Y, Z + v.Z);
+    public XYZ Subtract(XYZ v) => new XYZ(X - v.X, Y - v.Y, Z - v.Z);
+    public XYZ Multiply(double d) => new XYZ(X * d, Y * d, Z * d);
+    public XYZ Divide(double d) => new XYZ(X / d, Y / d, Z / d);
+    public XYZ Negate() => new XYZ(-X, -Y, -Z);
+    public double DotProduct(XYZ v) => X * v.X + Y * v.Y + Z * v.Z;
+    public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+    public double TripleProduct(XYZ middle, XYZ right) => DotProduct(middle.CrossProduct(right));
+    public double GetLength() => Math.Sqrt(DotProduct(this));
+    public double DistanceTo(XYZ p) => Subtract(p).GetLength();
+    public bool IsZeroLength() => GetLength() < 1e-9;
+    public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
+    public XYZ Normalize()
+    {
+      double l = GetLength();
+      return l < 1e-15 ? new XYZ(0, 0, 0) : Divide(l);
+    }
+    public bool IsAlmostEqualTo(XYZ v) => IsAlmostEqualTo(v, 1e-9);
+    public bool IsAlmostEqualTo(XYZ v, double tolerance) => Subtract(v).GetLength() <= tolerance;
+    /// <summary>Angle in [0, pi] between the two vectors.</summary>
+    public double AngleTo(XYZ v)
+    {
+      double l = GetLength() * v.GetLength();
+      if (l < 1e-15) return 0;
+      return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / l)));
+    }
+    /// <summary>Angle in [0, 2 pi) from this vector to the given one, counterclockwise about the normal.</summary>
+    public double AngleOnPlaneTo(XYZ right, XYZ normal)
+    {
+      double a = Math.Atan2(normal.Normalize().DotProduct(CrossProduct(right)), DotProduct(right));
+      return a < 0 ? a + 2 * Math.PI : a;
+    }
+
+    public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
+    public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
+    public static XYZ operator -(XYZ a) => a.Negate();
+    public static XYZ operator *(XYZ a, double d) => a.Multiply(d);
+    public static XYZ operator *(double d, XYZ a) => a.Multiply(d);
+    public static XYZ operator /(XYZ a, double d) => a.Divide(d);
+
+    public override string ToString() => $"({X:0.#########}, {Y:0.#########}, {Z:0.#########})";
+  }
+
+  public class UV
+  {
+    public UV() { }
+    public UV(double u, double v) { U = u; V = v; }
+    public double U { get; }
+    public double V { get; }
+  }
+
+  /// <summary>An affine transform: a point p maps to Origin + p.X BasisX + p.Y BasisY + p.Z BasisZ.</summary>
+  public class Transform
+  {
+    public Transform(Transform source)
+    {
+      Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ;
+    }
+    private Transform(XYZ origin, XYZ x, XYZ y, XYZ z) { Origin = origin; BasisX = x; BasisY = y; BasisZ = z; }
+
+    public XYZ Origin { get; set; }
+    public XYZ BasisX { get; set; }
+    public XYZ BasisY { get; set; }
+    public XYZ BasisZ { get; set; }
+    public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
+    public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
+    public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
+    public bool HasReflection => Determinant < 0;
+
+    public static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
+    public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
+    public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
+    {
+      XYZ k = axis.Normalize();
+      Func<XYZ, XYZ> rot = v => v * Math.Cos(angle) + k.CrossProduct(v) * Math.Sin(angle) + k * (k.DotProduct(v) * (1 - Math.Cos(angle)));
+      return new Transform(origin - rot(origin), rot(XYZ.BasisX), rot(XYZ.BasisY), rot(XYZ.BasisZ));
+    }
+    public static Transform CreateReflection(Plane plane)
+    {
+      XYZ n = plane.Normal.Normalize();
+      Func<XYZ, XYZ> refl = v => v - n * (2 * v.DotProduct(n));
+      return new Transform(n * (2 * plane.Origin.DotProduct(n)), refl(XYZ.BasisX), refl(XYZ.BasisY), refl(XYZ.BasisZ));
+    }
+
+    public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
+    public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
+    public Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
+    public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
+    public Transform Inverse
+    {
+      get
+      {
+        double det = Determinant;
+        if (Math.Abs(det) < 1e-15) throw new InvalidOperationException("The transform is not invertible.");
+        // rows of the inverse of the 3x3 matrix [X Y Z] are the cross products divided by the determinant
+        XYZ r0 = BasisY.CrossProduct(BasisZ) / det, r1 = BasisZ.CrossProduct(BasisX) / det, r2 = BasisX.CrossProduct(BasisY) / det;
+        XYZ x = new XYZ(r0.X, r1.X, r2.X), y = new XYZ(r0.Y, r1.Y, r2.Y), z = new XYZ(r0.Z, r1.Z, r2.Z);
+        var inv = new Transform(XYZ.Zero, x, y, z);
+        inv.Origin = inv.OfVector(Origin).Negate();
+        return inv;
+      }
+    }
+  }
+
+  public class Plane : GeometryObject
+  {
+    private Plane(XYZ normal, XYZ origin, XYZ xVec, XYZ yVec) { Normal = normal; Origin = origin; XVec = xVec; YVec = yVec; }
+    public XYZ Normal { get; }
+    public XYZ Origin { get; }
+    public XYZ XVec { get; }
+    public XYZ YVec { get; }
+
+    public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
+    {
+      XYZ n = normal.Normalize();
+      XYZ x = Math.Abs(n.Z) > 0.9 ? XYZ.BasisX.CrossProduct(n).CrossProduct(n).Negate().Normalize() : XYZ.BasisZ.CrossProduct(n).Normalize();
+      return new Plane(n, origin, x, n.CrossProduct(x));
+    }
+    public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) => new Plane(basisX.CrossProduct(basisY).Normalize(), origin, basisX.Normalize(), basisY.Normalize());
+    public static Plane CreateByThreePoints(XYZ p1, XYZ p2, XYZ p3)
+    {
+      XYZ x = (p2 - p1).Normalize();
+      XYZ n = x.CrossProduct(p3 - p1).Normalize();
+      return new Plane(n, p1, x, n.CrossProduct(x));
+    }
+  }
+
+  public abstract class GeometryObject
+  {
+    public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
+  }
+
+  public abstract class Curve : GeometryObject
+  {
+    public virtual bool IsBound => true;
+    public abstract XYZ GetEndPoint(int index);
+    public abstract double Length { get; }
+    public double ApproximateLength => Length;
+    /// <summary>The point at a parameter; a normalized parameter runs from 0 at the start to 1 at the end.</summary>
+    public abstract XYZ Evaluate(double parameter, bool normalized);
+    public abstract Curve CreateTransformed(Transform transform);
+    public abstract Curve CreateReversed();
+    public abstract IList<XYZ> Tessellate();
+    public double Distance(XYZ point) => Project(point).Distance;
+    public virtual IntersectionResult Project(XYZ point)
+    {
+      // sampling followed by refinement: plain but exact enough for lines and arcs
+      double best = 0, bestD = double.MaxValue;
+      for (int i = 0; i <= 64; i++)
+      {
+        double t = i / 64.0, d = Evaluate(t, true).DistanceTo(point);
+        if (d < bestD) { bestD = d; best = t; }
+      }
+      for (double step = 1 / 128.0; step > 1e-12; step /= 2)
+        foreach (double t in new[] { best - step, best + step })
+          if (t >= 0 && t <= 1 && Evaluate(t, true).DistanceTo(point) < bestD) { bestD = Evaluate(t, true).DistanceTo(point); best = t; }
+      return new IntersectionResult(Evaluate(best, true), bestD, best);
+    }
+  }
+
+  public class IntersectionResult
+  {
+    public IntersectionResult(XYZ point, double distance, double parameter) { XYZPoint = point; Distance = distance; Parameter = parameter; }
+    public XYZ XYZPoint { get; }
+    public double Distance { get; }
+    public double Parameter { get; }
+  }
+
+  public class Line : Curve
+  {
+    private readonly XYZ _p0, _p1;
+    private readonly bool _bound;
+    private Line(XYZ p0, XYZ p1, bool bound) { _p0 = p0; _p1 = p1; _bound = bound; }
+
+    public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
+    {
+      if (endpoint1.IsAlmostEqualTo(endpoint2, 1e-6))
+        throw new Exceptions.ArgumentsInconsistentException("Curve length is too small.");
+      return new Line(endpoint1, endpoint2, true);
+    }
+    public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, origin + direction.Normalize(), false);
+
+    public override bool IsBound => _bound;
+    public XYZ Origin => _p0;
+    public XYZ Direction => (_p1 - _p0).Normalize();
+    public override XYZ GetEndPoint(int index) => index == 0 ? _p0 : index == 1 ? _p1 : throw new ArgumentOutOfRangeException(nameof(index));
+    public override double Length => _p0.DistanceTo(_p1);
+    public override XYZ Evaluate(double parameter, bool normalized) => normalized ? _p0 + (_p1 - _p0) * parameter : _p0 + Direction * parameter;
+    public override Curve CreateTransformed(Transform transform) => new Line(transform.OfPoint(_p0), transform.OfPoint(_p1), _bound);
+    public override Curve CreateReversed() => new Line(_p1, _p0, _bound);
+    public override IList<XYZ> Tessellate() => new List<XYZ> { _p0, _p1 };
+    public override IntersectionResult Project(XYZ point)
+    {
+      double t = (point - _p0).DotProduct(_p1 - _p0) / Math.Pow(Length, 2);
+      if (_bound) t = Math.Max(0, Math.Min(1, t));
+      XYZ p = Evaluate(t, true);
+      return new IntersectionResult(p, p.DistanceTo(point), t);
+    }
+  }
+
+  public class Arc : Curve
+  {
+    private Arc(XYZ center, double radius, double start, double end, XYZ xAxis, XYZ yAxis)
+    {
+      Center = center; Radius = radius; _start = start; _end = end; XDirection = xAxis.Normalize(); YDirection = yAxis.Normalize();
+    }
+    private readonly double _start, _end;
+
+    public XYZ Center { get; }
+    public double Radius { get; }
+    public XYZ XDirection { get; }
+    public XYZ YDirection { get; }
+    public XYZ Normal => XDirection.CrossProduct(YDirection).Normalize();
+
+    /// <summary>The arc through three points: start, end and a point on the arc between them.</summary>
+    public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
+    {
+      XYZ a = end0 - pointOnArc, b = end1 - pointOnArc;
+      XYZ axb = a.CrossProduct(b);
+      if (axb.IsZeroLength()) throw new Exceptions.ArgumentsInconsistentException("The points are collinear.");
+      XYZ center = pointOnArc + (b * a.DotProduct(a) - a * b.DotProduct(b)).CrossProduct(axb) / (2 * axb.DotProduct(axb));
+      XYZ x = (end0 - center).Normalize();
+      // turn the normal so that, counterclockwise from the start, the arc meets its middle point before its end
+      XYZ normal = axb.Normalize();
+      if (x.AngleOnPlaneTo(pointOnArc - center, normal) > x.AngleOnPlaneTo(end1 - center, normal)) normal = normal.Negate();
+      XYZ y = normal.CrossProduct(x);
+      double r = end0.DistanceTo(center);
+      double endAngle = x.AngleOnPlaneTo(end1 - center, normal);
+      return new Arc(center, r, 0, endAngle, x, y);
+    }
+    public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) => new Arc(center, radius, startAngle, endAngle, xAxis, yAxis);
+    public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) => new Arc(plane.Origin, radius, startAngle, endAngle, plane.XVec, plane.YVec);
+
+    private XYZ At(double angle) => Center + XDirection * (Radius * Math.Cos(angle)) + YDirection * (Radius * Math.Sin(angle));
+    public override XYZ GetEndPoint(int index) => index == 0 ? At(_start) : index == 1 ? At(_end) : throw new ArgumentOutOfRangeException(nameof(index));
+    public override double Length => Radius * (_end - _start);
+    public override XYZ Evaluate(double parameter, bool normalized) => At(normalized ? _start + (_end - _start) * parameter : parameter);
+    public override Curve CreateTransformed(Transform transform)
+    {
+      XYZ x = transform.OfVector(XDirection), y = transform.OfVector(YDirection);
+      return new Arc(transform.OfPoint(Center), Radius * x.GetLength(), _start, _end, x, y);
+    }
+    public override Curve CreateReversed() => Create(GetEndPoint(1), GetEndPoint(0), Evaluate(0.5, true));
+    public override IList<XYZ> Tessellate()
+    {
+      var points = new List<XYZ>();
+      int n = Math.Max(2, (int)Math.Ceiling((_end - _start) / (Math.PI / 18)));
+      for (int i = 0; i <= n; i++) points.Add(Evaluate((double)i / n, true));
+      return points;
+    }
+  }
+}

@@ -1,0 +1,52 @@
+// Stand-in for the host CAD application's API: the definition data of a structural element's
+// section, read from the element's location and its justification parameters.
+using Autodesk.Revit.DB.Structure;
+
+namespace Autodesk.Revit.DB.Structure.StructuralSections
+{
+  public enum StructuralSectionErrorCode { Success, InvalidElement }
+
+  public class StructuralElementDefinitionData
+  {
+    public Curve Curve { get; internal set; }
+    public Curve CenterCurve { get; internal set; }
+    public bool IsMirrored { get; internal set; }
+    public XYZ Normal { get; internal set; }
+    public YJustification YJust { get; internal set; }
+    public ZJustification ZJust { get; internal set; }
+    public double YOffset { get; internal set; }
+    public double ZOffset { get; internal set; }
+    public double StartShortening { get; internal set; }
+    public double EndShortening { get; internal set; }
+  }
+
+  public static class StructuralSectionUtils
+  {
+    /// <summary>
+    /// For a family instance along a curve: the curve, the section's normal turned by the
+    /// cross-section rotation, its justifications and offsets, and its shortenings (the opposite
+    /// of the end extensions).
+    /// </summary>
+    public static StructuralSectionErrorCode GetStructuralElementDefinitionData(Document document, ElementId elementId, out StructuralElementDefinitionData data)
+    {
+      data = null;
+      if (!(document?.GetElement(elementId) is FamilyInstance fi) || !(fi.Location is LocationCurve lc) || lc.Curve == null)
+        return StructuralSectionErrorCode.InvalidElement;
+      Transform t = fi.GetTransform();
+      data = new StructuralElementDefinitionData
+      {
+        Curve = lc.Curve,
+        CenterCurve = lc.Curve,
+        IsMirrored = fi.Mirrored,
+        Normal = Transform.CreateRotation(t.BasisX, fi.get_Parameter(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE).AsDouble()).OfVector(t.BasisZ),
+        YJust = (YJustification)fi.get_Parameter(BuiltInParameter.Y_JUSTIFICATION).AsInteger(),
+        ZJust = (ZJustification)fi.get_Parameter(BuiltInParameter.Z_JUSTIFICATION).AsInteger(),
+        YOffset = fi.get_Parameter(BuiltInParameter.Y_OFFSET_VALUE).AsDouble(),
+        ZOffset = fi.get_Parameter(BuiltInParameter.Z_OFFSET_VALUE).AsDouble(),
+        StartShortening = -fi.get_Parameter(BuiltInParameter.START_EXTENSION).AsDouble(),
+        EndShortening = -fi.get_Parameter(BuiltInParameter.END_EXTENSION).AsDouble()
+      };
+      return StructuralSectionErrorCode.Success;
+    }
+  }
+}
