@@ -1,23 +1,141 @@
-// Stand-in for the host CAD application's API: the application, which makes and keeps documents.
+// Stand-in for the host CAD application's API: the application, which makes and keeps documents
+// and raises the document events, and its restricted view for add-ins starting up.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.DB.Structure;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-  public enum LanguageType { Unknown, English_USA, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional, Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB }
+  public enum LanguageType
+  {
+    Unknown = -1, English_USA, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional,
+    Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB,
+    // the add-in also names US English this way
+    English_US = English_USA
+  }
 
   public class Application
   {
+    private IDictionary<string, string> _libraryPaths = new Dictionary<string, string>
+    {
+      { "Default", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Libraries") }
+    };
+    private Creation.Application _create;
+
     internal List<Document> OpenDocuments { get; } = new List<Document>();
 
     public LanguageType Language { get; set; } = LanguageType.English_USA;
+    public string VersionNumber => "2025";
+    public double ShortCurveTolerance => 1.0 / 256;
+    public string FamilyTemplatePath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Family Templates");
+    public string SharedParametersFilename { get; set; } = string.Empty;
+    public Creation.Application Create => _create ?? (_create = new Creation.Application());
 
-    /// <summary>A new, empty project document; the template is not read.</summary>
+    public IDictionary<string, string> GetLibraryPaths() => new Dictionary<string, string>(_libraryPaths);
+    public void SetLibraryPaths(IDictionary<string, string> paths) => _libraryPaths = new Dictionary<string, string>(paths);
+
+    public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+    public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+    internal void OnDocumentChanged(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted) =>
+      DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, added, deleted));
+
+    private readonly Dictionary<string, DefinitionFile> _sharedParameterFiles = new Dictionary<string, DefinitionFile>();
+    /// <summary>The shared parameter file named by <see cref="SharedParametersFilename"/>; null when it does not exist.</summary>
+    public DefinitionFile OpenSharedParameterFile()
+    {
+      if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
+      if (!_sharedParameterFiles.TryGetValue(SharedParametersFilename, out var file))
+        _sharedParameterFiles[SharedParametersFilename] = file = new DefinitionFile(SharedParametersFilename);
+      return file;
+    }
+
+    /// <summary>
+    /// A new project document holding what a template gives: project information, a phase, a
+    /// basic wall type, two floor types, a wall foundation type, view family types for floor and
+    /// structural plans, and a 3D view that is active. The template itself is not read.
+    /// </summary>
     public Document NewProjectDocument(string templateFileName)
     {
-      var doc = new Document(this, string.Empty);
+      var doc = new Document(this, string.Empty, false);
+      doc.AddElement(new ProjectInfo { Name = "Project Information" });
+      doc.AddElement(new Phase { Name = "New Construction" });
+      doc.AddElement(new WallType { Name = "Generic - 200mm" });
+      doc.AddElement(new FloorType { Name = "Generic - 150mm" });
+      doc.AddElement(new FloorType { Name = "Generic - 300mm" });
+      doc.AddElement(new WallFoundationType { Name = "Bearing Footing - 900 x 300" });
+      doc.AddElement(new ViewFamilyType { Name = "Floor Plan", ViewFamily = ViewFamily.FloorPlan });
+      doc.AddElement(new ViewFamilyType { Name = "Structural Plan", ViewFamily = ViewFamily.StructuralPlan });
+      doc.ActiveView = doc.AddElement(new View { Name = "{3D}", ViewType = ViewType.ThreeD });
+      OpenDocuments.Add(doc);
+      DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
+      return doc;
+    }
+
+    /// <summary>A new family document from the template file, which must exist; a family file as template gives its category and types.</summary>
+    public Document NewFamilyDocument(string templateFileName)
+    {
+      if (string.IsNullOrEmpty(templateFileName) || !File.Exists(templateFileName))
+        throw new Exceptions.ArgumentException("The family template does not exist.");
+      var project = new Document(this, string.Empty, false);
+      Family template = null;
+      project.LoadFamily(templateFileName, out template);
+      var doc = NewFamilyDocumentOf(Path.GetFileNameWithoutExtension(templateFileName), template?.FamilyCategory, template?.StructuralMaterialType ?? StructuralMaterialType.Undefined);
+      return doc;
+    }
+
+    internal Document NewFamilyDocumentOf(string name, Category category, StructuralMaterialType materialType)
+    {
+      var doc = new Document(this, string.Empty, true);
+      doc.OwnerFamily = doc.AddElement(new Family { Name = name, FamilyCategory = category, StructuralMaterialType = materialType });
       OpenDocuments.Add(doc);
       return doc;
     }
+  }
+
+  /// <summary>What an add-in sees of the application while it starts: settings and document events.</summary>
+  public class ControlledApplication
+  {
+    private readonly Application _application;
+    internal ControlledApplication(Application application) { _application = application; }
+
+    public LanguageType Language => _application.Language;
+    public string VersionNumber => _application.VersionNumber;
+    public IDictionary<string, string> GetLibraryPaths() => _application.GetLibraryPaths();
+
+    public event EventHandler<DocumentCreatedEventArgs> DocumentCreated
+    {
+      add => _application.DocumentCreated += value;
+      remove => _application.DocumentCreated -= value;
+    }
+    public event EventHandler<DocumentChangedEventArgs> DocumentChanged
+    {
+      add => _application.DocumentChanged += value;
+      remove => _application.DocumentChanged -= value;
+    }
+  }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+  public class DocumentCreatedEventArgs : EventArgs
+  {
+    internal DocumentCreatedEventArgs(Document document) { Document = document; }
+    public Document Document { get; }
+  }
+
+  public class DocumentChangedEventArgs : EventArgs
+  {
+    private readonly ICollection<ElementId> _added, _deleted;
+    internal DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted)
+    {
+      _document = document; _added = added; _deleted = deleted;
+    }
+    private readonly Document _document;
+    public Document GetDocument() => _document;
+    public ICollection<ElementId> GetAddedElementIds() => _added;
+    public ICollection<ElementId> GetDeletedElementIds() => _deleted;
   }
 }

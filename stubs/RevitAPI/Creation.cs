@@ -1,4 +1,7 @@
-// Stand-in for the host CAD application's API: creation calls, which add elements to the document.
+// Stand-in for the host CAD application's API: creation calls, which add elements to the
+// document (or, for a family document, to the family being defined).
+using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 
@@ -44,6 +47,32 @@ namespace Autodesk.Revit.Creation
       return instance;
     }
 
+    public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) =>
+      NewFamilyInstance(location, symbol, (Level)null, structuralType);
+
+    /// <summary>An instance at the point on its host, its X axis turned towards the reference direction.</summary>
+    public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, XYZ referenceDirection, Element host, StructuralType structuralType)
+    {
+      var instance = NewInstance(symbol, structuralType);
+      instance.Host = host;
+      var point = new LocationPoint(location);
+      if (referenceDirection != null && !new XYZ(referenceDirection.X, referenceDirection.Y, 0).IsZeroLength())
+        point.Rotation = System.Math.Atan2(referenceDirection.Y, referenceDirection.X);
+      instance.Location = point;
+      return instance;
+    }
+
+    /// <summary>A rectangular opening in the wall between the two corners.</summary>
+    public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd) =>
+      Opening.Create(_document, wall, true, new List<XYZ> { pntStart, pntEnd }, null);
+
+    /// <summary>An opening in the host bounded by the curves.</summary>
+    public Opening NewOpening(Element hostElement, CurveArray profile, bool bPerpendicularFace)
+    {
+      if (profile == null || profile.IsEmpty) throw new Exceptions.ArgumentException("The profile is empty.");
+      return Opening.Create(_document, hostElement, false, null, profile);
+    }
+
     private FamilyInstance NewInstance(FamilySymbol symbol, StructuralType structuralType)
     {
       var instance = _document.AddElement(new FamilyInstance { Symbol = symbol, StructuralType = structuralType });
@@ -53,6 +82,52 @@ namespace Autodesk.Revit.Creation
         : structuralType == StructuralType.Footing ? BuiltInCategory.OST_StructuralFoundation : BuiltInCategory.OST_GenericModel;
       instance.Category = symbol?.Category ?? _document.Settings.Categories.get_Item(category);
       return instance;
+    }
+  }
+}
+
+namespace Autodesk.Revit.Creation
+{
+  public class Application
+  {
+    internal Application() { }
+    public CategorySet NewCategorySet() => new CategorySet();
+    public Options NewGeometryOptions() => new Options();
+    public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
+  }
+
+  /// <summary>Creation calls of a family document: forms and curves that make up the family.</summary>
+  public class FamilyItemFactory
+  {
+    private readonly DB.Document _document;
+    internal FamilyItemFactory(DB.Document document) { _document = document; }
+
+    public Extrusion NewExtrusion(bool isSolid, CurveArrArray profile, SketchPlane sketchPlane, double end)
+    {
+      if (profile == null || profile.IsEmpty) throw new Exceptions.ArgumentException("The profile is empty.");
+      var sketch = _document.AddElement(new Sketch { SketchPlane = sketchPlane, Profile = profile });
+      return _document.AddElement(new Extrusion { IsSolid = isSolid, Sketch = sketch, EndOffset = end });
+    }
+
+    public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
+    {
+      var curve = _document.AddElement(new ModelCurve { SketchPlane = sketchPlane });
+      curve.GeometryCurve = geometryCurve.CreateTransformed(Transform.Identity);
+      curve.GeometryCurve.Reference = new Reference(curve);
+      return curve;
+    }
+
+    public Form NewExtrusionForm(bool isSolid, ReferenceArray profile, XYZ direction)
+    {
+      if (profile == null || profile.Size == 0 || direction == null || direction.IsZeroLength())
+        throw new Exceptions.ArgumentException("The profile or the direction is not valid.");
+      return _document.AddElement(new Form { IsSolid = isSolid });
+    }
+
+    public Dimension NewAlignment(View view, Reference reference1, Reference reference2)
+    {
+      if (reference1 == null || reference2 == null) throw new Exceptions.ArgumentException("A reference is missing.");
+      return _document.AddElement(new Dimension());
     }
   }
 }

@@ -2,6 +2,7 @@
 // planes with their real arithmetic (internal units are feet, angles are radians).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -69,6 +70,10 @@ namespace Autodesk.Revit.DB
     public UV(double u, double v) { U = u; V = v; }
     public double U { get; }
     public double V { get; }
+    public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
+    public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
+    public static UV operator *(double d, UV a) => new UV(a.U * d, a.V * d);
+    public static UV operator *(UV a, double d) => new UV(a.U * d, a.V * d);
   }
 
   /// <summary>An affine transform: a point p maps to Origin + p.X BasisX + p.Y BasisY + p.Z BasisZ.</summary>
@@ -154,6 +159,8 @@ namespace Autodesk.Revit.DB
 
   public abstract class Curve : GeometryObject
   {
+    /// <summary>The reference to the curve inside its element, when it has one.</summary>
+    public Reference Reference { get; internal set; }
     public virtual bool IsBound => true;
     public abstract XYZ GetEndPoint(int index);
     public abstract double Length { get; }
@@ -270,5 +277,201 @@ namespace Autodesk.Revit.DB
       for (int i = 0; i <= n; i++) points.Add(Evaluate((double)i / n, true));
       return points;
     }
+  }
+}
+
+namespace Autodesk.Revit.DB
+{
+  public class CurveArray : IEnumerable<Curve>
+  {
+    private readonly List<Curve> _curves = new List<Curve>();
+    public int Size => _curves.Count;
+    public bool IsEmpty => _curves.Count == 0;
+    public Curve get_Item(int index) => _curves[index];
+    [System.Runtime.CompilerServices.IndexerName("Curve")]
+    public Curve this[int index] => _curves[index];
+    public void Append(Curve curve) => _curves.Add(curve);
+    public void Clear() => _curves.Clear();
+    public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class CurveArrArray : IEnumerable<CurveArray>
+  {
+    private readonly List<CurveArray> _arrays = new List<CurveArray>();
+    public int Size => _arrays.Count;
+    public bool IsEmpty => _arrays.Count == 0;
+    public CurveArray get_Item(int index) => _arrays[index];
+    public void Append(CurveArray curveArray) => _arrays.Add(curveArray);
+    public IEnumerator<CurveArray> GetEnumerator() => _arrays.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  /// <summary>A chain of curves, each starting where the one before ends.</summary>
+  public class CurveLoop : IEnumerable<Curve>
+  {
+    private readonly List<Curve> _curves = new List<Curve>();
+
+    public static CurveLoop Create(IList<Curve> curves)
+    {
+      var loop = new CurveLoop();
+      foreach (var c in curves) loop.Append(c);
+      return loop;
+    }
+
+    public void Append(Curve curve)
+    {
+      if (_curves.Count > 0 && !_curves[_curves.Count - 1].GetEndPoint(1).IsAlmostEqualTo(curve.GetEndPoint(0), 1e-6))
+        throw new Exceptions.ArgumentException("The curve does not start where the loop ends.");
+      _curves.Add(curve);
+    }
+
+    public bool IsOpen() => _curves.Count == 0 || !_curves[0].GetEndPoint(0).IsAlmostEqualTo(_curves[_curves.Count - 1].GetEndPoint(1), 1e-6);
+    public int NumberOfCurves() => _curves.Count;
+    public CurveLoopIterator GetCurveLoopIterator() => new CurveLoopIterator(_curves);
+    public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class CurveLoopIterator
+  {
+    private readonly List<Curve> _curves;
+    private int _index = -1;
+    internal CurveLoopIterator(List<Curve> curves) { _curves = curves; }
+    public bool MoveNext() => ++_index < _curves.Count;
+    public void Reset() => _index = -1;
+    public Curve Current => _curves[_index];
+  }
+
+  public class ReferenceArray : IEnumerable<Reference>
+  {
+    private readonly List<Reference> _references = new List<Reference>();
+    public int Size => _references.Count;
+    public void Append(Reference reference) => _references.Add(reference);
+    public IEnumerator<Reference> GetEnumerator() => _references.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class BoundingBoxXYZ
+  {
+    public XYZ Min { get; set; } = XYZ.Zero;
+    public XYZ Max { get; set; } = XYZ.Zero;
+  }
+
+  public class BoundingBoxUV
+  {
+    public UV Min { get; set; } = new UV();
+    public UV Max { get; set; } = new UV();
+  }
+
+  public class Outline
+  {
+    public Outline(XYZ minimumPoint, XYZ maximumPoint) { MinimumPoint = minimumPoint; MaximumPoint = maximumPoint; }
+    public XYZ MinimumPoint { get; set; }
+    public XYZ MaximumPoint { get; set; }
+  }
+
+  public class Options
+  {
+    public bool ComputeReferences { get; set; }
+    public bool IncludeNonVisibleObjects { get; set; }
+    public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
+    public View View { get; set; }
+  }
+
+  /// <summary>The geometry of an element: curves it is drawn with; solids are not computed here.</summary>
+  public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+  {
+    private readonly List<GeometryObject> _objects;
+    internal GeometryElement(IEnumerable<GeometryObject> objects) { _objects = objects.ToList(); }
+    public IEnumerator<GeometryObject> GetEnumerator() => _objects.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class GeometryInstance : GeometryObject
+  {
+    private readonly GeometryElement _symbolGeometry;
+    internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { _symbolGeometry = symbolGeometry; Transform = transform; }
+    public Transform Transform { get; }
+    public GeometryElement GetSymbolGeometry() => _symbolGeometry;
+    public GeometryElement GetInstanceGeometry() =>
+      new GeometryElement(_symbolGeometry.Select(g => g is Curve c ? c.CreateTransformed(Transform) : g));
+  }
+
+  public class FaceArray : IEnumerable<Face>
+  {
+    private readonly List<Face> _faces = new List<Face>();
+    public int Size => _faces.Count;
+    public bool IsEmpty => _faces.Count == 0;
+    public IEnumerator<Face> GetEnumerator() => _faces.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class EdgeArray : IEnumerable<Edge>
+  {
+    private readonly List<Edge> _edges = new List<Edge>();
+    public int Size => _edges.Count;
+    public Edge get_Item(int index) => _edges[index];
+    public bool IsEmpty => _edges.Count == 0;
+    public IEnumerator<Edge> GetEnumerator() => _edges.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class EdgeArrayArray : IEnumerable<EdgeArray>
+  {
+    private readonly List<EdgeArray> _loops = new List<EdgeArray>();
+    public int Size => _loops.Count;
+    public bool IsEmpty => _loops.Count == 0;
+    public EdgeArray get_Item(int index) => _loops[index];
+    [System.Runtime.CompilerServices.IndexerName("Loop")]
+    public EdgeArray this[int index] => _loops[index];
+    public IEnumerator<EdgeArray> GetEnumerator() => _loops.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  /// <summary>Solids, faces and edges are not computed here: elements give none, so these stay empty.</summary>
+  public class Solid : GeometryObject
+  {
+    public FaceArray Faces { get; } = new FaceArray();
+    public double Volume => 0;
+  }
+
+  public abstract class Face : GeometryObject
+  {
+    public EdgeArrayArray EdgeLoops { get; } = new EdgeArrayArray();
+    public Reference Reference { get; internal set; }
+    public double Area => 0;
+    public BoundingBoxUV GetBoundingBox() => new BoundingBoxUV();
+    public abstract XYZ Evaluate(UV params_);
+    public abstract XYZ ComputeNormal(UV point);
+  }
+
+  public class PlanarFace : Face
+  {
+    public XYZ Origin { get; internal set; } = XYZ.Zero;
+    public XYZ FaceNormal { get; internal set; } = XYZ.BasisZ;
+    public XYZ XVector { get; internal set; } = XYZ.BasisX;
+    public XYZ YVector { get; internal set; } = XYZ.BasisY;
+    public override XYZ Evaluate(UV params_) => Origin + XVector * params_.U + YVector * params_.V;
+    public override XYZ ComputeNormal(UV point) => FaceNormal;
+  }
+
+  public class CylindricalFace : Face
+  {
+    public XYZ Origin { get; internal set; } = XYZ.Zero;
+    public XYZ Axis { get; internal set; } = XYZ.BasisZ;
+    private readonly XYZ[] _radius = { XYZ.BasisX, XYZ.BasisY };
+    public XYZ get_Radius(int index) => _radius[index];
+    public override XYZ Evaluate(UV params_) => Origin + _radius[0] * Math.Cos(params_.U) + _radius[1] * Math.Sin(params_.U) + Axis * params_.V;
+    public override XYZ ComputeNormal(UV point) => (_radius[0] * Math.Cos(point.U) + _radius[1] * Math.Sin(point.U)).Normalize();
+  }
+
+  public class Edge : GeometryObject
+  {
+    private readonly Curve _curve;
+    internal Edge(Curve curve) { _curve = curve; }
+    public IList<XYZ> Tessellate() => _curve.Tessellate();
+    public Curve AsCurve() => _curve;
+    public Curve AsCurveFollowingFace(Face faceForDir) => _curve;
   }
 }

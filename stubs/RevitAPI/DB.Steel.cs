@@ -1,9 +1,44 @@
-// Stand-in for the host CAD application's API: the steel fabrication data that an element may carry.
+// Stand-in for the host CAD application's API: the steel fabrication data that an element may
+// carry, which ties it by a unique id to an object of the steel-detailing application.
+using System;
+using System.Linq;
+
 namespace Autodesk.Revit.DB.Steel
 {
   public class SteelElementProperties
   {
+    private SteelElementProperties(Guid uniqueId) { UniqueID = uniqueId; }
+    public Guid UniqueID { get; }
+
     /// <summary>The fabrication data of the element, or null when it has none.</summary>
-    public static SteelElementProperties GetSteelElementProperties(FamilyInstance element) => element?.SteelProperties;
+    public static SteelElementProperties GetSteelElementProperties(Element element) => element?.SteelProperties;
+
+    /// <summary>Gives each element that has none its fabrication data, under a new unique id.</summary>
+    public static void AddFabricationInformationForRevitElements(Document document, System.Collections.Generic.ICollection<ElementId> elementIds)
+    {
+      foreach (var element in elementIds.Select(document.GetElement).Where(e => e != null && e.SteelProperties == null))
+        element.SteelProperties = new SteelElementProperties(Guid.NewGuid());
+    }
+
+    /// <summary>Ties the element to the steel object of that unique id.</summary>
+    public static bool AddToElement(Element element, Guid uniqueId, bool replaceExisting)
+    {
+      if (element == null || (element.SteelProperties != null && !replaceExisting)) return false;
+      element.SteelProperties = new SteelElementProperties(uniqueId);
+      return true;
+    }
+
+    public static Guid GetFabricationUniqueID(Document document, Reference reference) =>
+      document.GetElement(reference)?.SteelProperties?.UniqueID ?? Guid.Empty;
+
+    /// <summary>The element tied to the steel object of that unique id, or null.</summary>
+    public static Reference GetReference(Document document, Guid uniqueId)
+    {
+      var element = document.Elements.FirstOrDefault(e => e.SteelProperties != null && e.SteelProperties.UniqueID == uniqueId);
+      return element == null ? null : new Reference(element);
+    }
+
+    /// <summary>The steel application's name for the material: its name in the document.</summary>
+    public static string GetExternalMaterial(Document document, ElementId materialId) => (document.GetElement(materialId) as Material)?.Name ?? string.Empty;
   }
 }

@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
     public double EndShortening { get; internal set; }
   }
 
-  public static class StructuralSectionUtils
+  public static partial class StructuralSectionUtils
   {
     /// <summary>
     /// For a family instance along a curve: the curve, the section's normal turned by the
@@ -48,5 +48,61 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
       };
       return StructuralSectionErrorCode.Success;
     }
+  }
+}
+
+namespace Autodesk.Revit.DB.Structure.StructuralSections
+{
+  public enum StructuralSectionShape { NotDefined, WFlange, WideFlanges, WideFlangeTapered, IAsymmetrical, CShape, BuildUpC, BuildUpCTaper, ZShape, Other }
+
+  public enum StructuralSectionGeneralShape { NotDefined, W, W1, T, U, LA, LZ, HSS, R, F, S, CorU, CEx }
+
+  /// <summary>The section of a family type; the host keeps one for each type that has a structural section.</summary>
+  public class StructuralSection
+  {
+    public bool IsValidObject => true;
+    public StructuralSectionShape StructuralSectionShape { get; set; }
+    public StructuralSectionGeneralShape StructuralSectionGeneralShape { get; set; }
+  }
+
+  public class StructuralSectionGeneralLA : StructuralSection
+  {
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public double WallNominalThickness { get; set; }
+    public double InnerFillet { get; set; }
+    public double LipLength { get; set; }
+    public double CentroidHorizontal { get; set; }
+    public double CentroidVertical { get; set; }
+  }
+
+  public class StructuralSectionGeneralH : StructuralSection
+  {
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public double WallNominalThickness { get; set; }
+    public double InnerFillet { get; set; }
+    public double OuterFillet { get; set; }
+  }
+
+  public class StructuralSectionGeneralC : StructuralSection
+  {
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public double WallNominalThickness { get; set; }
+    public double InnerFillet { get; set; }
+    public double LipLength { get; set; }
+    public double CentroidHorizontal { get; set; }
+  }
+
+  public class StructuralSectionGeneralCEx : StructuralSectionGeneralC
+  {
+    public double FoldLength { get; set; }
+  }
+
+  public static partial class StructuralSectionUtils
+  {
+    public static StructuralSection GetStructuralSection(Document document, ElementId familySymbolId) =>
+      (document?.GetElement(familySymbolId) as FamilySymbol)?.StructuralSection;
   }
 }

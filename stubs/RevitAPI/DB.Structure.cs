@@ -23,6 +23,7 @@ namespace Autodesk.Revit.DB.Structure
   {
     public AnalyticalStructuralRole StructuralRole { get; set; }
     public abstract Curve GetCurve();
+    public bool IsSingleCurve() => GetCurve() != null;
 
     /// <summary>X along the member from its start, Y horizontal, Z up as far as it can.</summary>
     public Transform GetTransform()
@@ -150,5 +151,123 @@ namespace Autodesk.Revit.DB.Structure
       combination.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_LoadCases);
       return combination;
     }
+  }
+}
+
+namespace Autodesk.Revit.DB.Structure
+{
+  public enum LoadCaseCategory { Dead, Live, Wind, Snow, RoofLive, Accidental, Temperature, Seismic }
+
+  public enum LoadOrientTo { Project, WorkPlane, HostLocalCoordinateSystem }
+
+  public class LoadNature : Element
+  {
+    public static LoadNature Create(Document document, string name) => document.AddElement(new LoadNature { Name = name });
+  }
+
+  public class LoadCase : Element
+  {
+    public ElementId NatureId { get; private set; }
+
+    public static LoadCase Create(Document document, string name, ElementId natureId, LoadCaseCategory subcategory) =>
+      document.AddElement(new LoadCase { Name = name, NatureId = natureId });
+  }
+
+  /// <summary>A load: its case is the one its load case parameter names.</summary>
+  public abstract class LoadBase : Element
+  {
+    private LoadCase Case => Document?.GetElement(get_Parameter(BuiltInParameter.LOAD_CASE_ID_PARAM).AsElementId()) as LoadCase;
+    public string LoadCaseName => Case?.Name ?? string.Empty;
+    public string LoadNatureName => (Document?.GetElement(Case?.NatureId) as LoadNature)?.Name ?? string.Empty;
+    public LoadOrientTo OrientTo { get; set; }
+    public virtual bool IsOrientToPermitted(LoadOrientTo orientTo) => orientTo != LoadOrientTo.HostLocalCoordinateSystem || HostElement != null;
+    public Element HostElement { get; internal set; }
+  }
+
+  public class PointLoad : LoadBase
+  {
+    public XYZ Point { get; internal set; } = XYZ.Zero;
+    public XYZ ForceVector { get; internal set; } = XYZ.Zero;
+    public XYZ MomentVector { get; internal set; } = XYZ.Zero;
+  }
+
+  public class LineLoad : LoadBase
+  {
+    public XYZ StartPoint { get; internal set; } = XYZ.Zero;
+    public XYZ EndPoint { get; internal set; } = XYZ.Zero;
+    public XYZ ForceVector1 { get; internal set; } = XYZ.Zero;
+    public XYZ ForceVector2 { get; internal set; } = XYZ.Zero;
+    public XYZ MomentVector1 { get; internal set; } = XYZ.Zero;
+    public XYZ MomentVector2 { get; internal set; } = XYZ.Zero;
+  }
+
+  public class AreaLoad : LoadBase
+  {
+    private readonly List<CurveLoop> _loops = new List<CurveLoop>();
+    public XYZ ForceVector1 { get; internal set; } = XYZ.Zero;
+    public XYZ ForceVector2 { get; internal set; } = XYZ.Zero;
+    public XYZ ForceVector3 { get; internal set; } = XYZ.Zero;
+    public IList<CurveLoop> GetLoops() => _loops.ToList();
+  }
+
+  public class BoundaryConditions : Element { }
+
+  public class StructuralConnectionApprovalType : ElementType
+  {
+    /// <summary>A name not yet used by an approval type of the document.</summary>
+    public static bool IsValidApprovalTypeName(Document document, string name) =>
+      !string.IsNullOrEmpty(name) && !document.Elements.OfType<StructuralConnectionApprovalType>().Any(t => t.Name == name);
+
+    public static StructuralConnectionApprovalType Create(Document document, string name)
+    {
+      if (!IsValidApprovalTypeName(document, name)) throw new Exceptions.ArgumentException("The name is already in use.");
+      return document.AddElement(new StructuralConnectionApprovalType { Name = name });
+    }
+
+    public static void GetAllStructuralConnectionApprovalTypes(Document document, out ICollection<ElementId> ids) =>
+      ids = document.Elements.OfType<StructuralConnectionApprovalType>().Select(t => t.Id).ToList();
+  }
+
+  public class StructuralConnectionHandlerType : ElementType
+  {
+    public Guid ConnectionGuid { get; private set; }
+    public bool IsCustom() => ConnectionGuid == Guid.Empty;
+
+    public static StructuralConnectionHandlerType Create(Document document, string name, Guid guid, string familyName) =>
+      Create(document, name, guid, familyName, new ElementId(BuiltInCategory.OST_StructConnections));
+
+    public static StructuralConnectionHandlerType Create(Document document, string name, Guid guid, string familyName, ElementId categoryId)
+    {
+      var type = document.AddElement(new StructuralConnectionHandlerType { Name = name, ConnectionGuid = guid });
+      type.Category = document.Settings.Categories.get_Item((BuiltInCategory)categoryId.Value);
+      return type;
+    }
+  }
+
+  /// <summary>A connection between elements, of a connection type.</summary>
+  public class StructuralConnectionHandler : Element
+  {
+    private List<ElementId> _connected = new List<ElementId>();
+    public ElementId ApprovalTypeId { get; set; } = ElementId.InvalidElementId;
+    public int SingleElementEndIndex { get; set; } = -1;
+    public bool OverrideTypeParams { get; set; }
+    public IList<ElementId> GetConnectedElementIds() => _connected.ToList();
+
+    public static StructuralConnectionHandler Create(Document document, IList<ElementId> idsToConnect, ElementId typeId, string extensibleStorageSchemaId)
+    {
+      if (idsToConnect == null || idsToConnect.Count == 0) throw new Exceptions.ArgumentException("There is nothing to connect.");
+      var type = document.GetElement(typeId) as StructuralConnectionHandlerType;
+      var connection = document.AddElement(new StructuralConnectionHandler { _connected = idsToConnect.ToList(), TypeId = typeId });
+      connection.Category = type?.Category ?? document.Settings.Categories.get_Item(BuiltInCategory.OST_StructConnections);
+      connection.Name = type?.Name ?? string.Empty;
+      return connection;
+    }
+  }
+
+  public static class StructuralFramingUtils
+  {
+    /// <summary>Keeps the beam's end from joining others; joins are not computed here.</summary>
+    public static void DisallowJoinAtEnd(FamilyInstance familyInstance, int end) => familyInstance.DisallowedJoins.Add(end);
+    public static bool IsJoinAllowedAtEnd(FamilyInstance familyInstance, int end) => !familyInstance.DisallowedJoins.Contains(end);
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host CAD application's API: a document that holds its elements by id,
 // elements whose parameters hold the values set on them, collectors that filter the held
-// elements, and transactions that keep their state (a roll-back takes out what was added).
+// elements, transactions that keep their state (a roll-back takes out what was added), and the
+// warnings posted to a document, which a transaction's preprocessor sees when it commits.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,7 +61,55 @@ namespace Autodesk.Revit.DB
       return p;
     }
 
-    public virtual ElementId GetTypeId() => ElementId.InvalidElementId;
+    internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+    public ElementId GetTypeId() => TypeId;
+    public ElementId ChangeTypeId(ElementId typeId)
+    {
+      TypeId = typeId;
+      return Id;
+    }
+
+    /// <summary>The parameters the element holds so far.</summary>
+    public ParameterSet Parameters => new ParameterSet(_builtInParameters.Values.Concat(_namedParameters.Values));
+    internal bool HasParameter(ElementId parameterId, out Parameter parameter)
+    {
+      parameter = _builtInParameters.Values.Concat(_namedParameters.Values).FirstOrDefault(p => p.Id == parameterId);
+      return parameter != null;
+    }
+
+    internal Steel.SteelElementProperties SteelProperties { get; set; }
+
+    public bool IsHidden(View view) => view != null && view.Hides(this);
+    public bool CanBeHidden(View view) => view != null && Category != null && !(this is View);
+
+    /// <summary>The curves the element is drawn with: its location curve; no solids are computed.</summary>
+    public GeometryElement get_Geometry(Options options) =>
+      new GeometryElement(Location is LocationCurve lc && lc.Curve != null ? new GeometryObject[] { lc.Curve } : new GeometryObject[0]);
+
+    /// <summary>The box around the element's location.</summary>
+    public BoundingBoxXYZ get_BoundingBox(View view)
+    {
+      IList<XYZ> points = Location is LocationCurve lc && lc.Curve != null ? lc.Curve.Tessellate()
+        : Location is LocationPoint lp ? new List<XYZ> { lp.Point } : null;
+      if (points == null) return null;
+      return new BoundingBoxXYZ
+      {
+        Min = new XYZ(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z)),
+        Max = new XYZ(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z))
+      };
+    }
+
+    private Dictionary<Guid, ExtensibleStorage.Entity> _entities = new Dictionary<Guid, ExtensibleStorage.Entity>();
+    /// <summary>The entity kept for the schema; an invalid one when there is none.</summary>
+    public ExtensibleStorage.Entity GetEntity(ExtensibleStorage.Schema schema) =>
+      schema != null && _entities.TryGetValue(schema.GUID, out var e) ? e : new ExtensibleStorage.Entity();
+    public void SetEntity(ExtensibleStorage.Entity entity)
+    {
+      if (entity?.Schema == null) throw new Exceptions.ArgumentException("The entity is not valid.");
+      _entities[entity.Schema.GUID] = entity;
+    }
+    public bool DeleteEntity(ExtensibleStorage.Schema schema) => schema != null && _entities.Remove(schema.GUID);
+    public IList<Guid> GetEntitySchemaGuids() => _entities.Keys.ToList();
 
     internal virtual void OnParameterChanged(Parameter parameter) { }
     internal virtual bool DependsOn(Element element) => false;
@@ -73,6 +122,7 @@ namespace Autodesk.Revit.DB
       copy.Id = ElementId.InvalidElementId;
       copy._builtInParameters = _builtInParameters.ToDictionary(kv => kv.Key, kv => kv.Value.CopyTo(copy));
       copy._namedParameters = _namedParameters.ToDictionary(kv => kv.Key, kv => kv.Value.CopyTo(copy));
+      copy._entities = new Dictionary<Guid, ExtensibleStorage.Entity>();
       return copy;
     }
 
@@ -98,6 +148,16 @@ namespace Autodesk.Revit.DB
     public LocationPoint(XYZ point) { Point = point; }
     public XYZ Point { get; set; }
     public double Rotation { get; internal set; }
+
+    /// <summary>Turns the point about the axis; a vertical axis also turns the instance's rotation.</summary>
+    public bool Rotate(Line axis, double angle)
+    {
+      XYZ direction = axis.Direction;
+      Point = Transform.CreateRotationAtPoint(direction, angle, axis.Origin).OfPoint(Point);
+      if (direction.CrossProduct(XYZ.BasisZ).IsZeroLength())
+        Rotation = (Rotation + (direction.Z > 0 ? angle : -angle)) % (2 * Math.PI);
+      return true;
+    }
   }
 
   public class LocationCurve : Location
@@ -118,6 +178,26 @@ namespace Autodesk.Revit.DB
   {
     internal Definition(string name) { Name = name; }
     public string Name { get; }
+  }
+
+  public class ParameterSet : IEnumerable
+  {
+    private readonly List<Parameter> _parameters;
+    internal ParameterSet(IEnumerable<Parameter> parameters) { _parameters = parameters.ToList(); }
+    public int Size => _parameters.Count;
+    public bool IsEmpty => _parameters.Count == 0;
+    public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(_parameters);
+    public IEnumerator GetEnumerator() => _parameters.GetEnumerator();
+  }
+
+  public class ParameterSetIterator
+  {
+    private readonly List<Parameter> _parameters;
+    private int _index = -1;
+    internal ParameterSetIterator(List<Parameter> parameters) { _parameters = parameters; }
+    public bool MoveNext() => ++_index < _parameters.Count;
+    public void Reset() => _index = -1;
+    public object Current => _parameters[_index];
   }
 
   public class Parameter
@@ -169,6 +249,9 @@ namespace Autodesk.Revit.DB
     public ElementId Id { get; }
     public string Name { get; }
     public BuiltInCategory BuiltInCategory { get; }
+    public Material Material { get; set; }
+    /// <summary>Subcategories are not made here, so there are none.</summary>
+    public IEnumerable<Category> SubCategories => new List<Category>();
 
     public static Category GetCategory(Document document, BuiltInCategory categoryId) => document?.Settings.Categories.get_Item(categoryId);
   }
@@ -207,9 +290,14 @@ namespace Autodesk.Revit.DB
     private long _nextId = 1;
     private Creation.Document _create;
 
-    internal Document(Application application, string pathName)
+    private readonly Units _units = new Units();
+    private readonly BindingMap _bindings = new BindingMap();
+    private Creation.FamilyItemFactory _familyCreate;
+    private FamilyManager _familyManager;
+
+    internal Document(Application application, string pathName, bool isFamilyDocument)
     {
-      Application = application; PathName = pathName ?? string.Empty;
+      Application = application; PathName = pathName ?? string.Empty; IsFamilyDocument = isFamilyDocument;
     }
 
     internal Guid Guid { get; } = Guid.NewGuid();
@@ -217,10 +305,24 @@ namespace Autodesk.Revit.DB
     public string PathName { get; internal set; }
     public string Title => string.IsNullOrEmpty(PathName) ? "Project1" : System.IO.Path.GetFileNameWithoutExtension(PathName);
     public Settings Settings { get; } = new Settings();
-    public bool IsModifiable => OpenTransactions.Count > 0;
+    public bool IsModifiable => OpenTransactions.OfType<Transaction>().Any();
+    public bool IsReadOnly => false;
+    public bool IsFamilyDocument { get; }
+    public DisplayUnit DisplayUnitSystem => DisplayUnit.METRIC;
+    public Units GetUnits() => _units;
+    public BindingMap ParameterBindings => _bindings;
+    public View ActiveView { get; internal set; }
+    public ProjectInfo ProjectInformation => _elements.Values.OfType<ProjectInfo>().FirstOrDefault();
     public Creation.Document Create => _create ?? (_create = new Creation.Document(this));
 
-    internal List<Transaction> OpenTransactions { get; } = new List<Transaction>();
+    /// <summary>The family that a family document defines.</summary>
+    public Family OwnerFamily { get; internal set; }
+    public FamilyManager FamilyManager => IsFamilyDocument ? _familyManager ?? (_familyManager = new FamilyManager()) : null;
+    public Creation.FamilyItemFactory FamilyCreate => IsFamilyDocument ? _familyCreate ?? (_familyCreate = new Creation.FamilyItemFactory(this))
+      : throw new Exceptions.InvalidOperationException("The document is not a family document.");
+
+    internal List<ITracker> OpenTransactions { get; } = new List<ITracker>();
+    internal List<FailureMessage> Failures { get; } = new List<FailureMessage>();
     internal IEnumerable<Element> Elements => _elements.Values;
 
     /// <summary>Gives the element an id in this document and holds it.</summary>
@@ -234,6 +336,44 @@ namespace Autodesk.Revit.DB
     }
 
     public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id.Value, out var e) ? e : null;
+    public Element GetElement(Reference reference) => GetElement(reference?.ElementId);
+    /// <summary>Elements have no subelements here.</summary>
+    public Subelement GetSubelement(Reference reference) => null;
+    public Subelement GetSubelement(string uniqueId) => null;
+
+    /// <summary>Regeneration is plain: the document is always up to date.</summary>
+    public void Regenerate() { }
+
+    public void PostFailure(FailureMessage message) => Failures.Add(message);
+
+    /// <summary>Solids are not computed here, so there is nothing to write.</summary>
+    public bool Export(string folder, string name, ICollection<ElementId> views, SATExportOptions options) => false;
+
+    /// <summary>Saves a family document as a family file that <see cref="LoadFamily(string, out Family)"/> reads back.</summary>
+    public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
+    public void SaveAs(string filepath, SaveAsOptions options)
+    {
+      if (!IsFamilyDocument) throw new Exceptions.InvalidOperationException("Only family documents are saved here.");
+      if (System.IO.File.Exists(filepath) && !options.OverwriteExistingFile) throw new Exceptions.InvalidOperationException("The file already exists.");
+      FamilyFile.Save(this, filepath);
+      PathName = filepath;
+    }
+
+    public bool Close(bool saveModified)
+    {
+      Application.OpenDocuments.Remove(this);
+      return true;
+    }
+
+    /// <summary>A family document of the loaded family, holding its types.</summary>
+    public Document EditFamily(Family loadedFamily)
+    {
+      if (IsFamilyDocument || loadedFamily?.Document != this) throw new Exceptions.ArgumentException("The family is not loaded in this project.");
+      var familyDoc = Application.NewFamilyDocumentOf(loadedFamily.Name, loadedFamily.FamilyCategory, loadedFamily.StructuralMaterialType);
+      foreach (var symbol in _elements.Values.OfType<FamilySymbol>().Where(s => s.Family == loadedFamily))
+        familyDoc.FamilyManager.NewType(symbol.Name);
+      return familyDoc;
+    }
     public Element GetElement(string uniqueId) => _elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
 
     public ICollection<ElementId> Delete(ElementId elementId)
@@ -253,22 +393,48 @@ namespace Autodesk.Revit.DB
     public bool LoadFamily(string filename, out Family family) => FamilyFile.Load(this, filename, null, out family, out _);
     public bool LoadFamilySymbol(string filename, string symbolName, out FamilySymbol symbol) => FamilyFile.Load(this, filename, symbolName, out _, out symbol);
 
+    /// <summary>Drops the schema from the session and its entities from every element of the document.</summary>
+    public void EraseSchemaAndAllEntities(ExtensibleStorage.Schema schema)
+    {
+      foreach (var e in _elements.Values) e.DeleteEntity(schema);
+      ExtensibleStorage.Schema.All.Remove(schema);
+    }
+
     internal void Restore(Element element) => _elements[element.Id.Value] = element;
     internal void Remove(Element element) => _elements.Remove(element.Id.Value);
   }
 
   public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
 
-  public class Transaction : IDisposable
+  /// <summary>What a transaction or a group keeps while it is open: the elements added and deleted.</summary>
+  internal interface ITracker
   {
+    List<Element> Added { get; }
+    List<Element> Deleted { get; }
+  }
+
+  public class SaveAsOptions
+  {
+    public bool OverwriteExistingFile { get; set; }
+  }
+
+  public class Transaction : IDisposable, ITracker
+  {
+    private FailureHandlingOptions _failureOptions = new FailureHandlingOptions();
+    private int _firstFailure;
+    public FailureHandlingOptions GetFailureHandlingOptions() => _failureOptions;
+    public void SetFailureHandlingOptions(FailureHandlingOptions options) => _failureOptions = options;
+
     private readonly Document _document;
 
     public Transaction(Document document) : this(document, string.Empty) { }
     public Transaction(Document document, string name) { _document = document; Name = name; }
 
     public string Name { get; private set; }
-    internal List<Element> Added { get; } = new List<Element>();
-    internal List<Element> Deleted { get; } = new List<Element>();
+    private List<Element> Added { get; } = new List<Element>();
+    private List<Element> Deleted { get; } = new List<Element>();
+    List<Element> ITracker.Added => Added;
+    List<Element> ITracker.Deleted => Deleted;
     public bool IsValidObject => true;
 
     private TransactionStatus _status = TransactionStatus.Uninitialized;
@@ -281,6 +447,7 @@ namespace Autodesk.Revit.DB
       if (_status == TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has already been started.");
       Added.Clear(); Deleted.Clear();
       _document.OpenTransactions.Add(this);
+      _firstFailure = _document.Failures.Count;
       return _status = TransactionStatus.Started;
     }
     public TransactionStatus Start(string name) { Name = name; return Start(); }
@@ -288,8 +455,18 @@ namespace Autodesk.Revit.DB
     public TransactionStatus Commit()
     {
       if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+      // the preprocessor sees the warnings posted during the transaction
+      var preprocessor = _failureOptions.GetFailuresPreprocessor();
+      if (preprocessor != null && _document.Failures.Count > _firstFailure)
+      {
+        var accessor = new FailuresAccessor(_document, _firstFailure);
+        if (preprocessor.PreprocessFailures(accessor) == FailureProcessingResult.ProceedWithRollBack) return RollBack();
+      }
       _document.OpenTransactions.Remove(this);
-      return _status = TransactionStatus.Committed;
+      foreach (var group in _document.OpenTransactions) { group.Added.AddRange(Added); group.Deleted.AddRange(Deleted); }
+      _status = TransactionStatus.Committed;
+      _document.Application?.OnDocumentChanged(_document, Added.Select(e => e.Id).ToList(), Deleted.Select(e => e.Id).ToList());
+      return _status;
     }
 
     /// <summary>Takes the elements added since the start out of the document and puts back the deleted ones.</summary>
@@ -299,6 +476,7 @@ namespace Autodesk.Revit.DB
       _document.OpenTransactions.Remove(this);
       foreach (var e in Added) _document.Remove(e);
       foreach (var e in Deleted.Where(d => !Added.Contains(d))) _document.Restore(e);
+      if (_document.Failures.Count > _firstFailure) _document.Failures.RemoveRange(_firstFailure, _document.Failures.Count - _firstFailure);
       return _status = TransactionStatus.RolledBack;
     }
 
@@ -306,6 +484,108 @@ namespace Autodesk.Revit.DB
     {
       if (_status == TransactionStatus.Started) RollBack();
     }
+  }
+
+  /// <summary>Groups transactions: rolling the group back takes out what its transactions added.</summary>
+  public class TransactionGroup : IDisposable, ITracker
+  {
+    private readonly Document _document;
+    private TransactionStatus _status = TransactionStatus.Uninitialized;
+
+    public TransactionGroup(Document document, string name) { _document = document; Name = name; }
+    public string Name { get; }
+    List<Element> ITracker.Added { get; } = new List<Element>();
+    List<Element> ITracker.Deleted { get; } = new List<Element>();
+    public TransactionStatus GetStatus() => _status;
+    public bool HasStarted() => _status != TransactionStatus.Uninitialized;
+
+    public TransactionStatus Start()
+    {
+      _document.OpenTransactions.Add(this);
+      return _status = TransactionStatus.Started;
+    }
+    public TransactionStatus Commit() => End(TransactionStatus.Committed);
+    public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
+    public TransactionStatus RollBack()
+    {
+      var tracker = (ITracker)this;
+      foreach (var e in tracker.Added) _document.Remove(e);
+      foreach (var e in tracker.Deleted.Where(d => !tracker.Added.Contains(d))) _document.Restore(e);
+      return End(TransactionStatus.RolledBack);
+    }
+    private TransactionStatus End(TransactionStatus status)
+    {
+      if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The group has not been started.");
+      _document.OpenTransactions.Remove(this);
+      return _status = status;
+    }
+    public void Dispose()
+    {
+      if (_status == TransactionStatus.Started) RollBack();
+    }
+  }
+
+  public class FailureDefinitionId
+  {
+    public FailureDefinitionId(Guid guid) { Guid = guid; }
+    public Guid Guid { get; }
+  }
+
+  public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+
+  public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+
+  public class FailureDefinition
+  {
+    private static readonly Dictionary<Guid, FailureDefinition> Registry = new Dictionary<Guid, FailureDefinition>();
+    private FailureDefinition(FailureDefinitionId id, FailureSeverity severity, string messageString) { Id = id; Severity = severity; Description = messageString; }
+    public FailureDefinitionId Id { get; }
+    public FailureSeverity Severity { get; }
+    public string Description { get; }
+
+    /// <summary>Registers the definition for the session; an id can be registered once.</summary>
+    public static FailureDefinition CreateFailureDefinition(FailureDefinitionId id, FailureSeverity severity, string messageString)
+    {
+      if (Registry.ContainsKey(id.Guid)) throw new Exceptions.ArgumentException("The failure definition is already registered.");
+      return Registry[id.Guid] = new FailureDefinition(id, severity, messageString);
+    }
+    internal static FailureDefinition Find(FailureDefinitionId id) => id != null && Registry.TryGetValue(id.Guid, out var d) ? d : null;
+  }
+
+  public class FailureMessage
+  {
+    private List<ElementId> _additional = new List<ElementId>();
+    public FailureMessage(FailureDefinitionId id) { FailureDefinitionId = id; }
+    public FailureDefinitionId FailureDefinitionId { get; }
+    public FailureSeverity GetSeverity() => FailureDefinition.Find(FailureDefinitionId)?.Severity ?? FailureSeverity.None;
+    public string GetDescriptionText() => FailureDefinition.Find(FailureDefinitionId)?.Description ?? string.Empty;
+    public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) { _additional = additionalElements.ToList(); return this; }
+    public ICollection<ElementId> GetAdditionalElementIds() => _additional.ToList();
+  }
+
+  public interface IFailuresPreprocessor
+  {
+    FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
+  }
+
+  public class FailureHandlingOptions
+  {
+    private IFailuresPreprocessor _preprocessor;
+    public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { _preprocessor = preprocessor; return this; }
+    public IFailuresPreprocessor GetFailuresPreprocessor() => _preprocessor;
+  }
+
+  /// <summary>The warnings posted during the transaction being committed.</summary>
+  public class FailuresAccessor
+  {
+    private readonly Document _document;
+    private readonly int _first;
+    internal FailuresAccessor(Document document, int first) { _document = document; _first = first; }
+    public bool IsActive() => true;
+    public Document GetDocument() => _document;
+    public IList<FailureMessage> GetFailureMessages() => _document.Failures.Skip(_first).ToList();
+    public void DeleteAllWarnings() =>
+      _document.Failures.RemoveAll(f => _document.Failures.IndexOf(f) >= _first && f.GetSeverity() == FailureSeverity.Warning);
   }
 
   public abstract class ElementFilter
@@ -359,6 +639,7 @@ namespace Autodesk.Revit.DB
   public class Family : Element
   {
     public StructuralMaterialType StructuralMaterialType { get; set; }
+    public Structure.StructuralSections.StructuralSectionShape StructuralSectionShape { get; set; }
     public Category FamilyCategory { get; set; }
 
     public ISet<ElementId> GetFamilySymbolIds() =>
@@ -371,6 +652,8 @@ namespace Autodesk.Revit.DB
     public string FamilyName => Family?.Name ?? string.Empty;
     public bool IsActive { get; private set; }
     public void Activate() { IsActive = true; }
+    internal Structure.StructuralSections.StructuralSection StructuralSection { get; set; }
+    public bool CanHaveStructuralSection() => Family != null && Family.StructuralSectionShape != Structure.StructuralSections.StructuralSectionShape.NotDefined;
   }
 
   public class Instance : Element
@@ -380,9 +663,21 @@ namespace Autodesk.Revit.DB
 
   public class FamilyInstance : Instance
   {
-    public FamilySymbol Symbol { get; set; }
-    public override ElementId GetTypeId() => Symbol?.Id ?? ElementId.InvalidElementId;
+    public FamilySymbol Symbol
+    {
+      get => Document?.GetElement(TypeId) as FamilySymbol;
+      set => TypeId = value?.Id ?? ElementId.InvalidElementId;
+    }
     public Element Host { get; internal set; }
+    public ElementId StructuralMaterialId => get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).AsElementId();
+    public bool CanFlipFacing => true;
+    public IExtension ExtensionUtility => (Location is LocationCurve) ? _extension : null;
+    private readonly Extension _extension = new Extension();
+    internal List<ElementId> PlacementPoints { get; } = new List<ElementId>();
+    internal HashSet<int> DisallowedJoins { get; } = new HashSet<int>();
+    public Transform GetTotalTransform() => GetTransform();
+    /// <summary>The geometry of the family type; solids are not computed here.</summary>
+    public GeometryElement GetOriginalGeometry(Options options) => new GeometryElement(new GeometryObject[0]);
     public StructuralType StructuralType { get; internal set; }
     public StructuralMaterialType StructuralMaterialType => Symbol?.Family?.StructuralMaterialType ?? StructuralMaterialType.Undefined;
     public bool Mirrored { get; internal set; }
@@ -450,6 +745,19 @@ namespace Autodesk.Revit.DB
     }
   }
 
+  public interface IExtension
+  {
+    bool get_Extended(int end);
+    void set_Extended(int end, bool extended);
+  }
+
+  internal class Extension : IExtension
+  {
+    private readonly bool[] _extended = new bool[2];
+    public bool get_Extended(int end) => _extended[end];
+    public void set_Extended(int end, bool extended) => _extended[end] = extended;
+  }
+
   public class Level : Element
   {
     public double Elevation { get; set; }
@@ -480,6 +788,7 @@ namespace Autodesk.Revit.DB
   {
     public Reference(Element element) { ElementId = element.Id; }
     public ElementId ElementId { get; }
+    public ElementReferenceType ElementReferenceType => ElementReferenceType.REFERENCE_TYPE_NONE;
   }
 
   public class Connector

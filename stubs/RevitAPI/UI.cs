@@ -1,23 +1,62 @@
-// Stand-in for the host CAD application's API: the user interface side of the application and
-// of its active document.
+// Stand-in for the host CAD application's API: the user interface side of the application, of
+// its active document and of add-ins (commands, ribbon buttons, the idle event). Nothing is drawn.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
+  public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+  public interface IExternalCommand
+  {
+    Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+  }
+
+  public interface IExternalApplication
+  {
+    Result OnStartup(UIControlledApplication application);
+    Result OnShutdown(UIControlledApplication application);
+  }
+
+  public class ExternalCommandData
+  {
+    public ExternalCommandData(UIApplication application) { Application = application; }
+    public UIApplication Application { get; }
+  }
+
   public class UIApplication
   {
+    private static readonly Dictionary<ApplicationServices.Application, EventHandler<IdlingEventArgs>> IdlingHandlers =
+      new Dictionary<ApplicationServices.Application, EventHandler<IdlingEventArgs>>();
+
     public UIApplication(ApplicationServices.Application application) { Application = application; }
     public ApplicationServices.Application Application { get; }
+    public IntPtr MainWindowHandle => IntPtr.Zero;
 
     /// <summary>The most recently opened project document.</summary>
     public UIDocument ActiveUIDocument
     {
       get
       {
-        var doc = Application.OpenDocuments.LastOrDefault();
+        var doc = Application.OpenDocuments.LastOrDefault(d => !d.IsFamilyDocument);
         return doc == null ? null : new UIDocument(doc);
       }
+    }
+
+    /// <summary>Raised whenever the application is idle; every view of the same application shares it.</summary>
+    public event EventHandler<IdlingEventArgs> Idling
+    {
+      add { IdlingHandlers.TryGetValue(Application, out var h); IdlingHandlers[Application] = h + value; }
+      remove { if (IdlingHandlers.TryGetValue(Application, out var h)) IdlingHandlers[Application] = h - value; }
+    }
+
+    /// <summary>The host's part: the application is idle.</summary>
+    public void RaiseIdling()
+    {
+      if (IdlingHandlers.TryGetValue(Application, out var h)) h?.Invoke(this, new IdlingEventArgs());
     }
   }
 
@@ -25,5 +64,108 @@ namespace Autodesk.Revit.UI
   {
     public UIDocument(Document document) { Document = document; }
     public Document Document { get; }
+    public Selection.Selection Selection => UI.Selection.Selection.Of(Document);
+    /// <summary>Zooms to the elements; nothing is drawn here.</summary>
+    public void ShowElements(ICollection<ElementId> elementIds) { }
+  }
+
+  /// <summary>What an add-in sees of the application while it starts: its ribbon panels and the controlled application.</summary>
+  public class UIControlledApplication
+  {
+    private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
+
+    public UIControlledApplication(ApplicationServices.Application application)
+    {
+      ControlledApplication = new ApplicationServices.ControlledApplication(application);
+    }
+    public ApplicationServices.ControlledApplication ControlledApplication { get; }
+
+    public RibbonPanel CreateRibbonPanel(string panelName)
+    {
+      var panel = new RibbonPanel(panelName);
+      _panels.Add(panel);
+      return panel;
+    }
+    public List<RibbonPanel> GetRibbonPanels() => _panels.ToList();
+  }
+
+  public class RibbonPanel
+  {
+    private readonly List<RibbonItem> _items = new List<RibbonItem>();
+    internal RibbonPanel(string name) { Name = name; }
+    public string Name { get; }
+
+    public RibbonItem AddItem(RibbonItemData itemData)
+    {
+      RibbonItem item = itemData is PushButtonData data ? new PushButton(data) : new RibbonItem(itemData.Name, itemData.Text);
+      _items.Add(item);
+      return item;
+    }
+    public IList<RibbonItem> GetItems() => _items.ToList();
+  }
+
+  public abstract class RibbonItemData
+  {
+    protected RibbonItemData(string name, string text) { Name = name; Text = text; }
+    public string Name { get; }
+    public string Text { get; set; }
+    public string ToolTip { get; set; }
+  }
+
+  public class PushButtonData : RibbonItemData
+  {
+    public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
+    {
+      AssemblyName = assemblyName; ClassName = className;
+    }
+    public string AssemblyName { get; }
+    public string ClassName { get; }
+    public System.Windows.Media.ImageSource Image { get; set; }
+    public System.Windows.Media.ImageSource LargeImage { get; set; }
+  }
+
+  public class RibbonItem
+  {
+    internal RibbonItem(string name, string text) { Name = name; ItemText = text; }
+    public string Name { get; }
+    public string ItemText { get; set; }
+    public string ToolTip { get; set; }
+    public bool Enabled { get; set; } = true;
+  }
+
+  public class PushButton : RibbonItem
+  {
+    internal PushButton(PushButtonData data) : base(data.Name, data.Text)
+    {
+      AssemblyName = data.AssemblyName; ClassName = data.ClassName; ToolTip = data.ToolTip;
+      Image = data.Image; LargeImage = data.LargeImage;
+    }
+    public string AssemblyName { get; }
+    public string ClassName { get; }
+    public System.Windows.Media.ImageSource Image { get; set; }
+    public System.Windows.Media.ImageSource LargeImage { get; set; }
+  }
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+  /// <summary>The elements selected in a document.</summary>
+  public class Selection
+  {
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Document, Selection> Selections =
+      new System.Runtime.CompilerServices.ConditionalWeakTable<Document, Selection>();
+    private List<ElementId> _ids = new List<ElementId>();
+
+    internal static Selection Of(Document document) => Selections.GetValue(document, d => new Selection());
+    public ICollection<ElementId> GetElementIds() => _ids.ToList();
+    public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
+  }
+}
+
+namespace Autodesk.Revit.UI.Events
+{
+  public class IdlingEventArgs : EventArgs
+  {
+    public void SetRaiseWithoutDelay() { }
   }
 }

@@ -66,9 +66,9 @@ namespace Autodesk.AdvanceSteelLink.Mapping.FamilyProfile
         if (!bIgoneCutbacks && fi.IsSlantedColumn)
         {
           Parameter p = element.get_Parameter(BuiltInParameter.SLANTED_COLUMN_BASE_EXTENSION);
-          _data.StartExtension = ParameterUtils.GetParameterValue<double>(p);
+          _data.StartExtension = p.GetParameterValue<double>();
           p = element.get_Parameter(BuiltInParameter.SLANTED_COLUMN_TOP_EXTENSION);
-          _data.EndExtension = ParameterUtils.GetParameterValue<double>(p);
+          _data.EndExtension = p.GetParameterValue<double>();
         }
 
         Utilities.GetEndPoints(fi, element.Document, out adsStart, out adsEnd);

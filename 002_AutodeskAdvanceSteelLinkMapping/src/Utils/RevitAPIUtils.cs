@@ -100,7 +100,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       }
     }
 
-    public static T GetParameterValue<T>(Parameter parameter)
+    public static T GetParameterValue<T>(this Parameter parameter)
     {
       T value = default(T);
       if (parameter != null)
@@ -126,7 +126,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
 
   public static partial class Utilities
   {
-    public static void GetEndPoints(FamilyInstance element, Document doc, out XYZ startPoint, out XYZ endPoint)
+    public static void GetEndPoints(this FamilyInstance element, Document doc, out XYZ startPoint, out XYZ endPoint)
     {
       startPoint = new XYZ();
       endPoint = new XYZ();
@@ -161,8 +161,8 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
           {
             var bottomOffsetParam = element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
             var topOffsetParam = element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
-            double bottomOffset = GetParameterValue<double>(bottomOffsetParam);
-            double topOffset = GetParameterValue<double>(topOffsetParam);
+            double bottomOffset = ParameterUtils.GetParameterValue<double>(bottomOffsetParam);
+            double topOffset = ParameterUtils.GetParameterValue<double>(topOffsetParam);
 
             startPoint = new XYZ(pt.X, pt.Y, pt.Z + ((Level)bottomLevelElem).ProjectElevation + bottomOffset);
             endPoint = new XYZ(pt.X, pt.Y, pt.Z + ((Level)topLevelElem).ProjectElevation + topOffset);
@@ -203,7 +203,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       return manager == null ? null : doc.GetElement(manager.GetAssociatedElementId(element.Id)) as T;
     }
 
-    public static XYZ? GetNormalFromAngle(FamilyInstance familyInstance, Document doc, double angle)
+    public static XYZ? GetNormalFromAngle(this FamilyInstance familyInstance, Document doc, double angle)
     {
       GetEndPoints(familyInstance, doc, out var start, out var end);
       var mid = GetMidPoint(familyInstance);
@@ -246,7 +246,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       if (element == null)
         return ok;
       var param = element.get_Parameter(BuiltInParameter.FAMILY_ALWAYS_VERTICAL);
-      if (GetParameterValue<int>(param) == 1)
+      if (ParameterUtils.GetParameterValue<int>(param) == 1)
       {
         normal = new XYZ(0, 0, 1);
         return true;
@@ -261,7 +261,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       if (host is BeamSystem)
       {
         param = host.get_Parameter(BuiltInParameter.SKETCH_PLANE_PARAM);
-        strWorkPlaneName = GetParameterValue<string>(param);
+        strWorkPlaneName = ParameterUtils.GetParameterValue<string>(param);
 #pragma warning disable CS8602 // Dereference of a possibly null reference.
         int nIndex = strWorkPlaneName.IndexOf(':');
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
@@ -290,7 +290,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       return ok;
     }
 
-    public static IEnumerable<T> GetElementsFromModel<T>(Document doc) where T : class
+    public static IEnumerable<T> GetElementsFromModel<T>(this Document doc) where T : class
     {
       FilteredElementCollector collector = new FilteredElementCollector(doc);
       collector.OfClass(typeof(T));
@@ -300,7 +300,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
       return collector.Cast<T>();
     }
 
-    public static IEnumerable<T> GetElementsFromModel<T>(UIApplication app) where T : class
+    public static IEnumerable<T> GetElementsFromModel<T>(this UIApplication app) where T : class
     {
       return GetElementsFromModel<T>(app.ActiveUIDocument.Document);
     }

@@ -1,0 +1,613 @@
+// Stand-in for the host CAD application's API: the kinds of elements the add-in reads and makes
+// (materials, walls, floors, foundations, openings, grids, views, phases, project information,
+// shared parameters) with the values set on them. Their geometry is plain: they have no solids.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+  public class Material : Element
+  {
+    public ElementId StructuralAssetId { get; private set; } = ElementId.InvalidElementId;
+
+    public static ElementId Create(Document document, string name)
+    {
+      if (document.Elements.OfType<Material>().Any(m => m.Name == name))
+        throw new Exceptions.ArgumentException("The name is already in use.");
+      return document.AddElement(new Material { Name = name }).Id;
+    }
+
+    public void SetMaterialAspectByPropertySet(MaterialAspect aspect, ElementId propertySetId)
+    {
+      if (aspect == MaterialAspect.Structural) StructuralAssetId = propertySetId;
+    }
+  }
+
+  public enum MaterialAspect { Structural, Thermal }
+
+  public enum StructuralAssetClass { Undefined, Basic, Generic, Metal, Concrete, Wood, Liquid, Gas, Plastic }
+
+  public class StructuralAsset
+  {
+    private XYZ _young = XYZ.Zero, _poisson = XYZ.Zero, _shear = XYZ.Zero, _thermal = XYZ.Zero;
+    public StructuralAsset(string name, StructuralAssetClass structuralAssetClass) { Name = name; StructuralAssetClass = structuralAssetClass; }
+    public string Name { get; set; }
+    public StructuralAssetClass StructuralAssetClass { get; }
+    public double ConcreteCompression { get; set; }
+    public double MinimumYieldStress { get; set; }
+    public double MinimumTensileStrength { get; set; }
+    public double Density { get; set; }
+    public XYZ YoungModulus => _young;
+    public XYZ PoissonRatio => _poisson;
+    public XYZ ShearModulus => _shear;
+    public XYZ ThermalExpansionCoefficient => _thermal;
+    public void SetYoungModulus(double modulus) => _young = new XYZ(modulus, modulus, modulus);
+    public void SetPoissonRatio(double ratio) => _poisson = new XYZ(ratio, ratio, ratio);
+    public void SetShearModulus(double modulus) => _shear = new XYZ(modulus, modulus, modulus);
+    public void SetThermalExpansionCoefficient(double coefficient) => _thermal = new XYZ(coefficient, coefficient, coefficient);
+  }
+
+  public class PropertySetElement : Element
+  {
+    private StructuralAsset _asset;
+    public StructuralAsset GetStructuralAsset() => _asset;
+
+    public static PropertySetElement Create(Document document, StructuralAsset structuralAsset) =>
+      document.AddElement(new PropertySetElement { _asset = structuralAsset, Name = structuralAsset.Name });
+  }
+
+  public enum MaterialFunctionAssignment { None, Structure, Substrate, Insulation, Finish1, Finish2, Membrane, StructuralDeck }
+
+  public enum EndCapCondition { EndCap, NoEndCap }
+
+  public class CompoundStructureLayer
+  {
+    public CompoundStructureLayer(double width, MaterialFunctionAssignment function, ElementId materialId)
+    {
+      Width = width; Function = function; MaterialId = materialId;
+    }
+    public double Width { get; set; }
+    public MaterialFunctionAssignment Function { get; set; }
+    public ElementId MaterialId { get; set; }
+  }
+
+  public class CompoundStructure
+  {
+    private readonly List<CompoundStructureLayer> _layers = new List<CompoundStructureLayer>();
+    public EndCapCondition EndCap { get; set; }
+    public IList<CompoundStructureLayer> GetLayers() => _layers.ToList();
+    public double GetWidth() => _layers.Sum(l => l.Width);
+
+    public static CompoundStructure CreateSingleLayerCompoundStructure(MaterialFunctionAssignment layerFunction, double width, ElementId materialId)
+    {
+      var structure = new CompoundStructure();
+      structure._layers.Add(new CompoundStructureLayer(width, layerFunction, materialId));
+      return structure;
+    }
+  }
+
+  public class HostObject : Element
+  {
+    public GeometryObject GetGeometryObjectFromReference(Reference reference) => null;
+  }
+
+  /// <summary>A type with layers; its width parameters follow the layers it is given.</summary>
+  public class HostObjAttributes : ElementType
+  {
+    private CompoundStructure _structure;
+    public CompoundStructure GetCompoundStructure() => _structure;
+    public virtual void SetCompoundStructure(CompoundStructure structure) => _structure = structure;
+  }
+
+  public enum WallKind { Unknown, Basic, Curtain, Stacked }
+
+  public class WallType : HostObjAttributes
+  {
+    public WallKind Kind { get; internal set; } = WallKind.Basic;
+    public double Width => GetCompoundStructure()?.GetWidth() ?? get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM).AsDouble();
+    public override void SetCompoundStructure(CompoundStructure structure)
+    {
+      base.SetCompoundStructure(structure);
+      get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM).Set(structure.GetWidth());
+    }
+  }
+
+  public class FloorType : HostObjAttributes
+  {
+    public override void SetCompoundStructure(CompoundStructure structure)
+    {
+      base.SetCompoundStructure(structure);
+      get_Parameter(BuiltInParameter.FLOOR_ATTR_DEFAULT_THICKNESS_PARAM).Set(structure.GetWidth());
+    }
+  }
+
+  public class Wall : HostObject
+  {
+    public WallType WallType
+    {
+      get => Document?.GetElement(TypeId) as WallType;
+      set => TypeId = value?.Id ?? ElementId.InvalidElementId;
+    }
+
+    /// <summary>A wall along the curve, standing on the level, of the document's first basic wall type.</summary>
+    public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
+    {
+      var wall = NewWall(document, structural);
+      wall.Location = new LocationCurve(wall, curve);
+      wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).Set(levelId);
+      return wall;
+    }
+
+    /// <summary>A wall whose profile is the closed loop of curves; its location is the profile's lowest edge.</summary>
+    public static Wall Create(Document document, IList<Curve> profile, bool structural)
+    {
+      if (profile == null || profile.Count < 3) throw new Exceptions.ArgumentException("The profile must hold at least three curves.");
+      var wall = NewWall(document, structural);
+      Curve lowest = profile.OrderBy(c => c.GetEndPoint(0).Z + c.GetEndPoint(1).Z).First();
+      wall.Location = new LocationCurve(wall, lowest);
+      wall.Profile = profile.ToList();
+      return wall;
+    }
+
+    private static Wall NewWall(Document document, bool structural)
+    {
+      var wall = document.AddElement(new Wall());
+      wall.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
+      wall.WallType = document.Elements.OfType<WallType>().FirstOrDefault(t => t.Kind == WallKind.Basic);
+      wall.Structural = structural;
+      return wall;
+    }
+
+    public bool Structural { get; private set; }
+    public IList<Curve> Profile { get; private set; }
+    public override string Name { get => WallType?.Name ?? base.Name; set => base.Name = value; }
+  }
+
+  public class Floor : HostObject
+  {
+    public FloorType FloorType
+    {
+      get => Document?.GetElement(TypeId) as FloorType;
+      set => TypeId = value?.Id ?? ElementId.InvalidElementId;
+    }
+    public IList<CurveLoop> Profile { get; private set; }
+
+    public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId, bool isStructural, Line slopeArrow, double slope)
+    {
+      if (profile == null || profile.Count == 0) throw new Exceptions.ArgumentException("The profile is empty.");
+      var floor = document.AddElement(new Floor { Profile = profile.ToList(), TypeId = floorTypeId });
+      floor.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
+      floor.get_Parameter(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM).Set(levelId);
+      return floor;
+    }
+  }
+
+  public class WallFoundationType : ElementType { }
+
+  public class WallFoundation : Element
+  {
+    public ElementId WallId { get; private set; } = ElementId.InvalidElementId;
+
+    public static WallFoundation Create(Document document, ElementId wallFoundationTypeId, ElementId wallId)
+    {
+      if (!(document.GetElement(wallId) is Wall)) throw new Exceptions.ArgumentException("The element is not a wall.");
+      var foundation = document.AddElement(new WallFoundation { WallId = wallId, TypeId = wallFoundationTypeId });
+      foundation.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_StructuralFoundation);
+      return foundation;
+    }
+
+    internal override bool DependsOn(Element element) => element.Id == WallId;
+  }
+
+  /// <summary>An opening cut in a host, by a rectangle (two corners) or by a closed loop of curves.</summary>
+  public class Opening : Element
+  {
+    public Element Host { get; private set; }
+    public bool IsRectBoundary { get; private set; }
+    public IList<XYZ> BoundaryRect { get; private set; } = new List<XYZ>();
+    public CurveArray BoundaryCurves { get; private set; } = new CurveArray();
+
+    internal static Opening Create(Document document, Element host, bool isRect, IList<XYZ> rect, CurveArray curves)
+    {
+      var opening = document.AddElement(new Opening { Host = host, IsRectBoundary = isRect });
+      if (rect != null) opening.BoundaryRect = rect.ToList();
+      if (curves != null) opening.BoundaryCurves = curves;
+      return opening;
+    }
+
+    internal override bool DependsOn(Element element) => element == Host;
+  }
+
+  public enum DatumEnds { End0, End1 }
+
+  public enum DatumExtentType { Model, ViewSpecific }
+
+  /// <summary>A grid line with its vertical extents and, per view, its extent type and curve.</summary>
+  public class Grid : Element
+  {
+    private readonly Dictionary<(ElementId, DatumEnds), DatumExtentType> _extentTypes = new Dictionary<(ElementId, DatumEnds), DatumExtentType>();
+    private readonly Dictionary<ElementId, Curve> _viewCurves = new Dictionary<ElementId, Curve>();
+    private double _bottom, _top;
+
+    public Curve Curve { get; private set; }
+    public bool IsCurved => Curve is Arc;
+
+    public static Grid Create(Document document, Line line) => NewGrid(document, line);
+    public static Grid Create(Document document, Arc arc) => NewGrid(document, arc);
+
+    private static Grid NewGrid(Document document, Curve curve)
+    {
+      var grid = document.AddElement(new Grid { Curve = curve });
+      grid.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Grids);
+      grid._bottom = grid._top = curve.GetEndPoint(0).Z;
+      grid.Name = (document.Elements.OfType<Grid>().Count()).ToString();
+      return grid;
+    }
+
+    public bool CanBeVisibleInView(View view) => view != null;
+    public DatumExtentType GetDatumExtentTypeInView(DatumEnds datumEnd, View view) =>
+      _extentTypes.TryGetValue((view.Id, datumEnd), out var t) ? t : DatumExtentType.Model;
+    public void SetDatumExtentType(DatumEnds datumEnd, View view, DatumExtentType extentMode) => _extentTypes[(view.Id, datumEnd)] = extentMode;
+
+    public IList<Curve> GetCurvesInView(DatumExtentType extentMode, View view) =>
+      new List<Curve> { extentMode == DatumExtentType.ViewSpecific && _viewCurves.TryGetValue(view.Id, out var c) ? c : Curve };
+    public bool IsCurveValidInView(DatumExtentType extentMode, View view, Curve curve) => curve != null && view != null;
+    public void SetCurveInView(DatumExtentType extentMode, View view, Curve curve)
+    {
+      if (extentMode == DatumExtentType.ViewSpecific) _viewCurves[view.Id] = curve;
+      else Curve = curve;
+    }
+
+    public Outline GetExtents()
+    {
+      XYZ a = Curve.GetEndPoint(0), b = Curve.GetEndPoint(1);
+      return new Outline(new XYZ(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), _bottom), new XYZ(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), _top));
+    }
+    public void SetVerticalExtents(double bottom, double top) { _bottom = bottom; _top = top; }
+  }
+
+  public class MultiSegmentGrid : Element
+  {
+    /// <summary>The multi-segment grid that the grid belongs to; grids stand alone here.</summary>
+    public static ElementId GetMultiSegementGridId(Grid grid) => ElementId.InvalidElementId;
+  }
+
+  public enum ViewType { Undefined, FloorPlan, EngineeringPlan, CeilingPlan, Elevation, Section, ThreeD }
+
+  public enum ViewFamily { Invalid, FloorPlan, StructuralPlan, CeilingPlan, Elevation, Section, ThreeDimensional }
+
+  public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Coordination = 4095 }
+
+  public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+
+  public enum PlanViewPlane { TopClipPlane, CutPlane, BottomClipPlane, UnderlayBottom, ViewDepthPlane }
+
+  public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements }
+
+  public class ViewRange
+  {
+    private readonly Dictionary<PlanViewPlane, double> _offsets = new Dictionary<PlanViewPlane, double>();
+    public double GetOffset(PlanViewPlane planViewPlane) => _offsets.TryGetValue(planViewPlane, out var o) ? o : 0;
+    public void SetOffset(PlanViewPlane planViewPlane, double offset) => _offsets[planViewPlane] = offset;
+  }
+
+  public class View : Element
+  {
+    private readonly HashSet<ElementId> _hidden = new HashSet<ElementId>();
+    private readonly HashSet<ElementId> _temporaryHidden = new HashSet<ElementId>();
+
+    public ViewType ViewType { get; internal set; }
+    public void HideElements(ICollection<ElementId> elementIds) { foreach (var id in elementIds) _hidden.Add(id); }
+    public void HideElementsTemporary(ICollection<ElementId> elementIds) { foreach (var id in elementIds) _temporaryHidden.Add(id); }
+    public void DisableTemporaryViewMode(TemporaryViewMode mode) => _temporaryHidden.Clear();
+    internal bool Hides(Element element) => _hidden.Contains(element.Id) || _temporaryHidden.Contains(element.Id);
+  }
+
+  public class ViewPlan : View
+  {
+    private ViewRange _viewRange = new ViewRange();
+    public Level GenLevel { get; private set; }
+    public ViewDiscipline Discipline { get; set; }
+    public ViewRange GetViewRange() => _viewRange;
+    public void SetViewRange(ViewRange viewRange) => _viewRange = viewRange;
+
+    /// <summary>A plan of the level, of the kind that the view family type names.</summary>
+    public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
+    {
+      if (!(document.GetElement(viewFamilyTypeId) is ViewFamilyType type)) throw new Exceptions.ArgumentException("The view family type is not valid.");
+      if (!(document.GetElement(levelId) is Level level)) throw new Exceptions.ArgumentException("The level is not valid.");
+      bool structural = type.ViewFamily == ViewFamily.StructuralPlan;
+      return document.AddElement(new ViewPlan
+      {
+        GenLevel = level,
+        Name = level.Name,
+        ViewType = structural ? ViewType.EngineeringPlan : ViewType.FloorPlan,
+        Discipline = structural ? ViewDiscipline.Structural : ViewDiscipline.Architectural
+      });
+    }
+  }
+
+  public class ViewFamilyType : ElementType
+  {
+    public ViewFamily ViewFamily { get; internal set; }
+  }
+
+  public class Phase : Element { }
+
+  public class ProjectInfo : Element { }
+
+  public class ReferencePlane : Element
+  {
+    public Reference GetReference() => new Reference(this);
+  }
+
+  public class ReferencePoint : Element
+  {
+    public XYZ Position { get; set; }
+  }
+
+  public class CurveElement : Element
+  {
+    public Curve GeometryCurve { get; internal set; }
+    public SketchPlane SketchPlane { get; internal set; }
+  }
+
+  public class ModelCurve : CurveElement { }
+
+  public class Sketch : Element
+  {
+    public SketchPlane SketchPlane { get; internal set; }
+    public CurveArrArray Profile { get; internal set; } = new CurveArrArray();
+  }
+
+  public class GenericForm : Element
+  {
+    public bool IsSolid { get; internal set; } = true;
+  }
+
+  public class Extrusion : GenericForm
+  {
+    public Sketch Sketch { get; internal set; }
+    public double StartOffset { get; set; }
+    public double EndOffset { get; set; }
+  }
+
+  public class Form : GenericForm { }
+
+  public class Dimension : Element
+  {
+    public bool IsLocked { get; set; }
+    public bool CanBeLocked() => true;
+  }
+
+  public static class InstanceVoidCutUtils
+  {
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, List<ElementId>> Cuts =
+      new System.Runtime.CompilerServices.ConditionalWeakTable<Element, List<ElementId>>();
+
+    public static bool CanBeCutWithVoid(Element element) => element is FamilyInstance || element is HostObject;
+    public static void AddInstanceVoidCut(Document document, Element element, Element cuttingInstance)
+    {
+      var cuts = Cuts.GetOrCreateValue(element);
+      if (!cuts.Contains(cuttingInstance.Id)) cuts.Add(cuttingInstance.Id);
+    }
+    public static void RemoveInstanceVoidCut(Document document, Element element, Element cuttingInstance) => Cuts.GetOrCreateValue(element).Remove(cuttingInstance.Id);
+    public static ICollection<ElementId> GetCuttingVoidInstances(Element element) =>
+      Cuts.GetOrCreateValue(element).Where(id => element.Document?.GetElement(id) != null).ToList();
+  }
+
+  /// <summary>Adaptive components: an instance placed by reference points that it owns.</summary>
+  public static class AdaptiveComponentInstanceUtils
+  {
+    public static bool IsAdaptiveFamilySymbol(FamilySymbol symbol) => symbol?.LookupParameter("Adaptive Points")?.AsInteger() > 0;
+
+    public static FamilyInstance CreateAdaptiveComponentInstance(Document document, FamilySymbol symbol)
+    {
+      var instance = document.Create.NewFamilyInstance(XYZ.Zero, symbol, Structure.StructuralType.NonStructural);
+      int count = symbol.LookupParameter("Adaptive Points").AsInteger();
+      for (int i = 0; i < count; i++)
+        instance.PlacementPoints.Add(document.AddElement(new ReferencePoint { Position = XYZ.Zero }).Id);
+      return instance;
+    }
+
+    public static IList<ElementId> GetInstancePlacementPointElementRefIds(FamilyInstance instance) => instance.PlacementPoints.ToList();
+  }
+
+  public enum ShellLayerType { Exterior, Interior }
+
+  public static class HostObjectUtils
+  {
+    /// <summary>The faces of the host's side; hosts have no solid geometry here, so there are none.</summary>
+    public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType shellLayerType) => new List<Reference>();
+    public static IList<Reference> GetBottomFaces(HostObject hostObject) => new List<Reference>();
+  }
+
+  public static class ElementTransformUtils
+  {
+    /// <summary>Mirrors the elements about the plane: their locations are reflected and they turn mirrored.</summary>
+    public static void MirrorElements(Document document, ICollection<ElementId> elementsToMirror, Plane plane, bool mirrorCopies)
+    {
+      Transform reflection = Transform.CreateReflection(plane);
+      foreach (var id in elementsToMirror)
+      {
+        var element = document.GetElement(id);
+        if (element is FamilyInstance fi) fi.Mirrored = !fi.Mirrored;
+        if (element?.Location is LocationCurve lc) lc.Curve = lc.Curve.CreateTransformed(reflection);
+        else if (element?.Location is LocationPoint lp) lp.Point = reflection.OfPoint(lp.Point);
+      }
+    }
+  }
+
+  public class SharedParameterElement : Element
+  {
+    private Definition _definition;
+    public Guid GuidValue { get; private set; }
+    public Definition GetDefinition() => _definition;
+    public static SharedParameterElement Lookup(Document document, Guid guid) =>
+      document.Elements.OfType<SharedParameterElement>().FirstOrDefault(e => e.GuidValue == guid);
+  }
+
+  public class ExternalDefinitionCreationOptions
+  {
+    public ExternalDefinitionCreationOptions(string name, ForgeTypeId type) { Name = name; Type = type; }
+    public string Name { get; }
+    public ForgeTypeId Type { get; }
+    public bool UserModifiable { get; set; } = true;
+    public bool Visible { get; set; } = true;
+  }
+
+  public class ExternalDefinition : Definition
+  {
+    internal ExternalDefinition(ExternalDefinitionCreationOptions options) : base(options.Name) { GUID = Guid.NewGuid(); }
+    public Guid GUID { get; }
+  }
+
+  public class Definitions : IEnumerable<Definition>
+  {
+    private readonly List<Definition> _definitions = new List<Definition>();
+    public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
+    public Definition Create(ExternalDefinitionCreationOptions options)
+    {
+      var definition = new ExternalDefinition(options);
+      _definitions.Add(definition);
+      return definition;
+    }
+    public IEnumerator<Definition> GetEnumerator() => _definitions.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class DefinitionGroup
+  {
+    internal DefinitionGroup(string name) { Name = name; }
+    public string Name { get; }
+    public Definitions Definitions { get; } = new Definitions();
+  }
+
+  public class DefinitionGroups : IEnumerable<DefinitionGroup>
+  {
+    private readonly List<DefinitionGroup> _groups = new List<DefinitionGroup>();
+    public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
+    public DefinitionGroup Create(string name)
+    {
+      var group = new DefinitionGroup(name);
+      _groups.Add(group);
+      return group;
+    }
+    public IEnumerator<DefinitionGroup> GetEnumerator() => _groups.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  /// <summary>The shared parameter file of the session: its groups and definitions are kept in memory.</summary>
+  public class DefinitionFile
+  {
+    internal DefinitionFile(string filename) { Filename = filename; }
+    public string Filename { get; }
+    public DefinitionGroups Groups { get; } = new DefinitionGroups();
+  }
+
+  public class CategorySet : IEnumerable<Category>
+  {
+    private readonly List<Category> _categories = new List<Category>();
+    public bool Insert(Category category)
+    {
+      if (category == null || _categories.Contains(category)) return false;
+      _categories.Add(category);
+      return true;
+    }
+    public bool Contains(Category category) => _categories.Contains(category);
+    public int Size => _categories.Count;
+    public IEnumerator<Category> GetEnumerator() => _categories.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public abstract class ElementBinding
+  {
+    protected ElementBinding(CategorySet categories) { Categories = categories; }
+    public CategorySet Categories { get; }
+  }
+
+  public class InstanceBinding : ElementBinding
+  {
+    public InstanceBinding(CategorySet categories) : base(categories) { }
+  }
+
+  public class BindingMap
+  {
+    private readonly Dictionary<Definition, ElementBinding> _bindings = new Dictionary<Definition, ElementBinding>();
+    public bool Insert(Definition key, ElementBinding item, ForgeTypeId parameterGroup)
+    {
+      if (key == null || _bindings.ContainsKey(key)) return false;
+      _bindings[key] = item;
+      return true;
+    }
+    public bool Contains(Definition key) => key != null && _bindings.ContainsKey(key);
+    public bool Remove(Definition key) => key != null && _bindings.Remove(key);
+    public int Size => _bindings.Count;
+  }
+
+  public class ElementSet : IEnumerable
+  {
+    private readonly List<Element> _elements = new List<Element>();
+    public void Insert(Element element) => _elements.Add(element);
+    public int Size => _elements.Count;
+    public bool IsEmpty => _elements.Count == 0;
+    public IEnumerator GetEnumerator() => _elements.GetEnumerator();
+  }
+
+  public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_LINEAR, REFERENCE_TYPE_SURFACE, REFERENCE_TYPE_FOREIGN, REFERENCE_TYPE_INSTANCE, REFERENCE_TYPE_CUT_EDGE, REFERENCE_TYPE_MESH, REFERENCE_TYPE_SUBELEMENT }
+
+  public abstract class ParameterValue { }
+
+  public class ElementIdParameterValue : ParameterValue
+  {
+    public ElementIdParameterValue(ElementId value) { Value = value; }
+    public ElementId Value { get; set; }
+  }
+
+  /// <summary>A part of an element; elements have no subelements here.</summary>
+  public class Subelement
+  {
+    public Category Category { get; }
+    public string UniqueId { get; } = string.Empty;
+    public bool HasParameter(ElementId parameterId) => false;
+    public Reference GetReference() => null;
+    public ParameterValue GetParameterValue(ElementId parameterId) => null;
+  }
+
+  public class SATExportOptions { }
+
+  public abstract class FilterRule
+  {
+    internal abstract bool Passes(Element element);
+  }
+
+  internal class GreaterOrEqualRule : FilterRule
+  {
+    private readonly ElementId _parameterId;
+    private readonly int _value;
+    internal GreaterOrEqualRule(ElementId parameterId, int value) { _parameterId = parameterId; _value = value; }
+    internal override bool Passes(Element element) =>
+      element.HasParameter(_parameterId, out var p) && p.HasValue && p.AsInteger() >= _value;
+  }
+
+  public static class ParameterFilterRuleFactory
+  {
+    public static FilterRule CreateGreaterOrEqualRule(ElementId parameter, int value) => new GreaterOrEqualRule(parameter, value);
+  }
+
+  public class ElementParameterFilter : ElementFilter
+  {
+    private readonly FilterRule _rule;
+    public ElementParameterFilter(FilterRule rule) { _rule = rule; }
+    public override bool PassesFilter(Element element) => _rule.Passes(element);
+  }
+
+  public class LogicalOrFilter : ElementFilter
+  {
+    private readonly List<ElementFilter> _filters;
+    public LogicalOrFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
+    public override bool PassesFilter(Element element) => _filters.Any(f => f.PassesFilter(element));
+  }
+}
