@@ -11,8 +11,8 @@ namespace Autodesk.Revit.ApplicationServices
 {
   public enum LanguageType
   {
-    Unknown = -1, English_USA, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional,
-    Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB,
+    English_USA, German, Spanish, French, Italian, Chinese_Simplified, Chinese_Traditional,
+    Japanese, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB,
     // the add-in also names US English this way
     English_US = English_USA
   }

@@ -3,7 +3,7 @@ using System;
 
 namespace Autodesk.Revit.Attributes
 {
-  public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+  public enum TransactionMode { Manual = 1 }
 
   public enum RegenerationOption { Manual = 1 }
 

@@ -25,9 +25,9 @@ namespace Autodesk.Revit.DB
     }
   }
 
-  public enum MaterialAspect { Structural, Thermal }
+  public enum MaterialAspect { Structural }
 
-  public enum StructuralAssetClass { Undefined, Basic, Generic, Metal, Concrete, Wood, Liquid, Gas, Plastic }
+  public enum StructuralAssetClass { Generic, Metal, Concrete, Wood }
 
   public class StructuralAsset
   {
@@ -39,10 +39,6 @@ namespace Autodesk.Revit.DB
     public double MinimumYieldStress { get; set; }
     public double MinimumTensileStrength { get; set; }
     public double Density { get; set; }
-    public XYZ YoungModulus => _young;
-    public XYZ PoissonRatio => _poisson;
-    public XYZ ShearModulus => _shear;
-    public XYZ ThermalExpansionCoefficient => _thermal;
     public void SetYoungModulus(double modulus) => _young = new XYZ(modulus, modulus, modulus);
     public void SetPoissonRatio(double ratio) => _poisson = new XYZ(ratio, ratio, ratio);
     public void SetShearModulus(double modulus) => _shear = new XYZ(modulus, modulus, modulus);
@@ -52,15 +48,14 @@ namespace Autodesk.Revit.DB
   public class PropertySetElement : Element
   {
     private StructuralAsset _asset;
-    public StructuralAsset GetStructuralAsset() => _asset;
 
     public static PropertySetElement Create(Document document, StructuralAsset structuralAsset) =>
       document.AddElement(new PropertySetElement { _asset = structuralAsset, Name = structuralAsset.Name });
   }
 
-  public enum MaterialFunctionAssignment { None, Structure, Substrate, Insulation, Finish1, Finish2, Membrane, StructuralDeck }
+  public enum MaterialFunctionAssignment { Structure }
 
-  public enum EndCapCondition { EndCap, NoEndCap }
+  public enum EndCapCondition { NoEndCap }
 
   public class CompoundStructureLayer
   {
@@ -101,12 +96,11 @@ namespace Autodesk.Revit.DB
     public virtual void SetCompoundStructure(CompoundStructure structure) => _structure = structure;
   }
 
-  public enum WallKind { Unknown, Basic, Curtain, Stacked }
+  public enum WallKind { Basic }
 
   public class WallType : HostObjAttributes
   {
     public WallKind Kind { get; internal set; } = WallKind.Basic;
-    public double Width => GetCompoundStructure()?.GetWidth() ?? get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM).AsDouble();
     public override void SetCompoundStructure(CompoundStructure structure)
     {
       base.SetCompoundStructure(structure);
@@ -234,14 +228,11 @@ namespace Autodesk.Revit.DB
     public Curve Curve { get; private set; }
     public bool IsCurved => Curve is Arc;
 
-    public static Grid Create(Document document, Line line) => NewGrid(document, line);
-    public static Grid Create(Document document, Arc arc) => NewGrid(document, arc);
-
-    private static Grid NewGrid(Document document, Curve curve)
+    public static Grid Create(Document document, Line line)
     {
-      var grid = document.AddElement(new Grid { Curve = curve });
+      var grid = document.AddElement(new Grid { Curve = line });
       grid.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Grids);
-      grid._bottom = grid._top = curve.GetEndPoint(0).Z;
+      grid._bottom = grid._top = line.GetEndPoint(0).Z;
       grid.Name = (document.Elements.OfType<Grid>().Count()).ToString();
       return grid;
     }
@@ -274,23 +265,22 @@ namespace Autodesk.Revit.DB
     public static ElementId GetMultiSegementGridId(Grid grid) => ElementId.InvalidElementId;
   }
 
-  public enum ViewType { Undefined, FloorPlan, EngineeringPlan, CeilingPlan, Elevation, Section, ThreeD }
+  public enum ViewType { FloorPlan, EngineeringPlan, ThreeD }
 
-  public enum ViewFamily { Invalid, FloorPlan, StructuralPlan, CeilingPlan, Elevation, Section, ThreeDimensional }
+  public enum ViewFamily { FloorPlan, StructuralPlan }
 
-  public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Coordination = 4095 }
+  public enum ViewDiscipline { Architectural = 1, Structural = 2 }
 
-  public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+  public enum ViewDetailLevel { Medium, Fine }
 
-  public enum PlanViewPlane { TopClipPlane, CutPlane, BottomClipPlane, UnderlayBottom, ViewDepthPlane }
+  public enum PlanViewPlane { TopClipPlane }
 
-  public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements }
+  public enum TemporaryViewMode { TemporaryHideIsolate }
 
+  /// <summary>The planes of a plan's view range, which lie at its level here.</summary>
   public class ViewRange
   {
-    private readonly Dictionary<PlanViewPlane, double> _offsets = new Dictionary<PlanViewPlane, double>();
-    public double GetOffset(PlanViewPlane planViewPlane) => _offsets.TryGetValue(planViewPlane, out var o) ? o : 0;
-    public void SetOffset(PlanViewPlane planViewPlane, double offset) => _offsets[planViewPlane] = offset;
+    public double GetOffset(PlanViewPlane planViewPlane) => 0;
   }
 
   public class View : Element
@@ -307,11 +297,9 @@ namespace Autodesk.Revit.DB
 
   public class ViewPlan : View
   {
-    private ViewRange _viewRange = new ViewRange();
     public Level GenLevel { get; private set; }
     public ViewDiscipline Discipline { get; set; }
-    public ViewRange GetViewRange() => _viewRange;
-    public void SetViewRange(ViewRange viewRange) => _viewRange = viewRange;
+    public ViewRange GetViewRange() => new ViewRange();
 
     /// <summary>A plan of the level, of the kind that the view family type names.</summary>
     public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
@@ -516,8 +504,6 @@ namespace Autodesk.Revit.DB
       _categories.Add(category);
       return true;
     }
-    public bool Contains(Category category) => _categories.Contains(category);
-    public int Size => _categories.Count;
     public IEnumerator<Category> GetEnumerator() => _categories.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -544,25 +530,20 @@ namespace Autodesk.Revit.DB
     }
     public bool Contains(Definition key) => key != null && _bindings.ContainsKey(key);
     public bool Remove(Definition key) => key != null && _bindings.Remove(key);
-    public int Size => _bindings.Count;
   }
 
+  /// <summary>The elements a command is handed; the host hands none here.</summary>
   public class ElementSet : IEnumerable
   {
-    private readonly List<Element> _elements = new List<Element>();
-    public void Insert(Element element) => _elements.Add(element);
-    public int Size => _elements.Count;
-    public bool IsEmpty => _elements.Count == 0;
-    public IEnumerator GetEnumerator() => _elements.GetEnumerator();
+    public IEnumerator GetEnumerator() => new List<Element>().GetEnumerator();
   }
 
-  public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_LINEAR, REFERENCE_TYPE_SURFACE, REFERENCE_TYPE_FOREIGN, REFERENCE_TYPE_INSTANCE, REFERENCE_TYPE_CUT_EDGE, REFERENCE_TYPE_MESH, REFERENCE_TYPE_SUBELEMENT }
+  public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_SUBELEMENT }
 
   public abstract class ParameterValue { }
 
   public class ElementIdParameterValue : ParameterValue
   {
-    public ElementIdParameterValue(ElementId value) { Value = value; }
     public ElementId Value { get; set; }
   }
 

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-  public enum AccessLevel { Public, Vendor, Application }
+  public enum AccessLevel { Public }
 
   public class FieldBuilder
   {
@@ -82,14 +82,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public Entity() { }
     public Entity(Schema schema) { Schema = schema; }
-    public Entity(Guid guid) { Schema = Schema.Lookup(guid); }
 
     public Schema Schema { get; }
     public bool IsValid() => Schema != null;
 
     public T Get<T>(string fieldName) => Get<T>(Schema?.GetField(fieldName));
     public T Get<T>(Field field) => Get<T>(field, null);
-    public T Get<T>(string fieldName, ForgeTypeId unitTypeId) => Get<T>(Schema?.GetField(fieldName), unitTypeId);
     public T Get<T>(Field field, ForgeTypeId unitTypeId)
     {
       if (field == null) throw new Exceptions.ArgumentException("The field is not in the entity's schema.");
@@ -108,7 +106,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public void Set<T>(string fieldName, T value) => Set(Schema?.GetField(fieldName), value, null);
     public void Set<T>(Field field, T value) => Set(field, value, null);
-    public void Set<T>(string fieldName, T value, ForgeTypeId unitTypeId) => Set(Schema?.GetField(fieldName), value, unitTypeId);
     public void Set<T>(Field field, T value, ForgeTypeId unitTypeId)
     {
       if (field == null) throw new Exceptions.ArgumentException("The field is not in the entity's schema.");

@@ -28,11 +28,9 @@ namespace Autodesk.Revit.DB
     public XYZ Negate() => new XYZ(-X, -Y, -Z);
     public double DotProduct(XYZ v) => X * v.X + Y * v.Y + Z * v.Z;
     public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-    public double TripleProduct(XYZ middle, XYZ right) => DotProduct(middle.CrossProduct(right));
     public double GetLength() => Math.Sqrt(DotProduct(this));
     public double DistanceTo(XYZ p) => Subtract(p).GetLength();
     public bool IsZeroLength() => GetLength() < 1e-9;
-    public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
     public XYZ Normalize()
     {
       double l = GetLength();
@@ -58,7 +56,6 @@ namespace Autodesk.Revit.DB
     public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
     public static XYZ operator -(XYZ a) => a.Negate();
     public static XYZ operator *(XYZ a, double d) => a.Multiply(d);
-    public static XYZ operator *(double d, XYZ a) => a.Multiply(d);
     public static XYZ operator /(XYZ a, double d) => a.Divide(d);
 
     public override string ToString() => $"({X:0.#########}, {Y:0.#########}, {Z:0.#########})";
@@ -73,16 +70,11 @@ namespace Autodesk.Revit.DB
     public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
     public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
     public static UV operator *(double d, UV a) => new UV(a.U * d, a.V * d);
-    public static UV operator *(UV a, double d) => new UV(a.U * d, a.V * d);
   }
 
   /// <summary>An affine transform: a point p maps to Origin + p.X BasisX + p.Y BasisY + p.Z BasisZ.</summary>
   public class Transform
   {
-    public Transform(Transform source)
-    {
-      Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ;
-    }
     private Transform(XYZ origin, XYZ x, XYZ y, XYZ z) { Origin = origin; BasisX = x; BasisY = y; BasisZ = z; }
 
     public XYZ Origin { get; set; }
@@ -90,11 +82,7 @@ namespace Autodesk.Revit.DB
     public XYZ BasisY { get; set; }
     public XYZ BasisZ { get; set; }
     public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-    public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-    public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
-    public bool HasReflection => Determinant < 0;
 
-    public static Transform CreateTranslation(XYZ v) => new Transform(v, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
     public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
     public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
     {
@@ -111,22 +99,6 @@ namespace Autodesk.Revit.DB
 
     public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
     public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
-    public Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
-    public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-    public Transform Inverse
-    {
-      get
-      {
-        double det = Determinant;
-        if (Math.Abs(det) < 1e-15) throw new InvalidOperationException("The transform is not invertible.");
-        // rows of the inverse of the 3x3 matrix [X Y Z] are the cross products divided by the determinant
-        XYZ r0 = BasisY.CrossProduct(BasisZ) / det, r1 = BasisZ.CrossProduct(BasisX) / det, r2 = BasisX.CrossProduct(BasisY) / det;
-        XYZ x = new XYZ(r0.X, r1.X, r2.X), y = new XYZ(r0.Y, r1.Y, r2.Y), z = new XYZ(r0.Z, r1.Z, r2.Z);
-        var inv = new Transform(XYZ.Zero, x, y, z);
-        inv.Origin = inv.OfVector(Origin).Negate();
-        return inv;
-      }
-    }
   }
 
   public class Plane : GeometryObject
@@ -143,18 +115,10 @@ namespace Autodesk.Revit.DB
       XYZ x = Math.Abs(n.Z) > 0.9 ? XYZ.BasisX.CrossProduct(n).CrossProduct(n).Negate().Normalize() : XYZ.BasisZ.CrossProduct(n).Normalize();
       return new Plane(n, origin, x, n.CrossProduct(x));
     }
-    public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) => new Plane(basisX.CrossProduct(basisY).Normalize(), origin, basisX.Normalize(), basisY.Normalize());
-    public static Plane CreateByThreePoints(XYZ p1, XYZ p2, XYZ p3)
-    {
-      XYZ x = (p2 - p1).Normalize();
-      XYZ n = x.CrossProduct(p3 - p1).Normalize();
-      return new Plane(n, p1, x, n.CrossProduct(x));
-    }
   }
 
   public abstract class GeometryObject
   {
-    public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
   }
 
   public abstract class Curve : GeometryObject
@@ -164,35 +128,11 @@ namespace Autodesk.Revit.DB
     public virtual bool IsBound => true;
     public abstract XYZ GetEndPoint(int index);
     public abstract double Length { get; }
-    public double ApproximateLength => Length;
     /// <summary>The point at a parameter; a normalized parameter runs from 0 at the start to 1 at the end.</summary>
     public abstract XYZ Evaluate(double parameter, bool normalized);
     public abstract Curve CreateTransformed(Transform transform);
     public abstract Curve CreateReversed();
     public abstract IList<XYZ> Tessellate();
-    public double Distance(XYZ point) => Project(point).Distance;
-    public virtual IntersectionResult Project(XYZ point)
-    {
-      // sampling followed by refinement: plain but exact enough for lines and arcs
-      double best = 0, bestD = double.MaxValue;
-      for (int i = 0; i <= 64; i++)
-      {
-        double t = i / 64.0, d = Evaluate(t, true).DistanceTo(point);
-        if (d < bestD) { bestD = d; best = t; }
-      }
-      for (double step = 1 / 128.0; step > 1e-12; step /= 2)
-        foreach (double t in new[] { best - step, best + step })
-          if (t >= 0 && t <= 1 && Evaluate(t, true).DistanceTo(point) < bestD) { bestD = Evaluate(t, true).DistanceTo(point); best = t; }
-      return new IntersectionResult(Evaluate(best, true), bestD, best);
-    }
-  }
-
-  public class IntersectionResult
-  {
-    public IntersectionResult(XYZ point, double distance, double parameter) { XYZPoint = point; Distance = distance; Parameter = parameter; }
-    public XYZ XYZPoint { get; }
-    public double Distance { get; }
-    public double Parameter { get; }
   }
 
   public class Line : Curve
@@ -218,13 +158,6 @@ namespace Autodesk.Revit.DB
     public override Curve CreateTransformed(Transform transform) => new Line(transform.OfPoint(_p0), transform.OfPoint(_p1), _bound);
     public override Curve CreateReversed() => new Line(_p1, _p0, _bound);
     public override IList<XYZ> Tessellate() => new List<XYZ> { _p0, _p1 };
-    public override IntersectionResult Project(XYZ point)
-    {
-      double t = (point - _p0).DotProduct(_p1 - _p0) / Math.Pow(Length, 2);
-      if (_bound) t = Math.Max(0, Math.Min(1, t));
-      XYZ p = Evaluate(t, true);
-      return new IntersectionResult(p, p.DistanceTo(point), t);
-    }
   }
 
   public class Arc : Curve
@@ -258,7 +191,6 @@ namespace Autodesk.Revit.DB
       return new Arc(center, r, 0, endAngle, x, y);
     }
     public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) => new Arc(center, radius, startAngle, endAngle, xAxis, yAxis);
-    public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) => new Arc(plane.Origin, radius, startAngle, endAngle, plane.XVec, plane.YVec);
 
     private XYZ At(double angle) => Center + XDirection * (Radius * Math.Cos(angle)) + YDirection * (Radius * Math.Sin(angle));
     public override XYZ GetEndPoint(int index) => index == 0 ? At(_start) : index == 1 ? At(_end) : throw new ArgumentOutOfRangeException(nameof(index));
@@ -288,10 +220,7 @@ namespace Autodesk.Revit.DB
     public int Size => _curves.Count;
     public bool IsEmpty => _curves.Count == 0;
     public Curve get_Item(int index) => _curves[index];
-    [System.Runtime.CompilerServices.IndexerName("Curve")]
-    public Curve this[int index] => _curves[index];
     public void Append(Curve curve) => _curves.Add(curve);
-    public void Clear() => _curves.Clear();
     public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -299,9 +228,7 @@ namespace Autodesk.Revit.DB
   public class CurveArrArray : IEnumerable<CurveArray>
   {
     private readonly List<CurveArray> _arrays = new List<CurveArray>();
-    public int Size => _arrays.Count;
     public bool IsEmpty => _arrays.Count == 0;
-    public CurveArray get_Item(int index) => _arrays[index];
     public void Append(CurveArray curveArray) => _arrays.Add(curveArray);
     public IEnumerator<CurveArray> GetEnumerator() => _arrays.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -326,8 +253,6 @@ namespace Autodesk.Revit.DB
       _curves.Add(curve);
     }
 
-    public bool IsOpen() => _curves.Count == 0 || !_curves[0].GetEndPoint(0).IsAlmostEqualTo(_curves[_curves.Count - 1].GetEndPoint(1), 1e-6);
-    public int NumberOfCurves() => _curves.Count;
     public CurveLoopIterator GetCurveLoopIterator() => new CurveLoopIterator(_curves);
     public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -339,7 +264,6 @@ namespace Autodesk.Revit.DB
     private int _index = -1;
     internal CurveLoopIterator(List<Curve> curves) { _curves = curves; }
     public bool MoveNext() => ++_index < _curves.Count;
-    public void Reset() => _index = -1;
     public Curve Current => _curves[_index];
   }
 
@@ -376,7 +300,6 @@ namespace Autodesk.Revit.DB
     public bool ComputeReferences { get; set; }
     public bool IncludeNonVisibleObjects { get; set; }
     public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-    public View View { get; set; }
   }
 
   /// <summary>The geometry of an element: curves it is drawn with; solids are not computed here.</summary>
@@ -401,7 +324,6 @@ namespace Autodesk.Revit.DB
   public class FaceArray : IEnumerable<Face>
   {
     private readonly List<Face> _faces = new List<Face>();
-    public int Size => _faces.Count;
     public bool IsEmpty => _faces.Count == 0;
     public IEnumerator<Face> GetEnumerator() => _faces.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -412,7 +334,6 @@ namespace Autodesk.Revit.DB
     private readonly List<Edge> _edges = new List<Edge>();
     public int Size => _edges.Count;
     public Edge get_Item(int index) => _edges[index];
-    public bool IsEmpty => _edges.Count == 0;
     public IEnumerator<Edge> GetEnumerator() => _edges.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -421,7 +342,6 @@ namespace Autodesk.Revit.DB
   {
     private readonly List<EdgeArray> _loops = new List<EdgeArray>();
     public int Size => _loops.Count;
-    public bool IsEmpty => _loops.Count == 0;
     public EdgeArray get_Item(int index) => _loops[index];
     [System.Runtime.CompilerServices.IndexerName("Loop")]
     public EdgeArray this[int index] => _loops[index];
@@ -471,7 +391,6 @@ namespace Autodesk.Revit.DB
     private readonly Curve _curve;
     internal Edge(Curve curve) { _curve = curve; }
     public IList<XYZ> Tessellate() => _curve.Tessellate();
-    public Curve AsCurve() => _curve;
     public Curve AsCurveFollowingFace(Face faceForDir) => _curve;
   }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ResultsBuilder
 {
-  public enum UnitsSystem { Metric, US }
+  public enum UnitsSystem { US }
 
   public enum LinearResultType { FX, FY, FZ, MX, MY, MZ }
 

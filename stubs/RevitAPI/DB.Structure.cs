@@ -17,7 +17,7 @@ namespace Autodesk.Revit.DB.Structure
 
   public enum YZJustificationOption { Uniform, Independent }
 
-  public enum AnalyticalStructuralRole { StructuralRoleUnset, StructuralRoleBeam, StructuralRoleColumn, StructuralRoleVerticalColumn, StructuralRoleMember }
+  public enum AnalyticalStructuralRole { StructuralRoleUnset, StructuralRoleBeam, StructuralRoleColumn, StructuralRoleVerticalColumn }
 
   public abstract class AnalyticalElement : Element
   {
@@ -247,17 +247,15 @@ namespace Autodesk.Revit.DB.Structure
   /// <summary>A connection between elements, of a connection type.</summary>
   public class StructuralConnectionHandler : Element
   {
-    private List<ElementId> _connected = new List<ElementId>();
     public ElementId ApprovalTypeId { get; set; } = ElementId.InvalidElementId;
     public int SingleElementEndIndex { get; set; } = -1;
     public bool OverrideTypeParams { get; set; }
-    public IList<ElementId> GetConnectedElementIds() => _connected.ToList();
 
     public static StructuralConnectionHandler Create(Document document, IList<ElementId> idsToConnect, ElementId typeId, string extensibleStorageSchemaId)
     {
       if (idsToConnect == null || idsToConnect.Count == 0) throw new Exceptions.ArgumentException("There is nothing to connect.");
       var type = document.GetElement(typeId) as StructuralConnectionHandlerType;
-      var connection = document.AddElement(new StructuralConnectionHandler { _connected = idsToConnect.ToList(), TypeId = typeId });
+      var connection = document.AddElement(new StructuralConnectionHandler { TypeId = typeId });
       connection.Category = type?.Category ?? document.Settings.Categories.get_Item(BuiltInCategory.OST_StructConnections);
       connection.Name = type?.Name ?? string.Empty;
       return connection;
@@ -266,8 +264,7 @@ namespace Autodesk.Revit.DB.Structure
 
   public static class StructuralFramingUtils
   {
-    /// <summary>Keeps the beam's end from joining others; joins are not computed here.</summary>
-    public static void DisallowJoinAtEnd(FamilyInstance familyInstance, int end) => familyInstance.DisallowedJoins.Add(end);
-    public static bool IsJoinAllowedAtEnd(FamilyInstance familyInstance, int end) => !familyInstance.DisallowedJoins.Contains(end);
+    /// <summary>Keeps the beam's end from joining others; joins are not computed here, so there is nothing to undo.</summary>
+    public static void DisallowJoinAtEnd(FamilyInstance familyInstance, int end) { }
   }
 }

@@ -9,7 +9,6 @@ namespace Autodesk.Revit.DB
   {
     public ForgeTypeId(string typeId) { TypeId = typeId; }
     public string TypeId { get; }
-    public bool Empty() => string.IsNullOrEmpty(TypeId);
     public bool Equals(ForgeTypeId other) => other != null && other.TypeId == TypeId;
     public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
     public override int GetHashCode() => TypeId?.GetHashCode() ?? 0;
@@ -81,13 +80,11 @@ namespace Autodesk.Revit.DB
     public ForgeTypeId GetUnitTypeId() => UnitTypeId;
   }
 
-  /// <summary>The units a document shows its values in: feet and degrees unless set otherwise.</summary>
+  /// <summary>The units a document shows its values in: millimeters and degrees, as a metric template gives.</summary>
   public class Units
   {
-    private readonly Dictionary<ForgeTypeId, FormatOptions> _options = new Dictionary<ForgeTypeId, FormatOptions>();
     public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) =>
-      _options.TryGetValue(specTypeId, out var o) ? o : new FormatOptions(specTypeId == SpecTypeId.Angle ? UnitTypeId.Degrees : UnitTypeId.Feet);
-    public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options) => _options[specTypeId] = options;
+      new FormatOptions(specTypeId == SpecTypeId.Angle ? UnitTypeId.Degrees : UnitTypeId.Millimeters);
   }
 
   public static class UnitFormatUtils

@@ -41,7 +41,6 @@ namespace Autodesk.Revit.DB
     public virtual string Name { get; set; } = string.Empty;
     public Category Category { get; internal set; }
     public virtual Location Location { get; internal set; }
-    public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
 
     /// <summary>A built-in parameter comes into being on first use, holding no value.</summary>
     public Parameter get_Parameter(BuiltInParameter parameterId)
@@ -184,8 +183,6 @@ namespace Autodesk.Revit.DB
   {
     private readonly List<Parameter> _parameters;
     internal ParameterSet(IEnumerable<Parameter> parameters) { _parameters = parameters.ToList(); }
-    public int Size => _parameters.Count;
-    public bool IsEmpty => _parameters.Count == 0;
     public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(_parameters);
     public IEnumerator GetEnumerator() => _parameters.GetEnumerator();
   }
@@ -196,7 +193,6 @@ namespace Autodesk.Revit.DB
     private int _index = -1;
     internal ParameterSetIterator(List<Parameter> parameters) { _parameters = parameters; }
     public bool MoveNext() => ++_index < _parameters.Count;
-    public void Reset() => _index = -1;
     public object Current => _parameters[_index];
   }
 
@@ -237,7 +233,6 @@ namespace Autodesk.Revit.DB
     public double AsDouble() => _value is double d ? d : _value is int i ? i : 0.0;
     public string AsString() => _value as string;
     public ElementId AsElementId() => _value as ElementId ?? ElementId.InvalidElementId;
-    public string AsValueString() => _value is ElementId id ? Element?.Document?.GetElement(id)?.Name : _value?.ToString();
   }
 
   public class Category
@@ -273,7 +268,6 @@ namespace Autodesk.Revit.DB
       }
       return c;
     }
-    public Category get_Item(string name) => _categories.Values.FirstOrDefault(c => c.Name == name);
 
     public IEnumerator<Category> GetEnumerator() => _categories.Values.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -404,7 +398,7 @@ namespace Autodesk.Revit.DB
     internal void Remove(Element element) => _elements.Remove(element.Id.Value);
   }
 
-  public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+  public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
   /// <summary>What a transaction or a group keeps while it is open: the elements added and deleted.</summary>
   internal interface ITracker
@@ -427,20 +421,16 @@ namespace Autodesk.Revit.DB
 
     private readonly Document _document;
 
-    public Transaction(Document document) : this(document, string.Empty) { }
     public Transaction(Document document, string name) { _document = document; Name = name; }
 
-    public string Name { get; private set; }
+    public string Name { get; }
     private List<Element> Added { get; } = new List<Element>();
     private List<Element> Deleted { get; } = new List<Element>();
     List<Element> ITracker.Added => Added;
     List<Element> ITracker.Deleted => Deleted;
-    public bool IsValidObject => true;
 
     private TransactionStatus _status = TransactionStatus.Uninitialized;
-    public TransactionStatus GetStatus() => _status;
     public bool HasStarted() => _status != TransactionStatus.Uninitialized;
-    public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
 
     public TransactionStatus Start()
     {
@@ -450,7 +440,6 @@ namespace Autodesk.Revit.DB
       _firstFailure = _document.Failures.Count;
       return _status = TransactionStatus.Started;
     }
-    public TransactionStatus Start(string name) { Name = name; return Start(); }
 
     public TransactionStatus Commit()
     {
@@ -496,15 +485,12 @@ namespace Autodesk.Revit.DB
     public string Name { get; }
     List<Element> ITracker.Added { get; } = new List<Element>();
     List<Element> ITracker.Deleted { get; } = new List<Element>();
-    public TransactionStatus GetStatus() => _status;
-    public bool HasStarted() => _status != TransactionStatus.Uninitialized;
 
     public TransactionStatus Start()
     {
       _document.OpenTransactions.Add(this);
       return _status = TransactionStatus.Started;
     }
-    public TransactionStatus Commit() => End(TransactionStatus.Committed);
     public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
     public TransactionStatus RollBack()
     {
@@ -531,9 +517,9 @@ namespace Autodesk.Revit.DB
     public Guid Guid { get; }
   }
 
-  public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+  public enum FailureSeverity { None, Warning }
 
-  public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+  public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
   public class FailureDefinition
   {
@@ -558,9 +544,7 @@ namespace Autodesk.Revit.DB
     public FailureMessage(FailureDefinitionId id) { FailureDefinitionId = id; }
     public FailureDefinitionId FailureDefinitionId { get; }
     public FailureSeverity GetSeverity() => FailureDefinition.Find(FailureDefinitionId)?.Severity ?? FailureSeverity.None;
-    public string GetDescriptionText() => FailureDefinition.Find(FailureDefinitionId)?.Description ?? string.Empty;
     public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) { _additional = additionalElements.ToList(); return this; }
-    public ICollection<ElementId> GetAdditionalElementIds() => _additional.ToList();
   }
 
   public interface IFailuresPreprocessor
@@ -582,8 +566,6 @@ namespace Autodesk.Revit.DB
     private readonly int _first;
     internal FailuresAccessor(Document document, int first) { _document = document; _first = first; }
     public bool IsActive() => true;
-    public Document GetDocument() => _document;
-    public IList<FailureMessage> GetFailureMessages() => _document.Failures.Skip(_first).ToList();
     public void DeleteAllWarnings() =>
       _document.Failures.RemoveAll(f => _document.Failures.IndexOf(f) >= _first && f.GetSeverity() == FailureSeverity.Warning);
   }
@@ -614,23 +596,12 @@ namespace Autodesk.Revit.DB
     private IEnumerable<Element> _elements;
 
     public FilteredElementCollector(Document document) { _elements = document.Elements.ToList(); }
-    public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
-    {
-      _elements = elementIds.Select(document.GetElement).Where(e => e != null).ToList();
-    }
 
     public FilteredElementCollector WherePasses(ElementFilter filter) { _elements = _elements.Where(filter.PassesFilter).ToList(); return this; }
     public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
-    public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-    public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
-    public FilteredElementCollector WhereElementIsElementType() { _elements = _elements.Where(e => e is ElementType).ToList(); return this; }
     public FilteredElementCollector WhereElementIsNotElementType() { _elements = _elements.Where(e => !(e is ElementType)).ToList(); return this; }
 
-    public IList<Element> ToElements() => _elements.ToList();
     public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
-    public Element FirstElement() => _elements.FirstOrDefault();
-    public ElementId FirstElementId() => _elements.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-    public int GetElementCount() => _elements.Count();
 
     public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -656,12 +627,7 @@ namespace Autodesk.Revit.DB
     public bool CanHaveStructuralSection() => Family != null && Family.StructuralSectionShape != Structure.StructuralSections.StructuralSectionShape.NotDefined;
   }
 
-  public class Instance : Element
-  {
-    public virtual Transform GetTransform() => Transform.Identity;
-  }
-
-  public class FamilyInstance : Instance
+  public class FamilyInstance : Element
   {
     public FamilySymbol Symbol
     {
@@ -674,7 +640,6 @@ namespace Autodesk.Revit.DB
     public IExtension ExtensionUtility => (Location is LocationCurve) ? _extension : null;
     private readonly Extension _extension = new Extension();
     internal List<ElementId> PlacementPoints { get; } = new List<ElementId>();
-    internal HashSet<int> DisallowedJoins { get; } = new HashSet<int>();
     public Transform GetTotalTransform() => GetTransform();
     /// <summary>The geometry of the family type; solids are not computed here.</summary>
     public GeometryElement GetOriginalGeometry(Options options) => new GeometryElement(new GeometryObject[0]);
@@ -683,19 +648,16 @@ namespace Autodesk.Revit.DB
     public bool Mirrored { get; internal set; }
     internal Steel.SteelElementProperties SteelProperties { get; set; }
     public bool FacingFlipped { get; private set; }
-    public bool HandFlipped { get; private set; }
     public bool flipFacing() { FacingFlipped = !FacingFlipped; return true; }
-    public bool flipHand() { HandFlipped = !HandFlipped; return true; }
     /// <summary>A column is slanted when it is driven by a curve rather than by a point.</summary>
     public bool IsSlantedColumn => StructuralType == StructuralType.Column && Location is LocationCurve;
     public XYZ FacingOrientation => FacingFlipped ? GetTransform().BasisY.Negate() : GetTransform().BasisY;
-    public XYZ HandOrientation => HandFlipped ? GetTransform().BasisX.Negate() : GetTransform().BasisX;
 
     /// <summary>
     /// Along a curve: X follows the curve from its start, Y is horizontal and Z points up as far as
     /// it can. At a point: X and Y turn about the vertical by the location's rotation.
     /// </summary>
-    public override Transform GetTransform()
+    public Transform GetTransform()
     {
       var t = Transform.Identity;
       if (Location is LocationCurve lc && lc.Curve != null)
@@ -747,14 +709,12 @@ namespace Autodesk.Revit.DB
 
   public interface IExtension
   {
-    bool get_Extended(int end);
     void set_Extended(int end, bool extended);
   }
 
   internal class Extension : IExtension
   {
     private readonly bool[] _extended = new bool[2];
-    public bool get_Extended(int end) => _extended[end];
     public void set_Extended(int end, bool extended) => _extended[end] = extended;
   }
 
@@ -801,7 +761,6 @@ namespace Autodesk.Revit.DB
   public class ConnectorSet : IEnumerable
   {
     private readonly List<Connector> _connectors = new List<Connector>();
-    public int Size => _connectors.Count;
     public bool IsEmpty => _connectors.Count == 0;
     public void Insert(Connector connector) => _connectors.Add(connector);
     public void Remove(Connector connector) => _connectors.Remove(connector);

@@ -8,7 +8,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-  public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+  public enum Result { Failed = -1, Succeeded = 0 }
 
   public interface IExternalCommand
   {
@@ -130,7 +130,6 @@ namespace Autodesk.Revit.UI
     public string Name { get; }
     public string ItemText { get; set; }
     public string ToolTip { get; set; }
-    public bool Enabled { get; set; } = true;
   }
 
   public class PushButton : RibbonItem
@@ -157,7 +156,6 @@ namespace Autodesk.Revit.UI.Selection
     private List<ElementId> _ids = new List<ElementId>();
 
     internal static Selection Of(Document document) => Selections.GetValue(document, d => new Selection());
-    public ICollection<ElementId> GetElementIds() => _ids.ToList();
     public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
   }
 }
@@ -166,6 +164,5 @@ namespace Autodesk.Revit.UI.Events
 {
   public class IdlingEventArgs : EventArgs
   {
-    public void SetRaiseWithoutDelay() { }
   }
 }
