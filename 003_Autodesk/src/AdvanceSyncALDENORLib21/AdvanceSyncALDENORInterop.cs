@@ -5,7 +5,6 @@ namespace AdvanceSyncALDENORLib21
     /// <summary>
     /// COM type-equivalence declarations; the numeric values must match the type library exactly.
     /// </summary>
-    [TypeIdentifier("0D4C6473-E263-42C0-8AEE-227B1B0E2F5D", "AdvanceSyncALDENORLib21.AttBitmapType")]
     public enum AttBitmapType : int
     {
         /// <summary>
@@ -22,14 +21,12 @@ namespace AdvanceSyncALDENORLib21
         abtUnsupportedFile= 7
     }
 
-    [TypeIdentifier("0D4C6473-E263-42C0-8AEE-227B1B0E2F5D", "AdvanceSyncALDENORLib21.AttDisplayType")]
     public enum AttDisplayType : int
     {
         adtString= 0,
         adtBMP= 1
     }
 
-    [TypeIdentifier("0D4C6473-E263-42C0-8AEE-227B1B0E2F5D", "AdvanceSyncALDENORLib21.ChangeType")]
     public enum ChangeType : int
     {
         /// <summary>
@@ -41,10 +38,10 @@ namespace AdvanceSyncALDENORLib21
     }
 
 
-    [TypeIdentifier("0D4C6473-E263-42C0-8AEE-227B1B0E2F5D", "AdvanceSyncALDENORLib21.FormatFor")]
     public enum FormatFor : int
     {
         ffGrid= 0,
-        ffReport= 1
+        ffReport= 1,
+        ffValue= 2
     }
 }

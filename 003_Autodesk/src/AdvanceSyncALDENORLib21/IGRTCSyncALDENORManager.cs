@@ -1,15 +1,15 @@
+using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace AdvanceSyncALDENORLib21
 {
     /// <summary>
-    /// This is an embedded COM interop type, matched to the component's interface by its GUID, so
+    /// This is the COM interop type, matched to the component's interface by its GUID, so
     /// the GUID must stay unchanged.
     /// </summary>
     [ComImport]
     [Guid("9F07C667-A56A-4880-A7BD-52AF31EF3974")]
-    [TypeIdentifier]
     public interface IGRTCSyncALDENORManager
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -141,5 +141,76 @@ namespace AdvanceSyncALDENORLib21
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(77)]
         void Close();
+
+        // The calls of the synchronization window, after the last declared slot so that no
+        // earlier slot moves.
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(78)]
+        ManagerState init([In] bool bSilent, [In] bool bNewFile);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(79)]
+        void getAllTypesData(out Array types, out Array typesDisplayed);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(80)]
+        void getAllAttributesData(out Array internalNames, out Array runNames, out Array hasBitmap);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(81)]
+        void getConfigDataFor([In] [MarshalAs(UnmanagedType.BStr)] string strType, out Array knownAttributes);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(82)]
+        TALLAVANSyncALDENORElementArray getElementsFor([In] Array attributeRunNames);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(83)]
+        string getFormattedAttributeValue([In] [MarshalAs(UnmanagedType.BStr)] string strAttRunName, [In] eAttributeSource source, [In] TALLAVANSyncALDENORElement element, [In] FormatFor ff);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(84)]
+        long getBitmapFor([In] [MarshalAs(UnmanagedType.BStr)] string strAttRunName, [In] eAttributeSource source, [In] TALLAVANSyncALDENORElement element);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(85)]
+        bool isSpecialAttribute([In] [MarshalAs(UnmanagedType.BStr)] string strAttName);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(86)]
+        bool getInfoForSpecialAttribute([In] TALLAVANSyncALDENORElement element, [In] [MarshalAs(UnmanagedType.BStr)] string strAttRunName, out Array attributeRunNames, out TALLAVANSyncALDENORElementArray subElements);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(87)]
+        void notifyElementDoubleClicked([In] TALLAVANSyncALDENORElement element);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(88)]
+        void restoreSettingsOnLoad();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(89)]
+        bool isUsedFromRevit();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(90)]
+        void RefreshHostAppModel();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(91)]
+        void generateReport();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(92)]
+        void notifyDlgBarClosed();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(93)]
+        string getUserString([In] int nId);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(94)]
+        void applyChanges();
     }
 }

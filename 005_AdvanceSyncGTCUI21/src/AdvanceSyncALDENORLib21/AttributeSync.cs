@@ -27,6 +27,10 @@ namespace AdvanceSyncALDENORLib21
 
         attIdentical,
 
-        attIncompatible
+        attIncompatible,
+
+        attModified,
+
+        attUnchecked
     }
 }

@@ -17,6 +17,8 @@ namespace AdvanceSyncALDENORLib21
 
         esIdentical,
 
-        esIncompatible
+        esIncompatible,
+
+        esUnknown
     }
 }
