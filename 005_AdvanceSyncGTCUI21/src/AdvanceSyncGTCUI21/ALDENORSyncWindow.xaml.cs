@@ -1053,6 +1053,31 @@ namespace AdvanceSyncGTCUI21
         }
 
         /// <summary>
+        /// Hands the ticked changes to the manager: each ticked cell marks its attribute accepted on
+        /// the element of its row, and the manager passes the accepted changes to the host, which
+        /// refreshes the window once they are made. Errors are swallowed.
+        /// </summary>
+        private void btnApply_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                foreach (GridRowItem row in _GridItems)
+                {
+                    TALLAVANSyncALDENORElement element = _AllElements.FirstOrDefault(elem => elem.ElementID != null && elem.ElementID.ObjectID == row.Id);
+                    foreach (GridCellItem cell in row)
+                    {
+                        if (element != null && cell.CheckStatus)
+                        {
+                            element[cell.RunName] = eAttributeStatus.attAccepted;
+                        }
+                    }
+                }
+                _FileSyncManager.applyChanges();
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
         /// Report generation is left wholly to the manager, and errors are swallowed.
         /// </summary>
         private void btnReport_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1630,8 +1655,9 @@ namespace AdvanceSyncGTCUI21
         /// Sorts the list on one column at a time, removing the previous adorner and sort
         /// descriptions first. A second click on the same column flips ascending to descending, and
         /// a third flips back, because the direction is compared with the previous adorner's. The
-        /// sort property is ModelValue, unless the header tag starts with [F]; then the rest of the
-        /// tag is the property path.
+        /// sort property is the ModelValue of the column's cell, found in the row by the run name in
+        /// the header tag, unless the tag starts with [F]; then the rest of the tag is the property
+        /// path.
         /// </summary>
         private void SortClick(object sender, RoutedEventArgs e)
         {
@@ -1643,6 +1669,10 @@ namespace AdvanceSyncGTCUI21
                 if (column.Tag.ToString().StartsWith("[F]"))
                 {
                     sortBy = column.Tag.ToString().Replace("[F]", "");
+                }
+                else
+                {
+                    sortBy = "[" + _GridItems[0].FindIndex(cell => cell.RunName == column.Tag.ToString()) + "]." + sortBy;
                 }
 
                 if (_CurSortCol != null)

@@ -12,5 +12,16 @@ namespace AdvanceSyncGTCUI21.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string VisibleColumns {
+            get {
+                return ((string)(this["VisibleColumns"]));
+            }
+            set {
+                this["VisibleColumns"] = value;
+            }
+        }
     }
 }
