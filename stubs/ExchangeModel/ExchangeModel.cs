@@ -2,13 +2,9 @@
 // had here: objects that keep every value set on them, a model that holds its objects, and a plain
 // XML file format of its own so that a model is written to a file and read back.
 // Only the members that the add-in calls are here.
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Xml.Linq;
 
 namespace ADVANCEEXCHANGEMODELLib21
 {

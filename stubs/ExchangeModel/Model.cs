@@ -111,9 +111,11 @@ namespace ADVANCEEXCHANGEMODELLib21
     /// <summary>
     /// The model: its objects in the order they were added, its project values, and the ID seed.
     /// SaveToFile writes it as XML and LoadFromFile reads such a file back (replacing the content):
-    /// &lt;model&gt; holds one &lt;v n="name" t="type"&gt; per value and one &lt;o t="class"&gt; per object; an object's
-    /// values are &lt;v&gt; children, nested objects and lists (t="list") are written inside them, and a value
-    /// that is itself an object of the model is written as ref="its index".
+    /// &lt;model&gt; holds one &lt;v n="name" t="type"&gt;value&lt;/v&gt; per value (t: String, Int32, Double, Boolean or an
+    /// enumeration) and one &lt;o t="GARRONOBeam"&gt; per object, named by its coclass (its class without "Class").
+    /// An object's values are &lt;v&gt; children: a nested object is a &lt;v t="GARRONOGeometryPoint"&gt; with &lt;v&gt;
+    /// children, a list is t="list" with unnamed &lt;v&gt; items, and an object of the model is ref="its index".
+    /// Objects read without an ID get the next one.
     /// </summary>
     public class GARRONOModelClass : GREXItem, GARRONOModel
     {
@@ -163,11 +165,13 @@ namespace ADVANCEEXCHANGEMODELLib21
             foreach (var v in root.Elements("v")) Values[(string)v.Attribute("n")] = Read(v, top);
             for (int i = 0; i < objects.Count; i++) Read(objects[i], top, (GREXItem)top[i]);
             Values["Object[]"] = top;
+            foreach (var o in top.OfType<IGREXObject>().Where(o => o.ID == 0)) o.ID = GenerateNextID();
         }
 
         static XElement Fill(XElement e, GREXItem item, Dictionary<object, int> index)
         {
-            e.SetAttributeValue("t", item.GetType().Name);
+            var name = item.GetType().Name;
+            e.SetAttributeValue("t", name.EndsWith("Class") ? name.Substring(0, name.Length - 5) : name);
             e.Add(item.Values.Where(v => v.Value != null).Select(v => Write(v.Key, v.Value, index)));
             return e;
         }
@@ -196,7 +200,7 @@ namespace ADVANCEEXCHANGEMODELLib21
             if (r != null) return top[int.Parse(r)];
             var t = (string)e.Attribute("t");
             if (t == "list") return e.Elements().Select(x => Read(x, top)).ToList();
-            var type = System.Type.GetType("System." + t) ?? typeof(GREXItem).Assembly.GetType(typeof(GREXItem).Namespace + "." + t);
+            var type = Find(t);
             if (type.IsEnum) return Enum.Parse(type, e.Value);
             if (!typeof(GREXItem).IsAssignableFrom(type)) return Convert.ChangeType(e.Value, type, CultureInfo.InvariantCulture);
             var item = into ?? Create(t);
@@ -204,7 +208,10 @@ namespace ADVANCEEXCHANGEMODELLib21
             return item;
         }
 
-        static GREXItem Create(string className) =>
-            (GREXItem)Activator.CreateInstance(typeof(GREXItem).Assembly.GetType(typeof(GREXItem).Namespace + "." + className, true));
+        /// <summary>A type by the name the file gives: a System type, a class of this library written without its "Class" ending, or an enumeration.</summary>
+        static System.Type Find(string name) => System.Type.GetType("System." + name) ?? Library.GetType(Namespace + name + "Class") ?? Library.GetType(Namespace + name, true);
+        static readonly System.Reflection.Assembly Library = typeof(GREXItem).Assembly;
+        static readonly string Namespace = typeof(GREXItem).Namespace + ".";
+        static GREXItem Create(string name) => (GREXItem)Activator.CreateInstance(Find(name));
     }
 }
