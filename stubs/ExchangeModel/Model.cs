@@ -121,18 +121,14 @@ namespace ADVANCEEXCHANGEMODELLib21
     {
         List<object> Items => L("Object");
         public Array Objects => Items.ToArray();
+        /// <summary>Adds the object once; one without an ID gets the next, and the seed stays above every ID held.</summary>
         public void AddObject(object item)
         {
-            if (item is IGREXObject o && o.ID == 0) o.ID = GenerateNextID();
+            if (item is IGREXObject o) { if (o.ID == 0) o.ID = GenerateNextID(); else if (o.ID >= Seed) Seed = o.ID + 1; }
             if (!Items.Contains(item)) Items.Add(item);
         }
         public object GetObjectFromId(int id) => Items.FirstOrDefault(o => o is IGREXObject x && x.ID == id);
-        public int GenerateNextID()
-        {
-            int used = Items.OfType<IGREXObject>().Select(o => o.ID).DefaultIfEmpty(0).Max();
-            Seed = Math.Max(Seed, used + 1);
-            return Seed++;
-        }
+        public int GenerateNextID() => Seed++;
         public int Seed { get => Math.Max(Get<int>(), 1); set => Set(value); }
         public string ProjectName { get => Get<string>() ?? ""; set => Set(value); }
         string IGREXModel.Number { get => Get<string>("ProjectNumber") ?? ""; set => Set(value, "ProjectNumber"); }
@@ -164,8 +160,9 @@ namespace ADVANCEEXCHANGEMODELLib21
             Values.Clear();
             foreach (var v in root.Elements("v")) Values[(string)v.Attribute("n")] = Read(v, top);
             for (int i = 0; i < objects.Count; i++) Read(objects[i], top, (GREXItem)top[i]);
-            Values["Object[]"] = top;
-            foreach (var o in top.OfType<IGREXObject>().Where(o => o.ID == 0)) o.ID = GenerateNextID();
+            Values["Object[]"] = new List<object>();
+            Seed = top.OfType<IGREXObject>().Select(o => o.ID + 1).Concat(new[] { Seed }).Max();
+            foreach (var o in top) AddObject(o);
         }
 
         static XElement Fill(XElement e, GREXItem item, Dictionary<object, int> index)
