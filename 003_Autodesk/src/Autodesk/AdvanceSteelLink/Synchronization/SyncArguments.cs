@@ -42,7 +42,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             }
         }
 
-        public void Push(RequestId id, object hostObject, object fileObject, object attributes)
+        public void Push(RequestId id, object hostObject, object fileObject = null, object attributes = null)
         {
             SyncArguments arg = new SyncArguments()
             {
