@@ -19,7 +19,7 @@ namespace Autodesk.Revit.ApplicationServices
 
   public class Application
   {
-    private IDictionary<string, string> _libraryPaths = new Dictionary<string, string>
+    private readonly IDictionary<string, string> _libraryPaths = new Dictionary<string, string>
     {
       { "Default", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Libraries") }
     };
@@ -35,12 +35,10 @@ namespace Autodesk.Revit.ApplicationServices
     public Creation.Application Create => _create ?? (_create = new Creation.Application());
 
     public IDictionary<string, string> GetLibraryPaths() => new Dictionary<string, string>(_libraryPaths);
-    public void SetLibraryPaths(IDictionary<string, string> paths) => _libraryPaths = new Dictionary<string, string>(paths);
 
     public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
     public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-    internal void OnDocumentChanged(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted) =>
-      DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, added, deleted));
+    internal void OnDocumentChanged(Document document) => DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document));
 
     private readonly Dictionary<string, DefinitionFile> _sharedParameterFiles = new Dictionary<string, DefinitionFile>();
     /// <summary>The shared parameter file named by <see cref="SharedParametersFilename"/>; null when it does not exist.</summary>
@@ -128,14 +126,6 @@ namespace Autodesk.Revit.DB.Events
 
   public class DocumentChangedEventArgs : EventArgs
   {
-    private readonly ICollection<ElementId> _added, _deleted;
-    internal DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted)
-    {
-      _document = document; _added = added; _deleted = deleted;
-    }
-    private readonly Document _document;
-    public Document GetDocument() => _document;
-    public ICollection<ElementId> GetAddedElementIds() => _added;
-    public ICollection<ElementId> GetDeletedElementIds() => _deleted;
+    internal DocumentChangedEventArgs(Document document) { }
   }
 }

@@ -192,7 +192,7 @@ namespace Autodesk.Revit.DB
       return foundation;
     }
 
-    internal override bool DependsOn(Element element) => element.Id == WallId;
+    internal override bool DependsOn(Element element) => element.Id == WallId || base.DependsOn(element);
   }
 
   /// <summary>An opening cut in a host, by a rectangle (two corners) or by a closed loop of curves.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the host CAD application's API: the definition data of a structural element's
-// section, read from the element's location and its justification parameters.
+// section, read from the element's location and its justification parameters, and the section
+// shapes of family types.
 using Autodesk.Revit.DB.Structure;
 
 namespace Autodesk.Revit.DB.Structure.StructuralSections
@@ -20,8 +21,57 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
     public double EndShortening { get; internal set; }
   }
 
-  public static partial class StructuralSectionUtils
+  public enum StructuralSectionShape { NotDefined, WFlange, WideFlanges, WideFlangeTapered, IAsymmetrical, CShape, BuildUpC, BuildUpCTaper, ZShape, Other }
+
+  public enum StructuralSectionGeneralShape { NotDefined, W, W1, T, U, LA, LZ, HSS, R, F, S, CorU, CEx }
+
+  public class StructuralSection
   {
+    public bool IsValidObject => true;
+    public StructuralSectionShape StructuralSectionShape { get; }
+    public StructuralSectionGeneralShape StructuralSectionGeneralShape { get; }
+  }
+
+  public class StructuralSectionGeneralLA : StructuralSection
+  {
+    public double Width { get; }
+    public double Height { get; }
+    public double WallNominalThickness { get; }
+    public double InnerFillet { get; }
+    public double LipLength { get; }
+    public double CentroidHorizontal { get; }
+    public double CentroidVertical { get; }
+  }
+
+  public class StructuralSectionGeneralH : StructuralSection
+  {
+    public double Width { get; }
+    public double Height { get; }
+    public double WallNominalThickness { get; }
+    public double InnerFillet { get; }
+    public double OuterFillet { get; }
+  }
+
+  public class StructuralSectionGeneralC : StructuralSection
+  {
+    public double Width { get; }
+    public double Height { get; }
+    public double WallNominalThickness { get; }
+    public double InnerFillet { get; }
+    public double LipLength { get; }
+    public double CentroidHorizontal { get; }
+  }
+
+  public class StructuralSectionGeneralCEx : StructuralSectionGeneralC
+  {
+    public double FoldLength { get; }
+  }
+
+  public static class StructuralSectionUtils
+  {
+    /// <summary>The host works a type's section out of its family's geometry; that is not done here, so a type has none.</summary>
+    public static StructuralSection GetStructuralSection(Document document, ElementId familySymbolId) => null;
+
     /// <summary>
     /// For a family instance along a curve: the curve, the section's normal turned by the
     /// cross-section rotation, its justifications and offsets, and its shortenings (the opposite
@@ -48,61 +98,5 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
       };
       return StructuralSectionErrorCode.Success;
     }
-  }
-}
-
-namespace Autodesk.Revit.DB.Structure.StructuralSections
-{
-  public enum StructuralSectionShape { NotDefined, WFlange, WideFlanges, WideFlangeTapered, IAsymmetrical, CShape, BuildUpC, BuildUpCTaper, ZShape, Other }
-
-  public enum StructuralSectionGeneralShape { NotDefined, W, W1, T, U, LA, LZ, HSS, R, F, S, CorU, CEx }
-
-  /// <summary>The section of a family type; the host keeps one for each type that has a structural section.</summary>
-  public class StructuralSection
-  {
-    public bool IsValidObject => true;
-    public StructuralSectionShape StructuralSectionShape { get; set; }
-    public StructuralSectionGeneralShape StructuralSectionGeneralShape { get; set; }
-  }
-
-  public class StructuralSectionGeneralLA : StructuralSection
-  {
-    public double Width { get; set; }
-    public double Height { get; set; }
-    public double WallNominalThickness { get; set; }
-    public double InnerFillet { get; set; }
-    public double LipLength { get; set; }
-    public double CentroidHorizontal { get; set; }
-    public double CentroidVertical { get; set; }
-  }
-
-  public class StructuralSectionGeneralH : StructuralSection
-  {
-    public double Width { get; set; }
-    public double Height { get; set; }
-    public double WallNominalThickness { get; set; }
-    public double InnerFillet { get; set; }
-    public double OuterFillet { get; set; }
-  }
-
-  public class StructuralSectionGeneralC : StructuralSection
-  {
-    public double Width { get; set; }
-    public double Height { get; set; }
-    public double WallNominalThickness { get; set; }
-    public double InnerFillet { get; set; }
-    public double LipLength { get; set; }
-    public double CentroidHorizontal { get; set; }
-  }
-
-  public class StructuralSectionGeneralCEx : StructuralSectionGeneralC
-  {
-    public double FoldLength { get; set; }
-  }
-
-  public static partial class StructuralSectionUtils
-  {
-    public static StructuralSection GetStructuralSection(Document document, ElementId familySymbolId) =>
-      (document?.GetElement(familySymbolId) as FamilySymbol)?.StructuralSection;
   }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the host CAD application's API: structural types, the analytical model that the
-// host builds beside beams and columns (a member along each one, hubs where members end), and
-// load combinations.
+// host builds beside beams and columns (a member along each one, hubs where members end), load
+// combinations, cases and loads, and structural connections with their types.
 using System;
 using System.Collections.Generic;
 using System.Linq;

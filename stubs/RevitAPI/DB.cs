@@ -111,7 +111,8 @@ namespace Autodesk.Revit.DB
     public IList<Guid> GetEntitySchemaGuids() => _entities.Keys.ToList();
 
     internal virtual void OnParameterChanged(Parameter parameter) { }
-    internal virtual bool DependsOn(Element element) => false;
+    /// <summary>An element goes when its type goes.</summary>
+    internal virtual bool DependsOn(Element element) => element.Id == TypeId;
 
     /// <summary>A copy of this element, not yet in a document, with copies of its parameters.</summary>
     internal Element CloneElement()
@@ -130,8 +131,12 @@ namespace Autodesk.Revit.DB
 
   public class ElementType : Element
   {
+    /// <summary>A copy of the type under a new name, which no type of the same kind may have yet.</summary>
     public virtual ElementType Duplicate(string name)
     {
+      if (string.IsNullOrEmpty(name) || Document.Elements.OfType<ElementType>().Any(t =>
+          t.GetType() == GetType() && t.Name == name && (t as FamilySymbol)?.Family == (this as FamilySymbol)?.Family))
+        throw new Exceptions.ArgumentException("The name is already in use.");
       var copy = (ElementType)CloneElement();
       copy.Name = name;
       return Document.AddElement(copy);
@@ -454,7 +459,7 @@ namespace Autodesk.Revit.DB
       _document.OpenTransactions.Remove(this);
       foreach (var group in _document.OpenTransactions) { group.Added.AddRange(Added); group.Deleted.AddRange(Deleted); }
       _status = TransactionStatus.Committed;
-      _document.Application?.OnDocumentChanged(_document, Added.Select(e => e.Id).ToList(), Deleted.Select(e => e.Id).ToList());
+      _document.Application?.OnDocumentChanged(_document);
       return _status;
     }
 
@@ -621,9 +626,9 @@ namespace Autodesk.Revit.DB
   {
     public Family Family { get; internal set; }
     public string FamilyName => Family?.Name ?? string.Empty;
+    internal override bool DependsOn(Element element) => Family == element;
     public bool IsActive { get; private set; }
     public void Activate() { IsActive = true; }
-    internal Structure.StructuralSections.StructuralSection StructuralSection { get; set; }
     public bool CanHaveStructuralSection() => Family != null && Family.StructuralSectionShape != Structure.StructuralSections.StructuralSectionShape.NotDefined;
   }
 
@@ -676,7 +681,7 @@ namespace Autodesk.Revit.DB
       return t;
     }
 
-    internal override bool DependsOn(Element element) => Host == element;
+    internal override bool DependsOn(Element element) => Host == element || base.DependsOn(element);
     internal void OnCurveChanged() => AnalyticalToPhysicalAssociationManager.UpdateAnalyticalCurve(this);
 
     /// <summary>
