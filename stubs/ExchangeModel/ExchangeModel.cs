@@ -34,6 +34,7 @@ namespace ADVANCEEXCHANGEMODELLib21
         public GARRONOLevel Level { get => Get<GARRONOLevel>(); set => Set(value); }
         public string Mark { get => Str(); set => Set(value); }
         public string SinglePartMark { get => Str(); set => Set(value); }
+        public string Coating { get => Str(); set => Set(value); }
         public string Phase { get => Str(); set => Set(value); }
         public string PostIt { get => Str(); set => Set(value); }
         public string Role { get => Str(); set => Set(value); }

@@ -16,6 +16,7 @@ namespace ADVANCEEXCHANGEMODELLib21
         GARRONOLevel Level { get; set; }
         string Mark { get; set; }
         string SinglePartMark { get; set; }
+        string Coating { get; set; }
         string Phase { get; set; }
         string PostIt { get; set; }
         string Role { get; set; }
@@ -143,6 +144,7 @@ namespace ADVANCEEXCHANGEMODELLib21
         string InternalName { get; set; }
         GREXParameters<string> StringParameter { get; }
         string get_StringParameter(string name);
+        void AddLink(object member);
         int NbOfLinks { get; }
         object get_Link(int index);
     }
