@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
-using ResourceManager = Autodesk.AdvanceSteelLink.Application.Objects.ResourceManager;
+using ResourceManager = Autodesk.AdvanceSteelLink.Application.ResourceManager;
 
 namespace Autodesk.AdvanceSteelLink.Application.ExtensibleStorage
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Application.Objects.Features;
-using Autodesk.AdvanceSteelLink.Application.Properties;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.FamilyProfile;

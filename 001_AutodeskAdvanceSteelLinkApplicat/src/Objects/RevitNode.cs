@@ -9,7 +9,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
-using Autodesk.AdvanceSteelLink.Application.Exceptions;
 using System.Reflection;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects

@@ -1,6 +1,5 @@
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteelLink.Application.Objects.Features;
-using Autodesk.AdvanceSteelLink.Application.Objects.Settings;
 using System.Collections.Generic;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using System;
-using Autodesk.AdvanceSteelLink.Application.Plugin;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {

@@ -1,6 +1,5 @@
 using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
-using Autodesk.AdvanceSteelLink.Mapping.Index;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;

@@ -12,7 +12,6 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Mapping;
-using Autodesk.AdvanceSteelLink.Application.Objects.Elements;
 using PlaneASTD = Autodesk.AdvanceSteel.Geometry.Plane;
 using PlaneRTD = Autodesk.Revit.DB.Plane;
 

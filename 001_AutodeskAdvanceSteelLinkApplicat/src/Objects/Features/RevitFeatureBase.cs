@@ -1,5 +1,4 @@
 using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteelLink.Application.Factories;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;

@@ -106,7 +106,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                             locationPoint.TransformBy(Matrix3d.GetTranslation(CS.GetZ() * 0.05));
                         }
 
-                        TransactionManager.StartAndCommit(doc, Autodesk.AdvanceSteelLink.Application.Objects.ResourceManager.GetString("R116"),
+                        TransactionManager.StartAndCommit(doc, Autodesk.AdvanceSteelLink.Application.ResourceManager.GetString("R116"),
                             () =>
                             {
                                 rvtSlottedHole = doc.Create.NewFamilyInstance(locationPoint.ToXYZ(),
