@@ -54,7 +54,7 @@ namespace Autodesk.AdvanceSteelLink.Application.ExtensibleStorage {
             }
         }
 
-        public static void SetALDENORId(ADVANCEEXCHANGEMODELLib21.IGREXObject garronoObject,
+        public static void SetALDENORId(this ADVANCEEXCHANGEMODELLib21.IGREXObject garronoObject,
                                     ADVANCEEXCHANGEMODELLib21.IGREXModel model)
         {
             if (garronoObject == null || model == null)

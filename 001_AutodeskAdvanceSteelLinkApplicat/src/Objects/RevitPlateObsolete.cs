@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ADVANCEEXCHANGEMODELLib21;
+using ExtensionMethods = Autodesk.AdvanceSteelLink.Application.Utils.ExtensionMethods;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects
 {

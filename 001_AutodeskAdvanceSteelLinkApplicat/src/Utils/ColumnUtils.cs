@@ -7,12 +7,12 @@ using System;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
-    public class ColumnUtils
+    public static class ColumnUtils
     {
         /// <summary>
         /// Set options
         /// </summary>
-        public static void SetOptions(FamilyInstance element, UIApplication app, FamilyProfileData data)
+        public static void SetOptions(this FamilyInstance element, UIApplication app, FamilyProfileData data)
         {
             if (element == null || data == null || !element.IsColumn())
                 return; // Just work with Steel Columns
@@ -91,7 +91,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             } 
         }
 
-        public static void SetReleases(FamilyInstance element, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseStart, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseEnd)
+        public static void SetReleases(this FamilyInstance element, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseStart, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseEnd)
         {
             if (element == null || !element.IsColumn())
                 return; // Just work with Steel Columns
@@ -119,7 +119,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             }
         }
 
-        public static void SetExtensions(FamilyInstance element, FamilyProfileData data)
+        public static void SetExtensions(this FamilyInstance element, FamilyProfileData data)
         {
             if (element == null || data == null || !element.IsColumn())
                 return; // Just work with Steel Columns

@@ -95,7 +95,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
     }
 
     // get the curve of the element's analytical counterpart, if it is a single curve
-    public static Curve GetAnalyticalCurve(Element element)
+    public static Curve GetAnalyticalCurve(this Element element)
     {
       if (element == null)
         return null;
@@ -281,7 +281,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
     #region *******ELEMENT PROFILE*******
 
-    public static List<Polyline3d> GetSectionContours(FamilySymbol symbol)
+    public static List<Polyline3d> GetSectionContours(this FamilySymbol symbol)
     {
       List<Polyline3d> retValue = new List<Polyline3d>();
 
@@ -341,7 +341,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
       return new Matrix3d().SetCoordSystem(start, vdirV, vdirW, vdirU);
     }
 
-    public static Matrix3d GetMatPhysCSStart(IFamilyProfileDataProvider provider)
+    public static Matrix3d GetMatPhysCSStart(this IFamilyProfileDataProvider provider)
     {
       if (provider == null)
         return Matrix3d.kIdentity;

@@ -162,7 +162,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             return (levelParams != null) ? levelParams.ToList() : new List<Level>();
         }
 
-        public static Level GetRevitLevel(UIApplication app, double altitudeLevel, double altitudeObject)
+        public static Level GetRevitLevel(UIApplication app, double altitudeLevel, double altitudeObject = 0)
         {
             double min = 0;
             // min distance

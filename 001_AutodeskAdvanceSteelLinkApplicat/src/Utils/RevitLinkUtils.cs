@@ -30,7 +30,7 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
-    public class RevitLinkUtils
+    public static class RevitLinkUtils
     {
 		private static List<Bitmap> _bitmaps = new List<Bitmap>();
 		public static UIApplication App
@@ -49,7 +49,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
 		public static LanguageType Language { get; set; }
 
-		public static Autodesk.Revit.DB.Document getActiveDocument(UIApplication app)
+		public static Autodesk.Revit.DB.Document getActiveDocument(this UIApplication app)
 		{
 			var doc = app.ActiveUIDocument;
 			return (doc != null) ? doc.Document : null;
@@ -213,7 +213,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return categories;
 		}
 
-		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc)
+		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc = null)
 		{
 			try
 			{
@@ -266,7 +266,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return df1 < df2 - (EPS + EPS * Math.Abs(df2));
 		}
 
-		public static Parameter ParameterByName(Autodesk.Revit.DB.Element element, string name)
+		public static Parameter ParameterByName(this Autodesk.Revit.DB.Element element, string name)
 		{
 			if (element == null || String.IsNullOrEmpty(name))
 				return null;
@@ -604,7 +604,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return false;
 		}
 
-		public static XYZ GetCurveEndPoint(Curve curve, int index)
+		public static XYZ GetCurveEndPoint(this Curve curve, int index)
 		{
 			XYZ endPoint = new XYZ();
 			try
@@ -819,7 +819,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			}
 		}
 
-		public static Autodesk.Revit.DB.XYZ GetMidPoint(IGREXLine garronoLine)
+		public static Autodesk.Revit.DB.XYZ GetMidPoint(this IGREXLine garronoLine)
 		{
 			Autodesk.Revit.DB.XYZ midPoint = null;
 			Autodesk.Revit.DB.XYZ start = garronoLine.CADStart.ToXYZ();
@@ -852,7 +852,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			second = temp;
 		}
 
-		public static double GetRotation(IGREXLine beam)
+		public static double GetRotation(this IGREXLine beam)
 		{
 			double rotation = 0;
 			if (beam == null) return rotation;
@@ -898,7 +898,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static SyncObjectType GetSyncObjectTypeFromSymbol(Autodesk.Revit.DB.ElementType elementType)
+		public static SyncObjectType GetSyncObjectTypeFromSymbol(this Autodesk.Revit.DB.ElementType elementType)
 		{
 			if ((elementType == null) || (elementType.Category == null))
 				return SyncObjectType.Unknown;
@@ -914,7 +914,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static string SyncObjectType2String(SyncObjectType type)
+		public static string SyncObjectType2String(this SyncObjectType type)
 		{
 			string ret = "Unknown";
 			try

@@ -53,7 +53,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
       return ret;
     }
 
-    public static GARRONOGeometryTorsor GetTorsor(AnalyticalElement analyticalElement, Dictionary<BuiltInParameter, string> parametersMap)
+    public static GARRONOGeometryTorsor GetTorsor(this AnalyticalElement analyticalElement, Dictionary<BuiltInParameter, string> parametersMap)
     {
       GARRONOGeometryTorsor torsor = new GARRONOGeometryTorsorClass();
       

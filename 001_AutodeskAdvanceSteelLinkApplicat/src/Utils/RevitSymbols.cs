@@ -1489,7 +1489,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         #region EXTENTION PART
 
 
-        public static bool IsPSDynamic(IGREXSection section)
+        public static bool IsPSDynamic(this IGREXSection section)
         {
             bool isPSDyanmic = false;
 

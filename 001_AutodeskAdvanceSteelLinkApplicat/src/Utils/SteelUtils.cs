@@ -32,7 +32,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         /// <param name="doc">The document.</param>
         /// <param name="reference">The reference to the Revit element.</param>
         /// <returns>The FilerObject corresponding to to the specified Reference or null if none is found.</returns>
-        public static FilerObject GetFilerObject(Document doc, Reference reference)
+        public static FilerObject GetFilerObject(this Document doc, Reference reference)
         {
             FilerObject filerObject = null;
             Autodesk.AdvanceSteel.DocumentManagement.Document currentDocument = DocumentManager.GetCurrentDocument();
@@ -108,7 +108,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         /// </summary>
         /// <param name="references">Revit references.</param>
         /// <returns>List of FilerObjects corresponding to given references.</returns>
-        public static List<FilerObject> AddFabricationInformationForRevitElements(Document doc,
+        public static List<FilerObject> AddFabricationInformationForRevitElements(this Document doc,
             ICollection<Reference> references)
         {
             List<FilerObject> objects = new List<FilerObject>();
