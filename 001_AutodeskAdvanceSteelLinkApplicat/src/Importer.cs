@@ -106,6 +106,12 @@ namespace Autodesk.AdvanceSteelLink.Application
         private bool _buildLog;
         RevitImportLog _importLog;
 
+        /// <summary>
+        /// The objects that the joints of the exchange model created and that are not imported
+        /// themselves, by id (RevitLinkUtils.GetJointsCreatedObjectsMap).
+        /// </summary>
+        public static Dictionary<int, IGREXObject> AsToRevitMappingData { get; set; }
+
         private static Dictionary<int, Autodesk.AdvanceSteel.Geometry.Point3d> _pointsOnCreatedObjectsMap;
         public static Dictionary<int, Autodesk.AdvanceSteel.Geometry.Point3d> PointsOnCreatedObjectsMap
         {

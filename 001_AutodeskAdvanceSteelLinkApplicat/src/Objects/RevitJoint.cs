@@ -34,6 +34,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       ConnectedElementIds = new List<Reference>();
       Components = new Dictionary<RevitObject, Reference>();
       CreatedObjectsRefs = new List<Reference>();
+      CreatedObjectsIds = new List<int>();
       Parameters = new Dictionary<string, object>();
       ApprovalStatus = eApprovalStatus.unknown;
 
@@ -126,6 +127,58 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       return true;
     }
 
+    /// <summary>
+    /// Reads the joint: its rule, the members it connects and the objects it created, each
+    /// found in the document through the storage table.
+    /// </summary>
+    public override bool SetFromALDENOR(IGREXObject garronoObject)
+    {
+      base.SetFromALDENOR(garronoObject);
+
+      IGREXJoint joint = garronoObject as IGREXJoint;
+      if (joint == null)
+        return false;
+
+      InternalName = joint.InternalName;
+      for (int i = 0; i < joint.NbOfLinks; i++)
+      {
+        var link = joint.get_Link(i) as IGREXObject;
+        if (link != null)
+          ConnectedElementIds.AddRange(StorageTableUtils.GetReferences(link.ID));
+      }
+
+      string createdObjects = joint.get_StringParameter("CreatedObjects");
+      if (!string.IsNullOrEmpty(createdObjects))
+        CreatedObjectsIds = createdObjects.Split(',').Select(x => Convert.ToInt32(x)).ToList();
+      CreatedObjectsRefs = GetReferences(createdObjects);
+
+      if (joint is IGREXJoint2)
+        ApprovalStatus = (joint as IGREXJoint2).ApprovalStatus;
+
+      CheckPointFromCreatedObjects(garronoObject);
+      return true;
+    }
+
+    /// <summary>
+    /// Writes the joint with the members it connects and, as "CreatedObjects", the ids of the
+    /// objects it created.
+    /// </summary>
+    public override IGREXObject GetALDENORObject(GARRONOModel model)
+    {
+      GARRONOJoint joint = new GARRONOJointClass();
+      SetInfo(joint);
+
+      joint.InternalName = InternalName;
+      joint.ApprovalStatus = ApprovalStatus;
+      foreach (var member in ConnectedElementIds.GetConnectedMembers(model))
+        joint.AddLink(member);
+
+      joint.StringParameter["CreatedObjects"] = GetCreatedObjects(model);
+
+      model.AddObject(joint);
+      return joint;
+    }
+
     public override Element CreateToRevit(UIApplication app, Element element)
     {
 
@@ -208,6 +261,33 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
 
       return tempElement;
+    }
+
+    /// <summary>
+    /// Gives the objects the connection created, in the document, the assembly marks and/or the
+    /// single part marks of the exchange objects they were imported for
+    /// (Importer.AsToRevitMappingData).
+    /// </summary>
+    public static void SetMarks(Document doc, ref StructuralConnectionHandler connection, List<int> createdObjectsIds, bool assemblyMarks, bool singlePartMarks)
+    {
+      if (doc == null || connection == null || createdObjectsIds == null || Importer.AsToRevitMappingData == null)
+        return;
+
+      foreach (var id in createdObjectsIds)
+      {
+        IGREXObject createdObject;
+        if (!Importer.AsToRevitMappingData.TryGetValue(id, out createdObject) || !(createdObject is IGREXMember))
+          continue;
+
+        var member = createdObject as IGREXMember;
+        foreach (var reference in StorageTableUtils.GetReferences(id))
+        {
+          if (assemblyMarks)
+            SteelMarksUtils.AddOrUpdateMarkData(reference, doc, member.Mark);
+          if (singlePartMarks)
+            SteelMarksUtils.AddOrUpdateSinglePartMarkData(reference, doc, member.SinglePartMark);
+        }
+      }
     }
 
     public static void SetApprovalStatus(Document doc, ref StructuralConnectionHandler connection, eApprovalStatus approvalStatus)
@@ -316,6 +396,14 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     /// Created objects references
     /// </summary>
     public List<Reference> CreatedObjectsRefs
+    {
+      get;
+      set;
+    }
+    /// <summary>
+    /// Exchange ids of the created objects
+    /// </summary>
+    public List<int> CreatedObjectsIds
     {
       get;
       set;

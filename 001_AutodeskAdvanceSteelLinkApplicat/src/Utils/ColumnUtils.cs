@@ -37,7 +37,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 XYZ startPoint;
                 XYZ endPoint;
                 location = element.Location as LocationPoint;
-                RevitLinkUtils.GetEndPoints(element, element.Document, out startPoint, out endPoint);
+                Utilities.GetEndPoints(element, element.Document, out startPoint, out endPoint);
                 if (!startPoint.IsAlmostEqualTo(endPoint))
                 {
                     Line axis = Line.CreateBound(startPoint, endPoint);
@@ -97,7 +97,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 return; // Just work with Steel Columns
 
             // Find the element in Revit
-            AnalyticalElement column = RevitLinkUtils.GetCounterPart<AnalyticalElement>(element, element.Document);
+            AnalyticalElement column = Utilities.GetCounterPart<AnalyticalElement>(element, element.Document);
 
             if (column != null)
             {

@@ -1099,6 +1099,29 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return _jointsIdsMap;
 		}
 
+		/// <summary>
+		/// The objects that the joints of the model created and that the ignore list keeps out of
+		/// the import, by id.
+		/// </summary>
+		public static Dictionary<int, IGREXObject> GetJointsCreatedObjectsMap(GARRONOModel model, List<int> ignoreIds)
+		{
+			var createdObjects = new Dictionary<int, IGREXObject>();
+			if (model == null || ignoreIds == null)
+				return createdObjects;
+
+			var joints = ((object[])((IGREXModel)model).Objects).OfType<IGREXJoint>();
+			foreach (var ids in GetJointsIdsMap(joints, null, null).Values)
+			{
+				foreach (var id in ids.Where(x => ignoreIds.Contains(x) && !createdObjects.ContainsKey(x)))
+				{
+					var createdObject = model.GetObjectFromId(id) as IGREXObject;
+					if (createdObject != null)
+						createdObjects.Add(id, createdObject);
+				}
+			}
+			return createdObjects;
+		}
+
 		public static List<int> GetIgnoreIds(IEnumerable<IGREXObject> objects, out Dictionary<int, Point3d> pointsOnCreatedObjectsMap, GARRONOModel model = null)
 		{
 			List<int> _ignoreIds = new List<int>();
