@@ -3,6 +3,7 @@
  * order; null or unlisted objects rank 0.
  */
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
@@ -28,7 +29,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         }
 
         /// <summary>
-        /// Takes the name from ComHelper.GetTypeName and falls back to the runtime type name when
+        /// Takes the name from ComHelper.GetTypeName and falls back to the listed interface the object
+        /// implements (an object that is no COM object), else to its runtime type name, when
         /// that is empty. The name must exactly match a key, case included; for example, an object
         /// resolving to IGREXWeld gets 6.
         /// </summary>
@@ -42,7 +44,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             var strClassName = ComHelper.GetTypeName(item);
             
             if (string.IsNullOrEmpty(strClassName))
-                strClassName = item.GetType().Name;
+                strClassName = item.GetType().GetInterfaces().Select(x => x.Name).FirstOrDefault(_map.ContainsKey) ?? item.GetType().Name;
             
             if (_map.ContainsKey(strClassName))
                 return _map[strClassName];
