@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Drawing;
 using System.Linq;
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteelLink.Application;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.IndexingService;
+using Autodesk.Revit.ApplicationServices;
 using Xunit;
 
 public class ApplicationTests
@@ -65,5 +68,19 @@ public class ApplicationTests
         Assert.Equal(Path.Combine(kept, "Steel", "HEA.rfa"), reread.Repository.Find("HEA", "HEA300").Single().Path);
         Assert.Empty(reread.Repository.Find("HEA", "HEA400"));
         Assert.Empty(reread.Repository.Find("IPE", "IPE200"));
+    }
+
+    // The texts and images of the dialogs come from the embedded resources, read back under Mono
+    // as the add-in reads them: strings by key, icons and bitmaps as objects.
+    [Fact]
+    public void ResourcesGiveTextsAndImagesByKey()
+    {
+        ResourceManager.Init(LanguageType.English_US);
+
+        Assert.Equal("OK", ResourceManager.GetString("R131"));
+        Assert.Equal(string.Empty, ResourceManager.GetString("R999"));
+        Assert.NotNull(ResourceManager.GetObject<Icon>("astsectype1").ToBitmap());
+        Assert.NotNull(ResourceManager.GetObject<Bitmap>("24"));
+        Assert.Null(ResourceManager.GetObject<Bitmap>("R131"));
     }
 }

@@ -6,7 +6,6 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using System.Reflection;
