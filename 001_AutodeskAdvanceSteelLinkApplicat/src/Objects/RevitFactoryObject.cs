@@ -131,7 +131,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                     revitObject = new RevitBeam();
                     break;
                 default:
-                    revitObject = GetObject(element, builtInCategory);
+                    if (!reference.IsSubelement())
+                        revitObject = GetObject(element, builtInCategory);
                     break;
             }
 
