@@ -4,16 +4,15 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using System;
-using Autodesk.AdvanceSteelLink.Application.Plugin;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
-    public class ColumnUtils
+    public static class ColumnUtils
     {
         /// <summary>
         /// Set options
         /// </summary>
-        public static void SetOptions(FamilyInstance element, UIApplication app, FamilyProfileData data)
+        public static void SetOptions(this FamilyInstance element, UIApplication app, FamilyProfileData data)
         {
             if (element == null || data == null || !element.IsColumn())
                 return; // Just work with Steel Columns
@@ -38,7 +37,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 XYZ startPoint;
                 XYZ endPoint;
                 location = element.Location as LocationPoint;
-                RevitLinkUtils.GetEndPoints(element, element.Document, out startPoint, out endPoint);
+                Utilities.GetEndPoints(element, element.Document, out startPoint, out endPoint);
                 if (!startPoint.IsAlmostEqualTo(endPoint))
                 {
                     Line axis = Line.CreateBound(startPoint, endPoint);
@@ -92,13 +91,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             } 
         }
 
-        public static void SetReleases(FamilyInstance element, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseStart, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseEnd)
+        public static void SetReleases(this FamilyInstance element, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseStart, ADVANCEEXCHANGEMODELLib21.GARRONOGeometryTorsor releaseEnd)
         {
             if (element == null || !element.IsColumn())
                 return; // Just work with Steel Columns
 
             // Find the element in Revit
-            AnalyticalElement column = RevitLinkUtils.GetCounterPart<AnalyticalElement>(element, element.Document);
+            AnalyticalElement column = Utilities.GetCounterPart<AnalyticalElement>(element, element.Document);
 
             if (column != null)
             {
@@ -120,7 +119,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             }
         }
 
-        public static void SetExtensions(FamilyInstance element, FamilyProfileData data)
+        public static void SetExtensions(this FamilyInstance element, FamilyProfileData data)
         {
             if (element == null || data == null || !element.IsColumn())
                 return; // Just work with Steel Columns

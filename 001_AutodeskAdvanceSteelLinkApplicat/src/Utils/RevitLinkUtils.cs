@@ -12,13 +12,11 @@ using Autodesk.AdvanceSteel.Drawing;
 using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteelLink.UI;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Application.Objects;
-using Autodesk.AdvanceSteelLink.Application.Objects.AdvanceTable;
 using System.Windows.Media.Media3D;
 using Autodesk.Revit.Exceptions;
 using System.Linq;
@@ -32,7 +30,7 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
-    public class RevitLinkUtils
+    public static class RevitLinkUtils
     {
 		private static List<Bitmap> _bitmaps = new List<Bitmap>();
 		public static UIApplication App
@@ -51,7 +49,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
 		public static LanguageType Language { get; set; }
 
-		public static Autodesk.Revit.DB.Document getActiveDocument(UIApplication app)
+		public static Autodesk.Revit.DB.Document getActiveDocument(this UIApplication app)
 		{
 			var doc = app.ActiveUIDocument;
 			return (doc != null) ? doc.Document : null;
@@ -215,7 +213,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return categories;
 		}
 
-		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc)
+		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc = null)
 		{
 			try
 			{
@@ -268,7 +266,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return df1 < df2 - (EPS + EPS * Math.Abs(df2));
 		}
 
-		public static Parameter ParameterByName(Autodesk.Revit.DB.Element element, string name)
+		public static Parameter ParameterByName(this Autodesk.Revit.DB.Element element, string name)
 		{
 			if (element == null || String.IsNullOrEmpty(name))
 				return null;
@@ -606,7 +604,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return false;
 		}
 
-		public static XYZ GetCurveEndPoint(Curve curve, int index)
+		public static XYZ GetCurveEndPoint(this Curve curve, int index)
 		{
 			XYZ endPoint = new XYZ();
 			try
@@ -821,7 +819,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			}
 		}
 
-		public static Autodesk.Revit.DB.XYZ GetMidPoint(IGREXLine garronoLine)
+		public static Autodesk.Revit.DB.XYZ GetMidPoint(this IGREXLine garronoLine)
 		{
 			Autodesk.Revit.DB.XYZ midPoint = null;
 			Autodesk.Revit.DB.XYZ start = garronoLine.CADStart.ToXYZ();
@@ -854,7 +852,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			second = temp;
 		}
 
-		public static double GetRotation(IGREXLine beam)
+		public static double GetRotation(this IGREXLine beam)
 		{
 			double rotation = 0;
 			if (beam == null) return rotation;
@@ -900,7 +898,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static SyncObjectType GetSyncObjectTypeFromSymbol(Autodesk.Revit.DB.ElementType elementType)
+		public static SyncObjectType GetSyncObjectTypeFromSymbol(this Autodesk.Revit.DB.ElementType elementType)
 		{
 			if ((elementType == null) || (elementType.Category == null))
 				return SyncObjectType.Unknown;
@@ -916,7 +914,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static string SyncObjectType2String(SyncObjectType type)
+		public static string SyncObjectType2String(this SyncObjectType type)
 		{
 			string ret = "Unknown";
 			try
@@ -1099,6 +1097,29 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 				}
 			}
 			return _jointsIdsMap;
+		}
+
+		/// <summary>
+		/// The objects that the joints of the model created and that the ignore list keeps out of
+		/// the import, by id.
+		/// </summary>
+		public static Dictionary<int, IGREXObject> GetJointsCreatedObjectsMap(GARRONOModel model, List<int> ignoreIds)
+		{
+			var createdObjects = new Dictionary<int, IGREXObject>();
+			if (model == null || ignoreIds == null)
+				return createdObjects;
+
+			var joints = ((object[])((IGREXModel)model).Objects).OfType<IGREXJoint>();
+			foreach (var ids in GetJointsIdsMap(joints, null, null).Values)
+			{
+				foreach (var id in ids.Where(x => ignoreIds.Contains(x) && !createdObjects.ContainsKey(x)))
+				{
+					var createdObject = model.GetObjectFromId(id) as IGREXObject;
+					if (createdObject != null)
+						createdObjects.Add(id, createdObject);
+				}
+			}
+			return createdObjects;
 		}
 
 		public static List<int> GetIgnoreIds(IEnumerable<IGREXObject> objects, out Dictionary<int, Point3d> pointsOnCreatedObjectsMap, GARRONOModel model = null)
