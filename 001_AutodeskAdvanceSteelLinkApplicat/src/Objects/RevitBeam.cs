@@ -80,7 +80,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
             beam.ReleaseStart = ReleaseStart;
             beam.ReleaseEnd = ReleaseEnd;
-            beam.ReferenceAxis = profData.ReferenceAxis;
+            beam.ReferenceAxis = (eReferenceAxis)profData.ReferenceAxis;
             beam.CutBackStart = profData.StartExtension.FeetToMeter();
             beam.CutBackEnd = profData.EndExtension.FeetToMeter();
 
@@ -130,9 +130,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             ReleaseStart = RevitLinkUtils.TryCatch(() => beam.ReleaseStart);
             ReleaseEnd = RevitLinkUtils.TryCatch(() => beam.ReleaseEnd);
             //bottom flange width - it's more general since H beam will re-create it.
-            if (Section.HasParameter("WebWidth") != 0) Width = Section.DoubleParameter("WebWidth").MeterToFeet();
+            if (Section.HasParameter("WebWidth") != 0) Width = Section.get_DoubleParameter("WebWidth").MeterToFeet();
             //bottom flange height - it's more general since H beam will re-create it.
-            if (Section.HasParameter("WebHeight") != 0) Height = Section.DoubleParameter("WebHeight").MeterToFeet();
+            if (Section.HasParameter("WebHeight") != 0) Height = Section.get_DoubleParameter("WebHeight").MeterToFeet();
             //mostly it's metal
 
             var mat = RevitLinkUtils.TryCatch(() => beam.Material);

@@ -65,7 +65,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             part.CADBulge = new GARRONOGeometryVectorClass();
             part.ReleaseStart = ReleaseStart;
             part.ReleaseEnd = ReleaseEnd;
-            part.ReferenceAxis = profileData.ReferenceAxis;
+            part.ReferenceAxis = (eReferenceAxis)profileData.ReferenceAxis;
 
             _featManager.SetAdapter(new ColumnAdapter(part));
             _featManager.SaveToALDENOR(model);

@@ -84,7 +84,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
             weld.PlaceOfAssembly = AssemblyLocation;
             weld.AdditionalData = AdditionalData;
-            weld.FaceType = SurfaceType;
+            weld.FaceType = (int)SurfaceType;
             weld.PlaceOfAssembly = AssemblyLocation;
             weld.Point = CS.GetOrigin().MMToMeter().ToGeometryPoint();
             weld.AddPoint(Point3d.kOrigin.ToGeometryPoint());
@@ -110,7 +110,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             Thickness = weld.Thickness.MeterToMM();
             Point = weld.Point.ToPoint3d().MeterToMM();
             AssemblyLocation = weld.PlaceOfAssembly;
-            SurfaceType = weld.FaceType;
+            SurfaceType = (WeldPattern.eWeldSurface)weld.FaceType;
             WeldType = (WeldPattern.eWeldType)weld.WeldType;
 
             for (int i = 0; i < weld.NbOfConnectedObjects; i++)

@@ -77,7 +77,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
         private void SetRefAxis(IGREXBeam beam, IFamilyProfileInfo info)
         {
-            GeomRefAxis refAxis = beam.ReferenceAxis;
+            GeomRefAxis refAxis = (GeomRefAxis)beam.ReferenceAxis;
             if (RevitLinkUtils.ISEQUAL(info.Angle, 90) || RevitLinkUtils.ISEQUAL(info.Angle, 180) || RevitLinkUtils.ISEQUAL(info.Angle, 270))
             {
                 Utilities.RotateReferenceAxis(info.Angle, ref refAxis);

@@ -70,7 +70,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             _data.EndExtension = endExtension.MeterToFeet();
             _data.StartPoint = profileHelper.GetPhysStartPoint().ToXYZ().MeterToFeet();
             _data.EndPoint = profileHelper.GetPhysEndPoint().ToXYZ().MeterToFeet();
-            _data.ReferenceAxis = column.ReferenceAxis;
+            _data.ReferenceAxis = (GeomRefAxis)column.ReferenceAxis;
         }
 
         public FamilyProfileData GetProfileData()

@@ -25,7 +25,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
       return GetCS(contour, normal);
     }
 
-    public static Autodesk.AdvanceSteel.Geometry.Matrix3d GetCS(Polyline3d contour, Vector3d normal)
+    public static Autodesk.AdvanceSteel.Geometry.Matrix3d GetCS(this Polyline3d contour, Vector3d normal)
     {
       if (!contour.IsValid)
         return Autodesk.AdvanceSteel.Geometry.Matrix3d.kIdentity;

@@ -256,12 +256,12 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return element;
 		}
 
-		public static bool ISEQUAL(double df1, double df2, double EPS = 1E-09)
+		public static bool ISEQUAL(this double df1, double df2, double EPS = 1E-09)
 		{
 			return ((df1 - df2) * (df1 - df2)) < EPS;
 		}
 
-		public static bool ISSMALLER(double df1, double df2, double EPS = 1E-09)
+		public static bool ISSMALLER(this double df1, double df2, double EPS = 1E-09)
 		{
 			return df1 < df2 - (EPS + EPS * Math.Abs(df2));
 		}

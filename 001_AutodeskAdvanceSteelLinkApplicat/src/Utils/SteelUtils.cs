@@ -50,6 +50,22 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             return filerObject;
         }
 
+        /// <summary>
+        /// Gets the object, other than its owner, that drives a feature: the bolt pattern or the
+        /// connection that made it.
+        /// </summary>
+        /// <param name="feature">The feature.</param>
+        /// <returns>The driver, or null for a feature that stands on its own.</returns>
+        public static FilerObject GetIndependentDriver(FilerObject feature)
+        {
+            var featureObject = feature as Autodesk.AdvanceSteel.ConstructionTypes.FeatureObject;
+            if (featureObject == null)
+                return null;
+
+            FilerObject owner = featureObject.GetOwner();
+            return featureObject.Drivers.Select(x => DatabaseManager.Open(x)).FirstOrDefault(x => x != null && x != owner);
+        }
+
         #region ===================================== GETTERS FROM OBJECTID/GUID ===================================================
 
         /// <summary>
