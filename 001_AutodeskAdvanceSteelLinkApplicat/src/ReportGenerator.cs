@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using Autodesk.AdvanceSteel.Profiler;
-using Autodesk.AdvanceSteel.Geometry;
 using System;
 
 namespace Autodesk.AdvanceSteelLink.Application

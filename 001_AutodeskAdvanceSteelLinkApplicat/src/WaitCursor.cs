@@ -1,5 +1,4 @@
 using System;
-using Autodesk.AdvanceSteel.Geometry;
 using System.Windows.Forms;
 
 namespace Autodesk.AdvanceSteelLink.Application

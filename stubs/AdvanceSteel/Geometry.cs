@@ -296,6 +296,9 @@ namespace Autodesk.AdvanceSteel.Geometry
         public static Matrix3d GetScaling(double s, Point3d center = null) => new Matrix3d().SetToScaling(s, center);
         public static Matrix3d GetRotation(double angle, Vector3d axis, Point3d center) => new Matrix3d().SetToRotation(angle, axis, center);
 
+        internal Point3d Origin => new Point3d(a[0, 3], a[1, 3], a[2, 3]);
+        internal Vector3d AxisX => new Vector3d(a[0, 0], a[1, 0], a[2, 0]);
+        internal Vector3d AxisY => new Vector3d(a[0, 1], a[1, 1], a[2, 1]);
         internal double Scale => new Vector3d(1, 0, 0).TransformBy(this).GetLength();
     }
 

@@ -62,6 +62,7 @@ namespace Autodesk.AdvanceSteel.Geometry
         }
 
         public override IEnumerable<Curve3d> Segments() => Enumerable.Range(0, Math.Max(0, SegCount)).Select(Segment).ToList();
+        public void GetCurves(out Curve3d[] curves) => curves = Segments().ToArray();
         public CompositeCurve3d GetCompositeCurve3d() => new CompositeCurve3d(Segments().ToArray());
 
         /// <summary>The vertices with points along the arcs, as a polygon.</summary>

@@ -13,7 +13,6 @@ using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.SteelConnectionsDB;
 using ExtensionMethods = Autodesk.AdvanceSteelLink.Mapping.Utils.ExtensionMethods;
 using RevitFamilyInstance = Autodesk.Revit.DB.FamilyInstance;

@@ -1,9 +1,5 @@
 using ADVANCEEXCHANGEMODELLib21;
-using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AdvanceSteel.Connections;
-using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.Geometry;
-using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;

@@ -1,5 +1,4 @@
 using ADVANCEEXCHANGEMODELLib21;
-using Autodesk.AdvanceSteel.Connections;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteelLink.Application.Objects.Features;
 using Autodesk.AdvanceSteelLink.Application.Utils;

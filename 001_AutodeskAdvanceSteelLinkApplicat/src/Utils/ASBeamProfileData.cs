@@ -1,6 +1,3 @@
-using Autodesk.AdvanceSteel.CADAccess;
-using Autodesk.AdvanceSteel.ConstructionTypes;
-using Autodesk.AdvanceSteel.Profiles;
 using Autodesk.AdvanceSteelLink.Mapping.FamilyProfile;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;

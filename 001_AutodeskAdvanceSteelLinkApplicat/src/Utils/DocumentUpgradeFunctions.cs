@@ -1,4 +1,3 @@
-using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Mapping.Index;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;

@@ -2,17 +2,6 @@ using System;
 
 using Autodesk.Revit.DB;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
-using Autodesk.AdvanceSteel.ConstructionTypes;
-using Autodesk.AdvanceSteel.Contours;
-using Autodesk.AdvanceSteel.Doc;
-using Autodesk.AdvanceSteel.DocumentManagement;
-using Autodesk.AdvanceSteel.DSTORE;
-using Autodesk.AdvanceSteel.Geometry;
-using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteel.Peddie;
-using Autodesk.AdvanceSteel.REvitAS;
-using Autodesk.AdvanceSteel.Serialization;
-using Autodesk.AdvanceSteel.Stamp;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {

@@ -1,6 +1,4 @@
 using ADVANCEEXCHANGEMODELLib21;
-using ASGeometryMgdAdapter;
-using ASGeometryMgdAdapter.Utils;
 using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteel.CADLink.Database;
 using Autodesk.AdvanceSteel.ConstructionTypes;

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using
-Autodesk.AdvanceSteel.ConstructionHelper;
 using Autodesk.AdvanceSteel.ConstructionTypes;
-using Autodesk.AdvanceSteel.DABSDocument;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application.Utils;
@@ -13,7 +10,6 @@ using Autodesk.Revit.UI;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Application.Objects.Elements;
-using PlaneASTD = Autodesk.AdvanceSteel.Geometry.Plane;
 using PlaneRTD = Autodesk.Revit.DB.Plane;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects.Features

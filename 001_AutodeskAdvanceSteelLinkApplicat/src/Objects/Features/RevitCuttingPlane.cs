@@ -1,4 +1,3 @@
-using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;

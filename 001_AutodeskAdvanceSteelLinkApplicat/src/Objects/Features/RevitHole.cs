@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Autodesk.AdvanceSteel.Geometry;
-using Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess;
-using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using asg = Autodesk.AdvanceSteel.Geometry;
 using Asg = Autodesk.AdvanceSteel.Geometry;
 using Asc = Autodesk.AdvanceSteel.ConstructionTypes;
-using ads = Autodesk.AdvanceSteel.Steel;
-using ads_cad = Autodesk.AdvanceSteel.ConstructionTypes;
-using ads_mod = Autodesk.AdvanceSteel.Modelling;
-using ads_conn = Autodesk.AdvanceSteel.Connection;
 using Autodesk.AdvanceSteel.Arrangement;
 using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteel.Connection;

@@ -10,23 +10,10 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Exceptions;
 
 using Autodesk.AdvanceSteel.Geometry;
-using Asgi = Autodesk.AdvanceSteel.Geometry.Interval;
 using Asc = Autodesk.AdvanceSteel.ConstructionTypes;
-using Asca = Autodesk.AdvanceSteel.CADAccess;
-using Asg = Autodesk.AdvanceSteel.Geometry;
-using Asx = Autodesk.AdvanceSteel.Contours;
-using Asci = Autodesk.AdvanceSteel.CADLink.Info;
-using Asd = Autodesk.AdvanceSteel.DocumentManagement;
-using Ast = Autodesk.AdvanceSteel.Tables;
-using Aso = Autodesk.AdvanceSteel.DotNetRoots.Objects;
 
-using Autodesk.AdvanceSteel.Arrangement;
-using Autodesk.AdvanceSteel.Modelling;
-using Autodesk.AdvanceSteel.Steel;
 using Autodesk.AdvanceSteel.Connection;
 
-using Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess;
-using Autodesk.AdvanceSteel.DotNetRoots.Units;
 
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using ParameterUtils = Autodesk.AdvanceSteelLink.Mapping.Utils.ParameterUtils;

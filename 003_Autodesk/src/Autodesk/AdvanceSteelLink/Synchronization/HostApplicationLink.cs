@@ -3,7 +3,6 @@ using Autodesk.AdvanceSteelLink.Application.Objects;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
-using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.CADAccess;
 using ADVANCEEXCHANGEMODELLib21;
 using AdvanceSyncALDENORLib21;

@@ -1,0 +1,139 @@
+// Plain stand-in for the steel-detailing application's API: its object database. Objects written to it
+// are held in memory by handle and by unique id; a fabrication transaction takes back what was added or
+// erased when it is not committed. The link to host elements goes through the unique ids that the host
+// stand-in keeps on its elements.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.CADLink.Database;
+using Autodesk.AdvanceSteel.DocumentManagement;
+
+namespace Autodesk.AdvanceSteel.CADLink.Database
+{
+    public class ObjectId
+    {
+        public ObjectId(long handle) { Handle = handle; }
+        public long Handle { get; }
+        public static ObjectId kNull => new ObjectId(0);
+        public bool IsNull => Handle == 0;
+        public override bool Equals(object o) => o is ObjectId id && id.Handle == Handle;
+        public override int GetHashCode() => Handle.GetHashCode();
+        public static bool operator ==(ObjectId a, ObjectId b) => a?.Handle == b?.Handle;
+        public static bool operator !=(ObjectId a, ObjectId b) => !(a == b);
+        public override string ToString() => Handle.ToString("X");
+    }
+}
+
+namespace Autodesk.AdvanceSteel.CADAccess
+{
+    public class FilerObject
+    {
+        public enum eObjectType
+        {
+            kUnknown, kBeam, kPlate, kFoldedPlate, kPlateFold, kPlateFoldRelation, kScrewBoltPattern, kAnchorPattern, kWeldPattern,
+            kCut, kBoltNotch, kBeamShortening, kBeamNotch, kEndCope, kBeamNotchEx, kBoltHoleFeature, kNewFeature, kUserAutoConstructionObject, kUserDefinedPoint
+        }
+
+        Guid _uid = Guid.NewGuid();
+        public ObjectId Id { get; internal set; } = ObjectId.kNull;
+        public string Handle => Id.ToString();
+        public bool IsInDb => !Id.IsNull && DatabaseManager.Open(Id) == this;
+        public Guid GetUniqueId() => _uid;
+        public virtual eObjectType Type() => eObjectType.kUnknown;
+
+        /// <summary>Adds the object to the database (once).</summary>
+        public virtual void WriteToDb() { if (!IsInDb) DatabaseManager.Add(this); }
+        public virtual void DelFromDb() => DatabaseManager.Remove(this);
+        public static FilerObject GetFilerObjectByHandle(ObjectId id) => DatabaseManager.Open(id);
+    }
+
+    public static class DatabaseManager
+    {
+        internal static Dictionary<long, FilerObject> Objects = new Dictionary<long, FilerObject>();
+        static long _next = 1;
+
+        public static FilerObject Open(ObjectId id) => id != null && Objects.TryGetValue(id.Handle, out var o) ? o : null;
+
+        internal static void Add(FilerObject o)
+        {
+            if (o.Id.IsNull) o.Id = new ObjectId(_next++);
+            Objects[o.Id.Handle] = o;
+        }
+
+        internal static void Remove(FilerObject o) => Objects.Remove(o.Id.Handle);
+        internal static FilerObject ByUid(Guid uid) => Objects.Values.FirstOrDefault(o => o.GetUniqueId() == uid);
+    }
+
+    /// <summary>Versioned list of named values, as written by a connection's parameters.</summary>
+    public interface IFiler
+    {
+        void WriteVersion(int version);
+        void WriteItem(object value, string name);
+        int ReadVersion();
+        Dictionary<string, object> GetItems();
+    }
+
+    public class Filer : IFiler
+    {
+        int _version;
+        readonly Dictionary<string, object> _items = new Dictionary<string, object>();
+        public void WriteVersion(int version) => _version = version;
+        public void WriteItem(object value, string name) => _items[name] = value;
+        public int ReadVersion() => _version;
+        public Dictionary<string, object> GetItems() => new Dictionary<string, object>(_items);
+    }
+}
+
+namespace Autodesk.AdvanceSteel.DocumentManagement
+{
+    public static class DocumentManager
+    {
+        static readonly Document _current = new Document();
+        public static Document GetCurrentDocument() => _current;
+    }
+
+    public class Document
+    {
+        public OpenDatabase CurrentDatabase { get; } = new OpenDatabase();
+    }
+
+    public class OpenDatabase
+    {
+        public UidDictionary getUidDictionary() => new UidDictionary();
+    }
+
+    public class UidDictionary
+    {
+        /// <summary>The handle of the object with the unique id, kNull when there is none.</summary>
+        public ObjectId GetHandle(Guid uid) => DatabaseManager.ByUid(uid)?.Id ?? ObjectId.kNull;
+    }
+}
+
+namespace Autodesk.SteelConnectionsDB
+{
+    /// <summary>A change of the object database: what was added or erased is taken back unless committed.</summary>
+    public class FabricationTransaction : IDisposable
+    {
+        Dictionary<long, FilerObject> _before;
+
+        public FabricationTransaction(object hostDocument, bool readOnly, string name, bool notify = false)
+        {
+            Name = name;
+            ReadOnly = readOnly;
+            _before = new Dictionary<long, FilerObject>(DatabaseManager.Objects);
+        }
+
+        public string Name { get; }
+        public bool ReadOnly { get; }
+        public void Commit() => _before = null;
+
+        public void CancelTransaction()
+        {
+            if (_before != null && !ReadOnly) DatabaseManager.Objects = _before;
+            _before = null;
+        }
+
+        public void Dispose() => CancelTransaction();
+    }
+}
