@@ -72,7 +72,7 @@ namespace Autodesk.AdvanceSteel.Geometry
             foreach (var s in Segments())
             {
                 if (s is CircArc3d arc)
-                    for (int k = 0; k < 16; k++) res.Add(arc.EvalPoint(arc.EndParam * k / 16));
+                    for (int k = 0; k < 64; k++) res.Add(arc.EvalPoint(arc.EndParam * k / 64));
                 else res.Add(((LineSeg3d)s).StartPoint);
             }
             if (!IsClosed && _pts.Count > 0) res.Add(new Point3d(_pts.Last()));
@@ -100,7 +100,19 @@ namespace Autodesk.AdvanceSteel.Geometry
             }
         }
 
-        public double Area => Newell(Approx()).GetLength() / 2;
+        /// <summary>The polygon of the vertices plus the circular segments the arcs add or take away.</summary>
+        public double Area
+        {
+            get
+            {
+                if (IsCircle) return Math.PI * _info[0].Radius * _info[0].Radius;
+                var n = Normal;
+                double a = Math.Abs(Newell(_pts).DotProduct(n)) / 2;
+                foreach (var arc in Segments().OfType<CircArc3d>())
+                    a += Math.Sign(arc.Normal.DotProduct(n)) * arc.Radius * arc.Radius / 2 * (arc.EndParam - Math.Sin(arc.EndParam));
+                return a;
+            }
+        }
 
         public Point3d GravityCenter
         {
