@@ -6,10 +6,8 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
-using Autodesk.AdvanceSteelLink.Application.Exceptions;
 using System.Reflection;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects

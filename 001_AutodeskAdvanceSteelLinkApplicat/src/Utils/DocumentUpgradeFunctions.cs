@@ -1,5 +1,4 @@
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
-using Autodesk.AdvanceSteelLink.Mapping.Index;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;

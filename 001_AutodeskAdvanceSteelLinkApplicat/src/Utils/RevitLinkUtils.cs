@@ -9,13 +9,11 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.AdvanceSteel.Geometry;
-using Autodesk.AdvanceSteelLink.UI;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Application.Objects;
-using Autodesk.AdvanceSteelLink.Application.Objects.AdvanceTable;
 using System.Windows.Media.Media3D;
 using Autodesk.Revit.Exceptions;
 using System.Linq;
@@ -29,7 +27,7 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {
-    public class RevitLinkUtils
+    public static class RevitLinkUtils
     {
 		private static List<Bitmap> _bitmaps = new List<Bitmap>();
 		public static UIApplication App
@@ -48,7 +46,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
 		public static LanguageType Language { get; set; }
 
-		public static Autodesk.Revit.DB.Document getActiveDocument(UIApplication app)
+		public static Autodesk.Revit.DB.Document getActiveDocument(this UIApplication app)
 		{
 			var doc = app.ActiveUIDocument;
 			return (doc != null) ? doc.Document : null;
@@ -212,7 +210,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return categories;
 		}
 
-		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc)
+		public static Curve CreateCurve(XYZ endPoint1, XYZ endPoint2, XYZ pointOnArc = null)
 		{
 			try
 			{
@@ -265,7 +263,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return df1 < df2 - (EPS + EPS * Math.Abs(df2));
 		}
 
-		public static Parameter ParameterByName(Autodesk.Revit.DB.Element element, string name)
+		public static Parameter ParameterByName(this Autodesk.Revit.DB.Element element, string name)
 		{
 			if (element == null || String.IsNullOrEmpty(name))
 				return null;
@@ -603,7 +601,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return false;
 		}
 
-		public static XYZ GetCurveEndPoint(Curve curve, int index)
+		public static XYZ GetCurveEndPoint(this Curve curve, int index)
 		{
 			XYZ endPoint = new XYZ();
 			try
@@ -818,7 +816,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			}
 		}
 
-		public static Autodesk.Revit.DB.XYZ GetMidPoint(IGREXLine garronoLine)
+		public static Autodesk.Revit.DB.XYZ GetMidPoint(this IGREXLine garronoLine)
 		{
 			Autodesk.Revit.DB.XYZ midPoint = null;
 			Autodesk.Revit.DB.XYZ start = garronoLine.CADStart.ToXYZ();
@@ -851,7 +849,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			second = temp;
 		}
 
-		public static double GetRotation(IGREXLine beam)
+		public static double GetRotation(this IGREXLine beam)
 		{
 			double rotation = 0;
 			if (beam == null) return rotation;
@@ -897,7 +895,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static SyncObjectType GetSyncObjectTypeFromSymbol(Autodesk.Revit.DB.ElementType elementType)
+		public static SyncObjectType GetSyncObjectTypeFromSymbol(this Autodesk.Revit.DB.ElementType elementType)
 		{
 			if ((elementType == null) || (elementType.Category == null))
 				return SyncObjectType.Unknown;
@@ -913,7 +911,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			return SyncObjectType.Unknown;
 		}
 
-		public static string SyncObjectType2String(SyncObjectType type)
+		public static string SyncObjectType2String(this SyncObjectType type)
 		{
 			string ret = "Unknown";
 			try
@@ -1096,6 +1094,29 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 				}
 			}
 			return _jointsIdsMap;
+		}
+
+		/// <summary>
+		/// The objects that the joints of the model created and that the ignore list keeps out of
+		/// the import, by id.
+		/// </summary>
+		public static Dictionary<int, IGREXObject> GetJointsCreatedObjectsMap(GARRONOModel model, List<int> ignoreIds)
+		{
+			var createdObjects = new Dictionary<int, IGREXObject>();
+			if (model == null || ignoreIds == null)
+				return createdObjects;
+
+			var joints = ((object[])((IGREXModel)model).Objects).OfType<IGREXJoint>();
+			foreach (var ids in GetJointsIdsMap(joints, null, null).Values)
+			{
+				foreach (var id in ids.Where(x => ignoreIds.Contains(x) && !createdObjects.ContainsKey(x)))
+				{
+					var createdObject = model.GetObjectFromId(id) as IGREXObject;
+					if (createdObject != null)
+						createdObjects.Add(id, createdObject);
+				}
+			}
+			return createdObjects;
 		}
 
 		public static List<int> GetIgnoreIds(IEnumerable<IGREXObject> objects, out Dictionary<int, Point3d> pointsOnCreatedObjectsMap, GARRONOModel model = null)

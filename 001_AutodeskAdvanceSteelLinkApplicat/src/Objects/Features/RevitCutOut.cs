@@ -9,7 +9,6 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Mapping;
-using Autodesk.AdvanceSteelLink.Application.Objects.Elements;
 using PlaneRTD = Autodesk.Revit.DB.Plane;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
