@@ -35,7 +35,7 @@ namespace Autodesk.AdvanceSteel.CADAccess
             kCut, kBoltNotch, kBeamShortening, kBeamNotch, kEndCope, kBeamNotchEx, kBoltHoleFeature, kNewFeature, kUserAutoConstructionObject, kUserDefinedPoint
         }
 
-        Guid _uid = Guid.NewGuid();
+        internal Guid _uid = Guid.NewGuid();
         public ObjectId Id { get; internal set; } = ObjectId.kNull;
         public string Handle => Id.ToString();
         public bool IsInDb => !Id.IsNull && DatabaseManager.Open(Id) == this;
@@ -105,8 +105,19 @@ namespace Autodesk.AdvanceSteel.DocumentManagement
 
     public class UidDictionary
     {
-        /// <summary>The handle of the object with the unique id, kNull when there is none.</summary>
-        public ObjectId GetHandle(Guid uid) => DatabaseManager.ByUid(uid)?.Id ?? ObjectId.kNull;
+        /// <summary>The handle of the object with the unique id. The application keeps an object for each host
+        /// element with fabrication data: one that nothing holds yet gets a plain element here.</summary>
+        public ObjectId GetHandle(Guid uid)
+        {
+            if (uid == Guid.Empty) return ObjectId.kNull;
+            var o = DatabaseManager.ByUid(uid);
+            if (o == null)
+            {
+                o = new ConstructionTypes.AtomicElement { _uid = uid };
+                o.WriteToDb();
+            }
+            return o.Id;
+        }
     }
 }
 
