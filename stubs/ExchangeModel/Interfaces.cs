@@ -400,6 +400,5 @@ namespace ADVANCEEXCHANGEMODELLib21
     }
     public enum eLoadOrientation { J3D_GLOBAL_LOAD_ORIENTATION, J3D_BEAM_ORIENTATION, J3D_HORIZONTAL_PROJECTION }
     public enum eNodeRelation { NR_Start, NR_End }
-    public enum eZClip { eNoClip, eUpperClip, eLowerClip, eBothClips }
     public enum eApplicationPrefix { kApplicationAdvanceSteel }
 }
