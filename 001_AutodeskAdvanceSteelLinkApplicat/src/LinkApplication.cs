@@ -24,7 +24,6 @@ namespace Autodesk.AdvanceSteelLink.Application
 
             application.ControlledApplication.DocumentOpened += OnDocumentOpened;
             application.ControlledApplication.DocumentCreated += DocumentEvents.Update;
-            application.ControlledApplication.DocumentClosing += DocumentEvents.Update;
 
             RibbonPanel panel = application.CreateRibbonPanel(ResourceManager.GetString("Application_Ribbon_Panel"));
             string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
@@ -39,7 +38,6 @@ namespace Autodesk.AdvanceSteelLink.Application
         {
             application.ControlledApplication.DocumentOpened -= OnDocumentOpened;
             application.ControlledApplication.DocumentCreated -= DocumentEvents.Update;
-            application.ControlledApplication.DocumentClosing -= DocumentEvents.Update;
             DocumentEvents.Clear();
             return Result.Succeeded;
         }

@@ -37,6 +37,8 @@ namespace Autodesk.Revit.ApplicationServices
     public IDictionary<string, string> GetLibraryPaths() => new Dictionary<string, string>(_libraryPaths);
 
     public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+    /// <summary>Raised when the host opens a document file; nothing opens files here.</summary>
+    public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
     public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
     internal void OnDocumentChanged(Document document) => DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document));
 
@@ -108,6 +110,11 @@ namespace Autodesk.Revit.ApplicationServices
       add => _application.DocumentCreated += value;
       remove => _application.DocumentCreated -= value;
     }
+    public event EventHandler<DocumentOpenedEventArgs> DocumentOpened
+    {
+      add => _application.DocumentOpened += value;
+      remove => _application.DocumentOpened -= value;
+    }
     public event EventHandler<DocumentChangedEventArgs> DocumentChanged
     {
       add => _application.DocumentChanged += value;
@@ -121,6 +128,12 @@ namespace Autodesk.Revit.DB.Events
   public class DocumentCreatedEventArgs : EventArgs
   {
     internal DocumentCreatedEventArgs(Document document) { Document = document; }
+    public Document Document { get; }
+  }
+
+  public class DocumentOpenedEventArgs : EventArgs
+  {
+    internal DocumentOpenedEventArgs(Document document) { Document = document; }
     public Document Document { get; }
   }
 

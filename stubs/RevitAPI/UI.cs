@@ -8,7 +8,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-  public enum Result { Failed = -1, Succeeded = 0 }
+  public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
 
   public interface IExternalCommand
   {
