@@ -1,4 +1,3 @@
-using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
