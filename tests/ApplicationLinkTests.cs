@@ -1,8 +1,5 @@
 // Part 001 as the jobs join it: the link objects built for each exchange kind, the values every
 // member keeps, the resolution of sections to family types, the settings in the registry.
-// These tests need the whole of part 001 in the build, which waits for outside members that the
-// stand-ins do not have yet; APPLICATION_BUILT is defined (or this line dropped) once it builds.
-#if APPLICATION_BUILT
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -202,4 +199,3 @@ public class ApplicationLinkTests
         }
     }
 }
-#endif

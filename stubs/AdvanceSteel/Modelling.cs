@@ -39,6 +39,7 @@ namespace Autodesk.AdvanceSteel.ConstructionTypes
         {
             f.Owner = this;
             f.WriteToDb();
+            f.Drivers.Add(Id);
             _features.Add(f);
         }
 
@@ -50,6 +51,8 @@ namespace Autodesk.AdvanceSteel.ConstructionTypes
         internal AtomicElement Owner;
         public Matrix3d CS { get; set; } = new Matrix3d();
         public AtomicElement GetOwner() => Owner;
+        /// <summary>The objects the feature hangs on: its owner, and the other element of a connection.</summary>
+        public List<ObjectId> Drivers { get; } = new List<ObjectId>();
     }
 
     public enum eObjectsAttribute { kNone, kFixed, kDeleted }

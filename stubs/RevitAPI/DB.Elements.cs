@@ -591,4 +591,18 @@ namespace Autodesk.Revit.DB
     public LogicalOrFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
     public override bool PassesFilter(Element element) => _filters.Any(f => f.PassesFilter(element));
   }
+
+  public class LogicalAndFilter : ElementFilter
+  {
+    private readonly ElementFilter _first, _second;
+    public LogicalAndFilter(ElementFilter first, ElementFilter second) { _first = first; _second = second; }
+    public override bool PassesFilter(Element element) => _first.PassesFilter(element) && _second.PassesFilter(element);
+  }
+
+  public class ElementMulticategoryFilter : ElementFilter
+  {
+    private readonly List<ElementId> _categoryIds;
+    public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) { _categoryIds = categories.Select(c => new ElementId(c)).ToList(); }
+    public override bool PassesFilter(Element element) => element.Category != null && _categoryIds.Contains(element.Category.Id);
+  }
 }

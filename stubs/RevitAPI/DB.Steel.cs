@@ -41,4 +41,18 @@ namespace Autodesk.Revit.DB.Steel
     /// <summary>The steel application's name for the material: its name in the document.</summary>
     public static string GetExternalMaterial(Document document, ElementId materialId) => (document.GetElement(materialId) as Material)?.Name ?? string.Empty;
   }
+
+  /// <summary>Tells whether the steel model has background tasks running on a document.</summary>
+  public interface ISteelModelCallback
+  {
+    bool IsAnyTaskInProgress(Document document);
+  }
+
+  /// <summary>Holds the steel model's callback; no steel model runs tasks here, so there is none.</summary>
+  public class SteelModelManager
+  {
+    private static readonly SteelModelManager Instance = new SteelModelManager();
+    public static SteelModelManager GetInstance() => Instance;
+    public ISteelModelCallback GetModelCallback() => null;
+  }
 }

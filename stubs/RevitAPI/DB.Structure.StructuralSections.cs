@@ -32,6 +32,89 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
     public StructuralSectionGeneralShape StructuralSectionGeneralShape { get; }
   }
 
+  public class StructuralSectionGeneralI : StructuralSection
+  {
+    public double FlangeFillet { get; }
+    public double FlangeThickness { get; }
+    public double Height { get; }
+    public double SlopedFlangeAngle { get; }
+    public double WebFillet { get; }
+    public double WebThickness { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionIWelded : StructuralSection
+  {
+    public double BottomFlangeThickness { get; }
+    public double BottomFlangeWidth { get; }
+    public double CentroidVertical { get; }
+    public double Height { get; }
+    public double TopFlangeThickness { get; }
+    public double TopFlangeWidth { get; }
+    public double WebThickness { get; }
+  }
+
+  public class StructuralSectionGeneralT : StructuralSection
+  {
+    public double CentroidVertical { get; }
+    public double FlangeFillet { get; }
+    public double FlangeThickness { get; }
+    public double Height { get; }
+    public double SlopedFlangeAngle { get; }
+    public double WebFillet { get; }
+    public double WebThickness { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionGeneralU : StructuralSection
+  {
+    public double CentroidHorizontal { get; }
+    public double FlangeFillet { get; }
+    public double FlangeThickness { get; }
+    public double Height { get; }
+    public double SlopedFlangeAngle { get; }
+    public double WebFillet { get; }
+    public double WebThickness { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionGeneralW : StructuralSection
+  {
+    public double CentroidHorizontal { get; }
+    public double CentroidVertical { get; }
+    public double FlangeFillet { get; }
+    public double FlangeThickness { get; }
+    public double Height { get; }
+    public double WebFillet { get; }
+    public double WebThickness { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionGeneralR : StructuralSection
+  {
+    public double Diameter { get; }
+    public double WallNominalThickness { get; }
+  }
+
+  public class StructuralSectionGeneralF : StructuralSection
+  {
+    public double Height { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionGeneralLZ : StructuralSection
+  {
+    public double Height { get; }
+    public double InnerFillet { get; }
+    public double WallNominalThickness { get; }
+    public double Width { get; }
+  }
+
+  public class StructuralSectionGeneralS : StructuralSection
+  {
+    public double Diameter { get; }
+  }
+
   public class StructuralSectionGeneralLA : StructuralSection
   {
     public double Width { get; }

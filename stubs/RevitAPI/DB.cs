@@ -113,6 +113,9 @@ namespace Autodesk.Revit.DB
     internal virtual void OnParameterChanged(Parameter parameter) { }
     /// <summary>An element goes when its type goes.</summary>
     internal virtual bool DependsOn(Element element) => element.Id == TypeId;
+    /// <summary>The elements that go when this one goes, that pass the filter when one is given.</summary>
+    public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+      Document.Elements.Where(e => e.DependsOn(this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
 
     /// <summary>A copy of this element, not yet in a document, with copies of its parameters.</summary>
     internal Element CloneElement()
