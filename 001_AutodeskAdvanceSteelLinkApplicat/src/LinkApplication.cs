@@ -56,9 +56,9 @@ namespace Autodesk.AdvanceSteelLink.Application
             {
                 SetImage(data);
             }
-            catch (System.IO.FileNotFoundException)
+            catch (TypeLoadException)
             {
-                // no WPF on this machine: the button goes without its image
+                // no presentation framework on this machine (Mono): the button goes without its image
             }
             panel.AddItem(data);
         }

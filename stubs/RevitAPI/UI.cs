@@ -120,8 +120,9 @@ namespace Autodesk.Revit.UI
     }
     public string AssemblyName { get; }
     public string ClassName { get; }
-    public System.Windows.Media.ImageSource Image { get; set; }
-    public System.Windows.Media.ImageSource LargeImage { get; set; }
+    // kept untyped so that the class loads where the presentation framework is missing (Mono)
+    private object _largeImage;
+    public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)_largeImage; set => _largeImage = value; }
   }
 
   public class RibbonItem
@@ -137,12 +138,9 @@ namespace Autodesk.Revit.UI
     internal PushButton(PushButtonData data) : base(data.Name, data.Text)
     {
       AssemblyName = data.AssemblyName; ClassName = data.ClassName; ToolTip = data.ToolTip;
-      Image = data.Image; LargeImage = data.LargeImage;
     }
     public string AssemblyName { get; }
     public string ClassName { get; }
-    public System.Windows.Media.ImageSource Image { get; set; }
-    public System.Windows.Media.ImageSource LargeImage { get; set; }
   }
 }
 

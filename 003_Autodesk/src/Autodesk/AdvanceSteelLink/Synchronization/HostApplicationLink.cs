@@ -1,6 +1,7 @@
 using Autodesk.AdvanceSteelLink.Application;
 using Autodesk.AdvanceSteelLink.Application.Objects;
 using Autodesk.AdvanceSteelLink.Application.Utils;
+using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.AdvanceSteel.CADAccess;
