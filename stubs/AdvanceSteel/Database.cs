@@ -123,21 +123,41 @@ namespace Autodesk.AdvanceSteel.DocumentManagement
 
 namespace Autodesk.SteelConnectionsDB
 {
-    /// <summary>A change of the object database: what was added or erased is taken back unless committed.</summary>
+    using Autodesk.AdvanceSteel.Modelling;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Steel;
+
+    /// <summary>A change of the object database: what was added or erased is taken back unless committed.
+    /// On commit the host document gets an element for each plate, bolt, anchor or weld pattern added.</summary>
     public class FabricationTransaction : IDisposable
     {
         Dictionary<long, FilerObject> _before;
+        readonly object _hostDocument;
 
         public FabricationTransaction(object hostDocument, bool readOnly, string name, bool notify = false)
         {
             Name = name;
             ReadOnly = readOnly;
+            _hostDocument = hostDocument;
             _before = new Dictionary<long, FilerObject>(DatabaseManager.Objects);
         }
 
         public string Name { get; }
         public bool ReadOnly { get; }
-        public void Commit() => _before = null;
+
+        public void Commit()
+        {
+            if (_before != null && _hostDocument is Autodesk.Revit.DB.Document doc)
+                foreach (var o in DatabaseManager.Objects.Values.Where(o => !_before.ContainsKey(o.Id.Handle)).ToList())
+                {
+                    var category = o is PlateFold ? BuiltInCategory.INVALID : o is Plate ? BuiltInCategory.OST_StructConnectionPlates
+                        : o is AnchorPattern ? BuiltInCategory.OST_StructConnectionAnchors : o is ScrewBoltPattern ? BuiltInCategory.OST_StructConnectionBolts
+                        : o is WeldPattern ? BuiltInCategory.OST_StructConnectionWelds : BuiltInCategory.INVALID;
+                    if (category != BuiltInCategory.INVALID)
+                        SteelElementProperties.AddSteelElement(doc, category, o.GetType().Name, o.GetUniqueId());
+                }
+            _before = null;
+        }
 
         public void CancelTransaction()
         {

@@ -3,6 +3,8 @@
 using System;
 using System.Linq;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("AdvanceSteel")]
+
 namespace Autodesk.Revit.DB.Steel
 {
   public class SteelElementProperties
@@ -18,6 +20,14 @@ namespace Autodesk.Revit.DB.Steel
     {
       foreach (var element in elementIds.Select(document.GetElement).Where(e => e != null && e.SteelProperties == null))
         element.SteelProperties = new SteelElementProperties(Guid.NewGuid());
+    }
+
+    /// <summary>The element the host keeps for a stand-alone steel object (plate, bolts, anchors, weld), tied to it.</summary>
+    internal static Element AddSteelElement(Document document, BuiltInCategory category, string name, Guid uniqueId)
+    {
+      var element = document.AddElement(new Element { Name = name, Category = document.Settings.Categories.get_Item(category) });
+      element.SteelProperties = new SteelElementProperties(uniqueId);
+      return element;
     }
 
     /// <summary>Ties the element to the steel object of that unique id.</summary>
