@@ -1,0 +1,200 @@
+// J2: an exchange model imported into the host document through Importer.Import (no dialog), and
+// the rules the import rests on: a section that no family maps, and the exchange ids the document
+// keeps. (The order the kinds are imported in: ApplicationTests.ImportQueueTakesMembersFirstAndJointsLast.)
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.Geometry;
+using Autodesk.AdvanceSteel.Modelling;
+using Autodesk.AdvanceSteelLink.Application;
+using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
+using Autodesk.AdvanceSteelLink.Application.Utils;
+using Autodesk.AdvanceSteelLink.Mapping;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
+
+public class ImportTests
+{
+    const double Foot = 0.3048;
+
+    static GARRONOGeometryPoint Point(double x, double y, double z)
+    {
+        return new GARRONOGeometryPointClass { X = x, Y = y, Z = z };
+    }
+
+    static T Member<T>(T line, IGREXSection section, GARRONOLevel level, GARRONOMaterial material, GARRONOGeometryPoint start, GARRONOGeometryPoint end) where T : IGREXLine
+    {
+        line.SectionStart = section;
+        line.SectionEnd = section;
+        line.Level = level;
+        line.Material = material;
+        line.CADStart = start;
+        line.CADEnd = end;
+        line.Normal = new GARRONOGeometryVectorClass { Z = 1 };
+        return line;
+    }
+
+    // Two levels, two materials, two beams and a column of library sections, a base plate and a
+    // grid of two axes (one grid object each, as the export writes them), in meters.
+    static GARRONOModel NewModel()
+    {
+        var model = new GARRONOModelClass();
+        var ground = new GARRONOLevelClass { Name = "Ground", AltSup = 0 };
+        var first = new GARRONOLevelClass { Name = "First floor", AltSup = 3.5 };
+        var s235 = new GARRONOMaterialClass { Name = "S235", MaterialType = eMaterialType.eMaterialSteel };
+        var s355 = new GARRONOMaterialClass { Name = "S355", MaterialType = eMaterialType.eMaterialSteel };
+        var hea = new GARRONOSectionClass { Name = "HEA200", Class = "HEA", Standard = "HEA", Family = eSectionFamily.eLibrary };
+        var ipe = new GARRONOSectionClass { Name = "IPE300", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
+        foreach (object o in new object[] { ground, first, s235, s355, hea, ipe })
+            model.AddObject(o);
+        model.AddObject(Member(new GARRONOBeamClass(), ipe, first, s355, Point(0, 0, 3.5), Point(6, 0, 3.5)));
+        model.AddObject(Member(new GARRONOBeamClass(), ipe, first, s355, Point(0, 5, 3.5), Point(6, 5, 3.5)));
+        model.AddObject(Member(new GARRONOColumnClass(), hea, ground, s235, Point(0, 0, 0), Point(0, 0, 3.5)));
+        var plate = new GARRONOPlateClass { Level = ground, Material = s235, Thickness = 0.02, Normal = new GARRONOGeometryVectorClass { Z = 1 } };
+        foreach (var p in new[] { Point(-0.2, -0.2, 0), Point(0.2, -0.2, 0), Point(0.2, 0.2, 0), Point(-0.2, 0.2, 0) })
+        {
+            plate.AddPoint(p);
+            plate.AddBulge(0);
+        }
+        model.AddObject(plate);
+        foreach (var axis in new[] { "A", "B" })
+        {
+            var grid = new GARRONOGridClass();
+            double x = axis == "A" ? 0 : 6;
+            grid.AddGridLineX(new GARRONOGridLineClass { Name = axis, Start = Point(x, -1, 0), End = Point(x, 6, 0) });
+            model.AddObject(grid);
+        }
+        return model;
+    }
+
+    // A project document active in the add-in's application, cleared of an earlier import's caches
+    // as the import command does, holding a steel family for each "family|type|category" given.
+    static Document NewDocument(out UIApplication uiApp, params string[] families)
+    {
+        var app = new RevitApplication();
+        Document doc = app.NewProjectDocument(string.Empty);
+        uiApp = new UIApplication(app);
+        RevitLinkUtils.InitApplication(uiApp, true);
+        RevitCache.ClearAll();
+        StorageTableUtils.Create(doc);
+        foreach (string[] family in families.Select(x => x.Split('|')))
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rfa");
+            File.WriteAllText(file, "<Family Name='" + family[0] + "' Category='" + family[2] + "' MaterialType='Steel'><Type Name='" + family[1] + "'/></Family>");
+            doc.LoadFamilySymbol(file, family[1], out FamilySymbol symbol);
+        }
+        return doc;
+    }
+
+    static void AssertPoint(double x, double y, double z, XYZ p)
+    {
+        Assert.True(p.IsAlmostEqualTo(new XYZ(x, y, z) / Foot, 1e-6), $"expected ({x}, {y}, {z}) m, got {p * Foot} m");
+    }
+
+    static void AssertCurve(Element element, double x0, double y0, double z0, double x1, double y1, double z1)
+    {
+        Curve curve = element is Grid grid ? grid.Curve : ((LocationCurve)element.Location).Curve;
+        AssertPoint(x0, y0, z0, curve.GetEndPoint(0));
+        AssertPoint(x1, y1, z1, curve.GetEndPoint(1));
+    }
+
+    [Fact]
+    public void ImportFillsTheDocumentWithTheLevelsMaterialsAndMembersOfTheFile()
+    {
+        Document doc = NewDocument(out _, "HEA|HEA200|OST_StructuralColumns", "IPE|IPE300|OST_StructuralFraming");
+        GARRONOModel model = NewModel();
+        string fileName = Path.GetRandomFileName() + ".smlx";
+        DateTime start = DateTime.Now.AddMinutes(-1);
+
+        Assert.True(new Importer(true).Import(model, fileName));
+
+        // each object of the file is kept with its exchange id in the document's storage, read back here
+        StorageTableUtils.Create(doc);
+        Func<int, Element> imported = id => doc.GetElement(StorageTableUtils.GetReferences(id).Single());
+        var objects = model.Objects.Cast<IGREXObject>().ToList();
+
+        var ground = (Level)imported(objects[0].ID);
+        var first = (Level)imported(objects[1].ID);
+        Assert.Equal(new[] { "Ground", "First floor" }, new[] { ground.Name, first.Name });
+        Assert.Equal(3.5 / Foot, first.Elevation, 6);
+        Assert.Equal(new[] { "S235", "S355" }, new[] { imported(objects[2].ID).Name, imported(objects[3].ID).Name });
+
+        var beams = objects.OfType<GARRONOBeam>().Select(x => (FamilyInstance)imported(x.ID)).ToList();
+        Assert.All(beams, x => Assert.Equal("IPE300", x.Symbol.Name));
+        Assert.All(beams, x => Assert.Equal(first.Id, x.get_Parameter(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM).AsElementId()));
+        AssertCurve(beams[0], 0, 0, 3.5, 6, 0, 3.5);
+        AssertCurve(beams[1], 0, 5, 3.5, 6, 5, 3.5);
+        var column = (FamilyInstance)imported(objects.OfType<GARRONOColumn>().Single().ID);
+        Assert.Equal("HEA200", column.Symbol.Name);
+        AssertCurve(column, 0, 0, 0, 0, 0, 3.5);
+
+        // the plate is the steel-detailing object behind its element, contour in millimeters
+        Element plateElement = imported(objects.OfType<GARRONOPlate>().Single().ID);
+        var plate = (Plate)doc.GetFilerObject(new Reference(plateElement));
+        Assert.Equal(20, plate.Thickness, 6);
+        Polyline3d contour = plate.GetOuterContour(new Matrix3d(), false);
+        Assert.Equal(4, contour.VertexCount);
+        contour.GetVertexAt(2, out Point3d corner);
+        Assert.True(corner.IsEqualTo(new Point3d(200, 200, 0)), corner.ToString());
+
+        var grids = objects.OfType<GARRONOGrid>().Select(x => (Grid)imported(x.ID)).ToList();
+        Assert.Equal(new[] { "A", "B" }, grids.Select(x => x.Name));
+        AssertCurve(grids[1], 6, -1, 0, 6, 6, 0);
+
+        // with the log on, the import log names the file
+        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
+            x => File.ReadAllText(x).Contains(fileName));
+    }
+
+    // A section that no family maps is handed to the mapping dialog and gives no member until a
+    // type is mapped to it, as the dialog's OK does; the member then takes that type.
+    [Fact]
+    public void UnmappedSectionTakesTheTypeMappedToIt()
+    {
+        Document doc = NewDocument(out UIApplication app, "UB|UB203x133x25|OST_StructuralFraming");
+        Level.Create(doc, 0);
+        var section = new GARRONOSectionClass { ID = 1, Name = "UB 203x133x25", Class = "UB", Standard = "BS", Family = eSectionFamily.eLibrary };
+        var beam = Member(new GARRONOBeamClass { ID = 2 }, section, null, new GARRONOMaterialClass { Name = "S275" }, Point(0, 0, 3), Point(5, 0, 3));
+
+        FamilyDescriptorArray unresolved = FamilyMappingUtils.Instance.ResolveDescriptors(null, new ProfileDataProvider(), doc,
+            RevitLinkUtils.GetDescriptors(new IGREXObject[] { beam }));
+        Assert.Equal(new[] { "UB 203x133x25" }, unresolved.Select(x => x.SectionName));
+
+        var importer = new Importer(false);
+        using (var transaction = new Transaction(doc, "import"))
+        {
+            transaction.Start();
+            Assert.Null(importer.ImportElement(beam, app));
+
+            FamilySymbol ub = FamilyMappingUtils.Instance.GetSymbol(doc, "UB", "UB203x133x25");
+            SyncObjectType type = unresolved[0].ObjectType;
+            MappingUtils.AddAppMapping("BS", "UB 203x133x25", "UB", "UB203x133x25", type);
+            FamilyMappingUtils.Instance.AddType(new MappingElement(type, "BS", "UB 203x133x25", "UB", "UB203x133x25", ub.Id));
+
+            var created = Assert.IsType<FamilyInstance>(importer.ImportElement(beam, app));
+            Assert.Equal(ub.Id, created.Symbol.Id);
+            AssertCurve(created, 0, 0, 3, 5, 0, 3);
+            transaction.Commit();
+        }
+    }
+
+    // The exchange ids kept in the document link the file's objects to their elements, so a
+    // second import of the same file finds them all and adds nothing.
+    [Fact]
+    public void SecondImportOfTheSameFileAddsNothing()
+    {
+        Document doc = NewDocument(out _, "HEA|HEA200|OST_StructuralColumns", "IPE|IPE300|OST_StructuralFraming");
+        GARRONOModel model = NewModel();
+        Assert.True(new Importer(false).Import(model, "frame.smlx"));
+        List<ElementId> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().ToElementIds().ToList();
+
+        RevitCache.ClearAll();
+        Assert.True(new Importer(false).Import(model, "frame.smlx"));
+
+        Assert.Equal(elements, new FilteredElementCollector(doc).WhereElementIsNotElementType().ToElementIds());
+    }
+}
