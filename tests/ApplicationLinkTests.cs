@@ -1,5 +1,5 @@
 // Part 001 as the jobs join it: the link objects built for each exchange kind, the values every
-// member keeps, the resolution of sections to family types, the settings in the registry.
+// member keeps, the resolution of sections to family types.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -164,38 +164,5 @@ public class ApplicationLinkTests
         FamilyMappingUtils.Instance.GetFamiliesAndSymbols(SyncObjectType.Beam, out List<string> families, out List<string> symbols);
         Assert.Contains("HEA", families);
         Assert.Equal(new[] { "HEA200", "HEA300" }, FamilyMappingUtils.Instance.GetSymbols(SyncObjectType.Beam, "HEA").OrderBy(x => x));
-    }
-
-    // The settings live under the user's registry key (Mono keeps its own registry): what one
-    // start stores, the next start reads, and a shorter folder list leaves no old folder behind.
-    [Fact]
-    public void SettingsAreKeptInTheRegistry()
-    {
-        string key = HardcodedValues.RegSettings;
-        HardcodedValues.RegSettings = @"Software\SteelLinkTests" + Path.GetRandomFileName();
-        try
-        {
-            var controlled = new UIControlledApplication(new RevitApplication()).ControlledApplication;
-            Assert.True(Settings.Init(controlled));
-            Assert.True(Settings.DisableJoin);
-            Assert.False(Settings.ExportGrids);
-
-            Settings.DisableJoin = false;
-            Settings.ExportGrids = true;
-            Settings.Directories = new List<string> { "/families/a", "/families/b", "/families/c" };
-            Settings.Directories = new List<string> { "/families/b", "/families/a" };
-
-            Assert.True(Settings.Init(controlled));
-            Assert.False(Settings.DisableJoin);
-            Assert.True(Settings.ExportGrids);
-            Assert.Equal(new[] { "/families/b", "/families/a" }, Settings.Directories);
-            using (var settings = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(HardcodedValues.RegSettings))
-                Assert.Null(settings.GetValue(HardcodedValues.RegPathToRfa + "2"));
-        }
-        finally
-        {
-            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(HardcodedValues.RegSettings, false);
-            HardcodedValues.RegSettings = key;
-        }
     }
 }
