@@ -143,8 +143,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         /// <summary>
         /// Gives the created element the host material imported for MaterialId: family instances
-        /// through their material parameter (the structural material while none holds a material
-        /// yet), other elements as connection hosts.
+        /// through their material parameter (their structural material while none holds a
+        /// material), other elements as connection hosts.
         /// </summary>
         protected void SetMaterial(Element element)
         {
