@@ -147,7 +147,7 @@ namespace ADVANCEEXCHANGEMODELLib21
         {
             var index = new Dictionary<object, int>();
             for (int i = 0; i < Items.Count; i++) index[Items[i]] = i;
-            var root = new XElement("model", Values.Where(v => v.Key != "Object[]").Select(v => Write(v.Key, v.Value, index)));
+            var root = new XElement("model", Values.Where(v => v.Key != "Object[]" && v.Value != null).Select(v => Write(v.Key, v.Value, index)));
             root.Add(Items.Select(o => Fill(new XElement("o"), (GREXItem)o, index)));
             new XDocument(root).Save(fileName);
         }

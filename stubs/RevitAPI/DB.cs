@@ -604,6 +604,8 @@ namespace Autodesk.Revit.DB
     private IEnumerable<Element> _elements;
 
     public FilteredElementCollector(Document document) { _elements = document.Elements.ToList(); }
+    /// <summary>The elements that the view does not hide.</summary>
+    public FilteredElementCollector(Document document, ElementId viewId) { var view = (View)document.GetElement(viewId); _elements = document.Elements.Where(e => !e.IsHidden(view)).ToList(); }
 
     public FilteredElementCollector WherePasses(ElementFilter filter) { _elements = _elements.Where(filter.PassesFilter).ToList(); return this; }
     public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));

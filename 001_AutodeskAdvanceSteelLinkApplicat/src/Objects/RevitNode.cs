@@ -58,24 +58,25 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                             effort.LoadCaseNumber = loadCase++;
                             effort.Link = line;
                             GARRONOGeometryTorsor torsor = new GARRONOGeometryTorsorClass();
+                            // a record holds the load, then MY, MZ, MX, FY, FZ and FX at the start and the end, then the load id
                             if (isFirstClosest)
                             {
-                                torsor.Fx += (double)record[1];
-                                torsor.Fy += (double)record[3];
-                                torsor.Fz += (double)record[5];
-                                torsor.Mx += (double)record[7];
-                                torsor.My += (double)record[9];
-                                torsor.Mz += (double)record[11];
+                                torsor.Fx += (double)record[11];
+                                torsor.Fy += (double)record[7];
+                                torsor.Fz += (double)record[9];
+                                torsor.Mx += (double)record[5];
+                                torsor.My += (double)record[1];
+                                torsor.Mz += (double)record[3];
                                 node.AddNodeRelation(eNodeRelation.NR_Start);
                             }
                             else
                             {
-                                torsor.Fx += (double)record[2];
-                                torsor.Fy += (double)record[4];
-                                torsor.Fz += (double)record[6];
-                                torsor.Mx += (double)record[8];
-                                torsor.My += (double)record[10];
-                                torsor.Mz += (double)record[12];
+                                torsor.Fx += (double)record[12];
+                                torsor.Fy += (double)record[8];
+                                torsor.Fz += (double)record[10];
+                                torsor.Mx += (double)record[6];
+                                torsor.My += (double)record[2];
+                                torsor.Mz += (double)record[4];
                                 node.AddNodeRelation(eNodeRelation.NR_End);
                             }
                             effort.Torsor = torsor;

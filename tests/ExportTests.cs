@@ -1,0 +1,128 @@
+// J3: the export of a host document into an exchange model, through Exporter.Export as the
+// export command and the synchronization call it.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteelLink.Application;
+using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
+using Autodesk.AdvanceSteelLink.Application.Utils;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ResultsBuilder;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using Xunit;
+using Settings = Autodesk.AdvanceSteelLink.Application.Settings;
+
+// the add-in keeps its application, document table and settings in statics
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ExportTests
+{
+    static UIApplication Start(Document doc)
+    {
+        var app = new UIApplication(doc.Application);
+        RevitLinkUtils.InitApplication(app, true);
+        return app;
+    }
+
+    static void AssertPoint(double x, double y, double z, GARRONOGeometryPoint p)
+    {
+        Assert.True(new XYZ(p.X, p.Y, p.Z).IsAlmostEqualTo(new XYZ(x, y, z), 1e-9), $"expected ({x}, {y}, {z}), got ({p.X}, {p.Y}, {p.Z})");
+    }
+
+    // Each member is written at its place in metres with its section, material and level; the
+    // beam keeps the exchange id the document holds for it (an earlier import), so that the
+    // synchronization pairs them; the levels and the grid go with them, and the document keeps
+    // the ids given to the rest.
+    [Fact]
+    public void ExportWritesMembersLevelsAndGridsWithTheIdsTheDocumentKeeps()
+    {
+        string key = HardcodedValues.RegSettings;
+        HardcodedValues.RegSettings = @"Software\SteelLinkTests" + Path.GetRandomFileName();
+        try
+        {
+            Document doc = MappingTests.NewDocument(0, out Level ground, out FamilySymbol steel);
+            ground.Name = "Ground";
+            Level upper = Level.Create(doc, 10);
+            upper.Name = "Upper";
+            FamilyInstance beam = doc.Create.NewFamilyInstance(Line.CreateBound(new XYZ(0, 0, 10), new XYZ(20, 0, 10)), steel, upper, StructuralType.Beam);
+            beam.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(Material.Create(doc, "S355"));
+            FamilyInstance column = doc.Create.NewFamilyInstance(new XYZ(20, 0, 0), steel, ground, StructuralType.Column);
+            Grid.Create(doc, Line.CreateBound(new XYZ(0, -5, 0), new XYZ(0, 15, 0))).Name = "A";
+            StorageTableUtils.Create(doc);
+            StorageTableUtils.Insert(beam, new GARRONOBeamClass { ID = 42 });
+            StorageTableUtils.Save();
+            UIApplication app = Start(doc);
+            Settings.Init(new UIControlledApplication(doc.Application).ControlledApplication);
+            Settings.ExportGrids = true;
+
+            var model = new GARRONOModelClass();
+            Assert.True(new Exporter(false).Export(app, model, ""));
+
+            var objects = ((object[])model.Objects).Cast<IGREXObject>().ToList();
+            var exportedBeam = objects.OfType<GARRONOBeam>().Single();
+            Assert.Equal(42, exportedBeam.ID);
+            AssertPoint(0, 0, 3.048, exportedBeam.CADStart);
+            AssertPoint(6.096, 0, 3.048, exportedBeam.CADEnd);
+            Assert.Equal("HEA200", exportedBeam.SectionStart.Name);
+            Assert.Equal("S355", exportedBeam.Material.Name);
+            Assert.Equal("Upper", exportedBeam.Level.Name);
+            Assert.Contains(exportedBeam.Material, objects);
+            Assert.Contains(exportedBeam.SectionStart, objects);
+
+            var exportedColumn = objects.OfType<GARRONOColumn>().Single();
+            AssertPoint(6.096, 0, 0, exportedColumn.CADStart);
+            Assert.Equal("Ground", exportedColumn.Level.Name);
+            Assert.Equal(StorageTableUtils.GetValue(column.UniqueId), exportedColumn.ID);
+
+            var levels = objects.OfType<GARRONOLevel>().OrderBy(x => x.AltSup).ToList();
+            Assert.Equal(new[] { "Ground", "Upper" }, levels.Select(x => x.Name));
+            Assert.Equal(3.048, levels[1].AltSup, 9);
+            Assert.Equal(StorageTableUtils.GetValue(upper.UniqueId), levels[1].ID);
+
+            var line = objects.OfType<GARRONOGrid>().Single().get_GridLineX(0);
+            Assert.Equal("A", line.Name);
+            AssertPoint(0, -1.524, 0, line.Start);
+            Assert.Equal(objects.Count, objects.Select(x => x.ID).Distinct().Count());
+        }
+        finally
+        {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(HardcodedValues.RegSettings, false);
+            HardcodedValues.RegSettings = key;
+        }
+    }
+
+    // A node where a steel beam ends carries, for each load combination, the forces and moments
+    // that the analysis results give at that end of the beam (part 006, with its signs), linked to
+    // the exported beam; the exchange file keeps them.
+    [Fact]
+    public void NodeCarriesTheEffortsAtItsEndOfTheBeam()
+    {
+        Document doc = MappingTests.NewDocument(0, out Level level, out FamilySymbol steel);
+        FamilyInstance beam = doc.Create.NewFamilyInstance(Line.CreateBound(new XYZ(0, 0, 10), new XYZ(20, 0, 10)), steel, level, StructuralType.Beam);
+        LoadCombination load = LoadCombination.Create(doc, "ULS");
+        ResultsPackage package = ResultsAccess.CreateResultsAccess(doc).CreateResultsPackage("Analysis results");
+        ElementId analytical = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).GetAssociatedElementId(beam.Id);
+        var types = new[] { LinearResultType.MY, LinearResultType.MZ, LinearResultType.MX, LinearResultType.FY, LinearResultType.FZ, LinearResultType.FX };
+        for (int t = 0; t < types.Length; t++)
+            package.SetLinearResults(analytical, load.Id, types[t], new List<UV> { new UV(0, 2 * t + 1), new UV(20, 2 * t + 2) });
+
+        var model = new GARRONOModelClass();
+        Assert.True(new Exporter(false).Export(Start(doc), model, ""));
+        string file = Path.GetTempFileName();
+        model.SaveToFile(file);
+
+        List<XElement> objects = XDocument.Load(file).Root.Elements("o").ToList();
+        XElement node = objects.Single(o => (string)o.Attribute("t") == "GARRONONode"
+            && (double)o.Elements("v").Single(v => (string)v.Attribute("n") == "Origin").Elements().First() > 6);
+        XElement effort = node.Elements("v").Single(v => (string)v.Attribute("n") == "Effort[]").Elements().Single();
+        Assert.Equal("ULS", (string)effort.Elements().Single(v => (string)v.Attribute("n") == "LoadCase"));
+        Assert.Equal("GARRONOBeam", (string)objects[(int)effort.Elements().Single(v => (string)v.Attribute("n") == "Link").Attribute("ref")].Attribute("t"));
+        var torsor = effort.Elements().Single(v => (string)v.Attribute("n") == "Torsor").Elements().ToDictionary(v => (string)v.Attribute("n"), v => (double)v);
+        // at the end: FX, FY, FZ, MX, MY, MZ as written, the beam's signs turn FZ, MX and MY
+        Assert.Equal(new Dictionary<string, double> { { "Fx", 12 }, { "Fy", 8 }, { "Fz", -10 }, { "Mx", -6 }, { "My", -2 }, { "Mz", 4 } }, torsor);
+        File.Delete(file);
+    }
+}
