@@ -15,9 +15,6 @@ using Autodesk.Revit.UI;
 using Xunit;
 using Settings = Autodesk.AdvanceSteelLink.Application.Settings;
 
-// the add-in keeps its application, document table and settings in statics
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class ExportTests
 {
     static UIApplication Start(Document doc)
