@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
 
   public class StructuralAsset
   {
-    private XYZ _young = XYZ.Zero, _poisson = XYZ.Zero, _shear = XYZ.Zero, _thermal = XYZ.Zero;
+    private XYZ _shear = XYZ.Zero;
     public StructuralAsset(string name, StructuralAssetClass structuralAssetClass) { Name = name; StructuralAssetClass = structuralAssetClass; }
     public string Name { get; set; }
     public StructuralAssetClass StructuralAssetClass { get; }
@@ -39,18 +39,33 @@ namespace Autodesk.Revit.DB
     public double MinimumYieldStress { get; set; }
     public double MinimumTensileStrength { get; set; }
     public double Density { get; set; }
-    public void SetYoungModulus(double modulus) => _young = new XYZ(modulus, modulus, modulus);
-    public void SetPoissonRatio(double ratio) => _poisson = new XYZ(ratio, ratio, ratio);
+    public XYZ YoungModulus { get; private set; } = XYZ.Zero;
+    public XYZ PoissonRatio { get; private set; } = XYZ.Zero;
+    public XYZ ThermalExpansionCoefficient { get; private set; } = XYZ.Zero;
+    public void SetYoungModulus(double modulus) => YoungModulus = new XYZ(modulus, modulus, modulus);
+    public void SetPoissonRatio(double ratio) => PoissonRatio = new XYZ(ratio, ratio, ratio);
     public void SetShearModulus(double modulus) => _shear = new XYZ(modulus, modulus, modulus);
-    public void SetThermalExpansionCoefficient(double coefficient) => _thermal = new XYZ(coefficient, coefficient, coefficient);
+    public void SetThermalExpansionCoefficient(double coefficient) => ThermalExpansionCoefficient = new XYZ(coefficient, coefficient, coefficient);
   }
 
   public class PropertySetElement : Element
   {
     private StructuralAsset _asset;
 
-    public static PropertySetElement Create(Document document, StructuralAsset structuralAsset) =>
-      document.AddElement(new PropertySetElement { _asset = structuralAsset, Name = structuralAsset.Name });
+    /// <summary>The element shows the asset's values as its structural parameters.</summary>
+    public static PropertySetElement Create(Document document, StructuralAsset structuralAsset)
+    {
+      var element = document.AddElement(new PropertySetElement { _asset = structuralAsset, Name = structuralAsset.Name });
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_CLASS).Set((int)structuralAsset.StructuralAssetClass);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_DENSITY).Set(structuralAsset.Density);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MODULUS_OF_ELASTICITY).Set(structuralAsset.YoungModulus.X);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_POISSON_RATIO).Set(structuralAsset.PoissonRatio.X);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_THERMAL_EXPANSION_COEFF).Set(structuralAsset.ThermalExpansionCoefficient.X);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_CONCRETE_COMP_STRENGTH).Set(structuralAsset.ConcreteCompression);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_STRENGTH).Set(structuralAsset.MinimumYieldStress);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_TENSILE_STRENGTH).Set(structuralAsset.MinimumTensileStrength);
+      return element;
+    }
   }
 
   public enum MaterialFunctionAssignment { Structure }

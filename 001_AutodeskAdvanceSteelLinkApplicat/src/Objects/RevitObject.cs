@@ -143,7 +143,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         /// <summary>
         /// Gives the created element the host material imported for MaterialId: family instances
-        /// through their material parameter, other elements as connection hosts.
+        /// through their material parameter (their structural material while none holds a
+        /// material), other elements as connection hosts.
         /// </summary>
         protected void SetMaterial(Element element)
         {
@@ -152,7 +153,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 return;
 
             Parameter parameter = element is FamilyInstance
-                ? RevitMaterials.GetMaterialParameter(element)
+                ? RevitMaterials.GetMaterialParameter(element) ?? element.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM)
                 : element.get_Parameter(BuiltInParameter.CONNECTION_HOST_MATERIAL);
             ParameterUtils.SetParameterValue(ref parameter, material.RevitMaterial.Id);
         }
