@@ -142,7 +142,8 @@ public class SyncTests
             elements[13][runName] = eAttributeStatus.attAccepted;
         }
         manager.applyChanges();
-        typeof(SyncCommand).GetMethod("OnIdling", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(command, new object[] { uiApp, new IdlingEventArgs() });
+        MethodInfo onIdling = typeof(SyncCommand).GetMethod("OnIdling", BindingFlags.NonPublic | BindingFlags.Instance);
+        onIdling.Invoke(command, new object[] { uiApp, new IdlingEventArgs() });
 
         var curve = (LocationCurve)BeamOf(doc, 10).Location;
         Assert.True(curve.Curve.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 1, 3).MeterToFeet()));
@@ -151,7 +152,11 @@ public class SyncTests
         Assert.Equal("HEA200", BeamOf(doc, 13).Symbol.Name);
         Assert.Null(doc.GetElement(deletedId));
 
-        // Refresh (the window's Update after the host's): no difference is left.
+        // Refresh (btnRefresh, used from the host): the host rebuilds its model on its next idle
+        // time and updates the window, which compares again (Update): no difference is left.
+        Assert.True(manager.isUsedFromRevit());
+        manager.RefreshHostAppModel();
+        onIdling.Invoke(command, new object[] { uiApp, new IdlingEventArgs() });
         Assert.Equal(ManagerState.msOk, manager.init(false, false));
         elements = Fill(manager, out runNames);
         Assert.Equal(new[] { 10, 11, 13 }, elements.Keys.OrderBy(x => x));
