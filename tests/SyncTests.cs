@@ -78,19 +78,20 @@ public class SyncTests
         Document doc = uiApp.Application.NewProjectDocument(string.Empty);
         ResourceManager.Init(LanguageType.English_US);
         RevitLinkUtils.InitApplication(uiApp, true);
-        string familyFile = Path.Combine(folder, "HEA.rfa");
-        File.WriteAllText(familyFile, "<Family Name='HEA' Category='OST_StructuralFraming' MaterialType='Steel'><Type Name='HEA200'/><Type Name='HEA300'/></Family>");
+        string familyFile = Path.Combine(folder, "IPE.rfa");
+        File.WriteAllText(familyFile, "<Family Name='IPE' Category='OST_StructuralFraming' MaterialType='Steel'><Type Name='IPE200'/><Type Name='IPE240'/></Family>");
         doc.LoadFamily(familyFile, out _);
 
         var model = new GARRONOModelClass();
         var level = new GARRONOLevelClass { ID = 1, Name = "Level 1", AltSup = 3 };
         var steel = new GARRONOMaterialClass { ID = 2, Name = "S235", MaterialType = eMaterialType.eMT_Steel };
-        var hea200 = new GARRONOSectionClass { ID = 3, Name = "HEA200", Class = "HEA", Standard = "HEA", Family = eSectionFamily.eLibrary };
-        var hea300 = new GARRONOSectionClass { ID = 4, Name = "HEA300", Class = "HEA", Standard = "HEA", Family = eSectionFamily.eLibrary };
-        foreach (object item in new object[] { level, steel, hea200, hea300, Beam(10, level, steel, hea200, 0), Beam(11, level, steel, hea200, 4), Beam(12, level, steel, hea200, 8) })
+        var ipe200 = new GARRONOSectionClass { ID = 3, Name = "IPE200", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
+        var ipe240 = new GARRONOSectionClass { ID = 4, Name = "IPE240", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
+        foreach (object item in new object[] { level, steel, ipe200, ipe240, Beam(10, level, steel, ipe200, 0), Beam(11, level, steel, ipe200, 4), Beam(12, level, steel, ipe200, 8) })
             model.AddObject(item);
         string file = Path.Combine(folder, "model.smlx");
         model.SaveToFile(file);
+        RevitCache.ClearAll(); // as the import command does
         Assert.True(new Importer(false).Import(model, file));
         ElementId deletedId = BeamOf(doc, 12).Id;
 
@@ -148,8 +149,8 @@ public class SyncTests
         var curve = (LocationCurve)BeamOf(doc, 10).Location;
         Assert.True(curve.Curve.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 1, 3).MeterToFeet()));
         Assert.True(curve.Curve.GetEndPoint(1).IsAlmostEqualTo(new XYZ(5, 1, 3).MeterToFeet()));
-        Assert.Equal("HEA300", BeamOf(doc, 11).Symbol.Name);
-        Assert.Equal("HEA200", BeamOf(doc, 13).Symbol.Name);
+        Assert.Equal("IPE240", BeamOf(doc, 11).Symbol.Name);
+        Assert.Equal("IPE200", BeamOf(doc, 13).Symbol.Name);
         Assert.Null(doc.GetElement(deletedId));
 
         // Refresh (btnRefresh, used from the host): the host rebuilds its model on its next idle
