@@ -8,6 +8,7 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.IndexingService;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.UI;
+using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.Revit.DB;
 

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using Autodesk.AdvanceSteel.Geometry;
 using System;
 
 namespace Autodesk.AdvanceSteelLink.Application

@@ -1,4 +1,5 @@
 using System;
+using Autodesk.AdvanceSteel.Geometry;
 using System.Windows.Forms;
 
 namespace Autodesk.AdvanceSteelLink.Application

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ADVANCEEXCHANGEMODELLib21;
 
 using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.CADLink.Database;
 using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;

@@ -1,4 +1,6 @@
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application.Utils;

@@ -1,5 +1,8 @@
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.DocumentManagement;
 using Autodesk.AdvanceSteel.Geometry;
+using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;

@@ -1,4 +1,7 @@
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.Geometry;
+using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;

@@ -1,3 +1,6 @@
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.ConstructionTypes;
+using Autodesk.AdvanceSteel.Profiles;
 using Autodesk.AdvanceSteelLink.Mapping.FamilyProfile;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;

@@ -1,3 +1,4 @@
+using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;

@@ -2,6 +2,11 @@ using System;
 
 using Autodesk.Revit.DB;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
+using Autodesk.AdvanceSteel.ConstructionTypes;
+using Autodesk.AdvanceSteel.Contours;
+using Autodesk.AdvanceSteel.DocumentManagement;
+using Autodesk.AdvanceSteel.Geometry;
+using Autodesk.AdvanceSteel.Modelling;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
 {

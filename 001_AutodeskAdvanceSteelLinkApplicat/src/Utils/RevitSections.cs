@@ -1,6 +1,8 @@
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.CADAccess;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
+using Autodesk.AdvanceSteel.Profiles;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.FamilyProfile;
 using Autodesk.Revit.DB;

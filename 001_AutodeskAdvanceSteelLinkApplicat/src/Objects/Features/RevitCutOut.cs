@@ -9,6 +9,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Mapping;
+using PlaneASTD = Autodesk.AdvanceSteel.Geometry.Plane;
 using PlaneRTD = Autodesk.Revit.DB.Plane;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects.Features

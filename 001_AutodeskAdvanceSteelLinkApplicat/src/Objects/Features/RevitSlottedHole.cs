@@ -10,8 +10,15 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Exceptions;
 
 using Autodesk.AdvanceSteel.Geometry;
+using Asgi = Autodesk.AdvanceSteel.Geometry.Interval;
 using Asc = Autodesk.AdvanceSteel.ConstructionTypes;
+using Asca = Autodesk.AdvanceSteel.CADAccess;
+using Asg = Autodesk.AdvanceSteel.Geometry;
+using Asx = Autodesk.AdvanceSteel.Contours;
+using Asd = Autodesk.AdvanceSteel.DocumentManagement;
 
+using Autodesk.AdvanceSteel.Arrangement;
+using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteel.Connection;
 
 
