@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.AdvanceSteelLink.IndexingService;
 using Autodesk.AdvanceSteelLink.Mapping;
+using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
@@ -64,7 +65,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             if (doc == null || descriptors == null)
                 return unresolved;
 
-            foreach (var symbol in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>())
+            foreach (var symbol in doc.GetElementsFromModel<FamilySymbol>())
             {
                 var type = symbol.GetSyncObjectTypeFromSymbol();
                 if (GetCategory(type) != BuiltInCategory.INVALID)
@@ -177,13 +178,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
         public FamilySymbol GetSymbol(Document doc, string familyName, string symbolName)
         {
-            return new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>()
+            return doc.GetElementsFromModel<FamilySymbol>()
                 .FirstOrDefault(x => x.Family.Name == familyName && x.Name == symbolName);
         }
 
         public FamilySymbol GetDefaultSymbol(Document doc, string familyName)
         {
-            return new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>()
+            return doc.GetElementsFromModel<FamilySymbol>()
                 .FirstOrDefault(x => x.Family.Name == familyName);
         }
 

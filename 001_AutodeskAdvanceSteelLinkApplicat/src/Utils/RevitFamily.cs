@@ -94,7 +94,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             if (string.IsNullOrEmpty(familyName))
                 return null;
 
-            return new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>()
+            return doc.GetElementsFromModel<Family>()
                 .FirstOrDefault(x => x.Name == familyName
                     && (category == BuiltInCategory.INVALID || (x.FamilyCategory != null && x.FamilyCategory.Id.Value == (long)category)));
         }
