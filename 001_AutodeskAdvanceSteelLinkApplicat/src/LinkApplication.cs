@@ -26,11 +26,11 @@ namespace Autodesk.AdvanceSteelLink.Application
             application.ControlledApplication.DocumentCreated += DocumentEvents.Update;
 
             RibbonPanel panel = application.CreateRibbonPanel(ResourceManager.GetString("Application_Ribbon_Panel"));
-            string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            AddButton(panel, "Import", typeof(ImportCommand).FullName, Assembly.GetExecutingAssembly().Location);
-            AddButton(panel, "Export", typeof(ExportCommand).FullName, Assembly.GetExecutingAssembly().Location);
-            AddButton(panel, "Synchronize", "Autodesk.AdvanceSteelLink.Synchronization.SyncCommand", Path.Combine(folder, "Autodesk.AdvanceSteelLink.Synchronization.dll"));
-            AddButton(panel, "Settings", typeof(SettingsCommand).FullName, Assembly.GetExecutingAssembly().Location);
+            string assembly = Assembly.GetExecutingAssembly().Location;
+            AddButton(panel, "Import", typeof(ImportCommand).FullName, assembly);
+            AddButton(panel, "Export", typeof(ExportCommand).FullName, assembly);
+            AddButton(panel, "Synchronize", "Autodesk.AdvanceSteelLink.Synchronization.SyncCommand", Path.Combine(Path.GetDirectoryName(assembly), "Autodesk.AdvanceSteelLink.Synchronization.dll"));
+            AddButton(panel, "Settings", typeof(SettingsCommand).FullName, assembly);
             return Result.Succeeded;
         }
 
