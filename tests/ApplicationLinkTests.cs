@@ -12,33 +12,12 @@ using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.IndexingService;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 using Xunit;
-using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
-using Settings = Autodesk.AdvanceSteelLink.Application.Settings;
+using static ApplicationTests;
+using static ImportTests;
 
 public class ApplicationLinkTests
 {
-    static string NewFolder()
-    {
-        return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-    }
-
-    // A project document, active in the application the add-in starts with (as the commands do).
-    static Document NewDocument()
-    {
-        var app = new RevitApplication();
-        Document doc = app.NewProjectDocument(string.Empty);
-        RevitLinkUtils.InitApplication(new UIApplication(app), true);
-        StorageTableUtils.Create(doc);
-        return doc;
-    }
-
-    static GARRONOGeometryPoint Point(double x, double y, double z)
-    {
-        return new GARRONOGeometryPointClass { X = x, Y = y, Z = z };
-    }
-
     // A rectangle of 4 by 3 in the plane of the normal (z up, or x and z for a wall).
     static T Surface<T>(T surface, XYZ normal) where T : IGREXSurface
     {
@@ -66,7 +45,7 @@ public class ApplicationLinkTests
     [Fact]
     public void FactoryBuildsTheLinkObjectOfEachExchangeKind()
     {
-        Document doc = NewDocument();
+        Document doc = NewDocument(out _);
 
         var flatWall = Surface(new GARRONOWallClass { ID = 11 }, new XYZ(0, 1, 0));
         var roundWall = Surface(new GARRONOWallClass { ID = 12, CylinderRadius = 2.0 }, new XYZ(0, 1, 0));
@@ -106,11 +85,9 @@ public class ApplicationLinkTests
     [Fact]
     public void MemberKeepsItsCommonValuesBothWays()
     {
-        NewDocument();
+        NewDocument(out _);
         var level = new GARRONOLevelClass { Name = "Level 2", AltSup = 3.5 };
         var material = new GARRONOMaterialClass { Name = "S355" };
-        RevitLevels.Clear();
-        RevitMaterials.Clear();
         RevitLevels.SetFromALDENOR(new IGREXObject[] { level });
         RevitMaterials.SetFromALDENOR(new IGREXObject[] { material });
 
@@ -138,7 +115,7 @@ public class ApplicationLinkTests
     [Fact]
     public void SectionsResolveThroughMappingDocumentAndIndex()
     {
-        Document doc = NewDocument();
+        Document doc = NewDocument(out _);
         string userFolder = NewFolder(), library = NewFolder();
         File.WriteAllText(Path.Combine(library, "HEA.rfa"),
             "<Family Name='HEA' Category='OST_StructuralFraming'><Type Name='HEA200'/><Type Name='HEA300'/></Family>");

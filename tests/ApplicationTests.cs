@@ -12,7 +12,7 @@ using Xunit;
 
 public class ApplicationTests
 {
-    static string NewFolder()
+    internal static string NewFolder()
     {
         return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
     }

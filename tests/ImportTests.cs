@@ -21,7 +21,7 @@ public class ImportTests
 {
     const double Foot = 0.3048;
 
-    static GARRONOGeometryPoint Point(double x, double y, double z)
+    internal static GARRONOGeometryPoint Point(double x, double y, double z)
     {
         return new GARRONOGeometryPointClass { X = x, Y = y, Z = z };
     }
@@ -73,7 +73,7 @@ public class ImportTests
 
     // A project document active in the add-in's application, cleared of an earlier import's caches
     // as the import command does, holding a steel family for each "family|type|category" given.
-    static Document NewDocument(out UIApplication uiApp, params string[] families)
+    internal static Document NewDocument(out UIApplication uiApp, params string[] families)
     {
         var app = new RevitApplication();
         Document doc = app.NewProjectDocument(string.Empty);

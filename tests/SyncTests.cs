@@ -17,15 +17,11 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Xunit;
+using static ImportTests;
 using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
 
 public class SyncTests
 {
-    static GARRONOGeometryPoint Point(double x, double y, double z)
-    {
-        return new GARRONOGeometryPointClass { X = x, Y = y, Z = z };
-    }
-
     static GARRONOBeam Beam(int id, GARRONOLevel level, GARRONOMaterial material, IGREXSection section, double y)
     {
         return new GARRONOBeamClass { ID = id, Level = level, Material = material, SectionStart = section, SectionEnd = section,
