@@ -402,8 +402,12 @@ namespace Autodesk.Revit.DB
       ExtensibleStorage.Schema.All.Remove(schema);
     }
 
-    internal void Restore(Element element) => _elements[element.Id.Value] = element;
-    internal void Remove(Element element) => _elements.Remove(element.Id.Value);
+    /// <summary>Takes the elements the tracker added out of the document and puts back the ones it deleted.</summary>
+    internal void Undo(ITracker tracker)
+    {
+      foreach (var e in tracker.Added) _elements.Remove(e.Id.Value);
+      foreach (var e in tracker.Deleted.Where(d => !tracker.Added.Contains(d))) _elements[e.Id.Value] = e;
+    }
   }
 
   public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
@@ -471,8 +475,7 @@ namespace Autodesk.Revit.DB
     {
       if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
       _document.OpenTransactions.Remove(this);
-      foreach (var e in Added) _document.Remove(e);
-      foreach (var e in Deleted.Where(d => !Added.Contains(d))) _document.Restore(e);
+      _document.Undo(this);
       if (_document.Failures.Count > _firstFailure) _document.Failures.RemoveRange(_firstFailure, _document.Failures.Count - _firstFailure);
       return _status = TransactionStatus.RolledBack;
     }
@@ -502,9 +505,7 @@ namespace Autodesk.Revit.DB
     public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
     public TransactionStatus RollBack()
     {
-      var tracker = (ITracker)this;
-      foreach (var e in tracker.Added) _document.Remove(e);
-      foreach (var e in tracker.Deleted.Where(d => !tracker.Added.Contains(d))) _document.Restore(e);
+      _document.Undo(this);
       return End(TransactionStatus.RolledBack);
     }
     private TransactionStatus End(TransactionStatus status)
