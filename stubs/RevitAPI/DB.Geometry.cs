@@ -97,6 +97,15 @@ namespace Autodesk.Revit.DB
       return new Transform(n * (2 * plane.Origin.DotProduct(n)), refl(XYZ.BasisX), refl(XYZ.BasisY), refl(XYZ.BasisZ));
     }
 
+    /// <summary>The frame of a curve: X along it from its start, Y horizontal, Z up as far as it can.</summary>
+    internal static Transform CreateAlong(Curve curve)
+    {
+      XYZ x = (curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize();
+      XYZ y = XYZ.BasisZ.CrossProduct(x);
+      y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
+      return new Transform(curve.GetEndPoint(0), x, y, x.CrossProduct(y));
+    }
+
     public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
     public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
   }

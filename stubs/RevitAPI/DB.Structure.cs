@@ -25,18 +25,7 @@ namespace Autodesk.Revit.DB.Structure
     public abstract Curve GetCurve();
     public bool IsSingleCurve() => GetCurve() != null;
 
-    /// <summary>X along the member from its start, Y horizontal, Z up as far as it can.</summary>
-    public Transform GetTransform()
-    {
-      var t = Transform.Identity;
-      Curve c = GetCurve();
-      if (c == null) return t;
-      XYZ x = (c.GetEndPoint(1) - c.GetEndPoint(0)).Normalize();
-      XYZ y = XYZ.BasisZ.CrossProduct(x);
-      y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
-      t.Origin = c.GetEndPoint(0); t.BasisX = x; t.BasisY = y; t.BasisZ = x.CrossProduct(y);
-      return t;
-    }
+    public Transform GetTransform() => GetCurve() == null ? Transform.Identity : Transform.CreateAlong(GetCurve());
   }
 
   public class AnalyticalMember : AnalyticalElement

@@ -664,22 +664,13 @@ namespace Autodesk.Revit.DB
     public bool IsSlantedColumn => StructuralType == StructuralType.Column && Location is LocationCurve;
     public XYZ FacingOrientation => FacingFlipped ? GetTransform().BasisY.Negate() : GetTransform().BasisY;
 
-    /// <summary>
-    /// Along a curve: X follows the curve from its start, Y is horizontal and Z points up as far as
-    /// it can. At a point: X and Y turn about the vertical by the location's rotation.
-    /// </summary>
+    /// <summary>Along a curve: the curve's frame. At a point: X and Y turn about the vertical by the location's rotation.</summary>
     public Transform GetTransform()
     {
-      var t = Transform.Identity;
       if (Location is LocationCurve lc && lc.Curve != null)
-      {
-        XYZ start = lc.Curve.GetEndPoint(0);
-        XYZ x = (lc.Curve.GetEndPoint(1) - start).Normalize();
-        XYZ y = XYZ.BasisZ.CrossProduct(x);
-        y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
-        t.Origin = start; t.BasisX = x; t.BasisY = y; t.BasisZ = x.CrossProduct(y);
-      }
-      else if (Location is LocationPoint lp)
+        return Transform.CreateAlong(lc.Curve);
+      var t = Transform.Identity;
+      if (Location is LocationPoint lp)
       {
         t = Transform.CreateRotation(XYZ.BasisZ, lp.Rotation);
         t.Origin = lp.Point;
