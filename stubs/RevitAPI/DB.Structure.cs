@@ -99,8 +99,8 @@ namespace Autodesk.Revit.DB.Structure
   public class Hub : Element
   {
     private XYZ _origin;
-    private readonly ConnectorManager _connectors;
-    private Hub() { _connectors = new ConnectorManager(this); }
+    private readonly ConnectorManager _connectors = new ConnectorManager();
+    private Hub() { }
 
     public XYZ GetOrigin() => _origin;
     public ConnectorManager GetHubConnectorManager() => _connectors;

@@ -259,7 +259,7 @@ namespace Autodesk.Revit.DB
     public static Category GetCategory(Document document, BuiltInCategory categoryId) => document?.Settings.Categories.get_Item(categoryId);
   }
 
-  public class Categories : IEnumerable<Category>
+  public class Categories
   {
     private readonly Dictionary<BuiltInCategory, Category> _categories = new Dictionary<BuiltInCategory, Category>();
 
@@ -276,9 +276,6 @@ namespace Autodesk.Revit.DB
       }
       return c;
     }
-
-    public IEnumerator<Category> GetEnumerator() => _categories.Values.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   public class Settings
@@ -352,11 +349,10 @@ namespace Autodesk.Revit.DB
     public bool Export(string folder, string name, ICollection<ElementId> views, SATExportOptions options) => false;
 
     /// <summary>Saves a family document as a family file that <see cref="LoadFamily(string, out Family)"/> reads back.</summary>
-    public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
-    public void SaveAs(string filepath, SaveAsOptions options)
+    public void SaveAs(string filepath)
     {
       if (!IsFamilyDocument) throw new Exceptions.InvalidOperationException("Only family documents are saved here.");
-      if (System.IO.File.Exists(filepath) && !options.OverwriteExistingFile) throw new Exceptions.InvalidOperationException("The file already exists.");
+      if (System.IO.File.Exists(filepath)) throw new Exceptions.InvalidOperationException("The file already exists.");
       FamilyFile.Save(this, filepath);
       PathName = filepath;
     }
@@ -419,11 +415,6 @@ namespace Autodesk.Revit.DB
     List<Element> Deleted { get; }
   }
 
-  public class SaveAsOptions
-  {
-    public bool OverwriteExistingFile { get; set; }
-  }
-
   public class Transaction : IDisposable, ITracker
   {
     private FailureHandlingOptions _failureOptions = new FailureHandlingOptions();
@@ -459,10 +450,7 @@ namespace Autodesk.Revit.DB
       // the preprocessor sees the warnings posted during the transaction
       var preprocessor = _failureOptions.GetFailuresPreprocessor();
       if (preprocessor != null && _document.Failures.Count > _firstFailure)
-      {
-        var accessor = new FailuresAccessor(_document, _firstFailure);
-        if (preprocessor.PreprocessFailures(accessor) == FailureProcessingResult.ProceedWithRollBack) return RollBack();
-      }
+        preprocessor.PreprocessFailures(new FailuresAccessor(_document, _firstFailure));
       _document.OpenTransactions.Remove(this);
       foreach (var group in _document.OpenTransactions) { group.Added.AddRange(Added); group.Deleted.AddRange(Deleted); }
       _status = TransactionStatus.Committed;
@@ -528,7 +516,7 @@ namespace Autodesk.Revit.DB
 
   public enum FailureSeverity { None, Warning }
 
-  public enum FailureProcessingResult { Continue, ProceedWithRollBack }
+  public enum FailureProcessingResult { Continue }
 
   public class FailureDefinition
   {
@@ -549,11 +537,11 @@ namespace Autodesk.Revit.DB
 
   public class FailureMessage
   {
-    private List<ElementId> _additional = new List<ElementId>();
     public FailureMessage(FailureDefinitionId id) { FailureDefinitionId = id; }
     public FailureDefinitionId FailureDefinitionId { get; }
     public FailureSeverity GetSeverity() => FailureDefinition.Find(FailureDefinitionId)?.Severity ?? FailureSeverity.None;
-    public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) { _additional = additionalElements.ToList(); return this; }
+    /// <summary>The elements the warning also names; nothing shows them here.</summary>
+    public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) => this;
   }
 
   public interface IFailuresPreprocessor
@@ -657,7 +645,6 @@ namespace Autodesk.Revit.DB
     public StructuralType StructuralType { get; internal set; }
     public StructuralMaterialType StructuralMaterialType => Symbol?.Family?.StructuralMaterialType ?? StructuralMaterialType.Undefined;
     public bool Mirrored { get; internal set; }
-    internal Steel.SteelElementProperties SteelProperties { get; set; }
     public bool FacingFlipped { get; private set; }
     public bool flipFacing() { FacingFlipped = !FacingFlipped; return true; }
     /// <summary>A column is slanted when it is driven by a curve rather than by a point.</summary>
@@ -771,8 +758,6 @@ namespace Autodesk.Revit.DB
 
   public class ConnectorManager
   {
-    internal ConnectorManager(Element owner) { Owner = owner; }
-    public Element Owner { get; }
     public ConnectorSet Connectors { get; } = new ConnectorSet();
   }
 }
