@@ -48,7 +48,7 @@ namespace Autodesk.Revit.ApplicationServices
     {
       if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
       if (!_sharedParameterFiles.TryGetValue(SharedParametersFilename, out var file))
-        _sharedParameterFiles[SharedParametersFilename] = file = new DefinitionFile(SharedParametersFilename);
+        _sharedParameterFiles[SharedParametersFilename] = file = new DefinitionFile();
       return file;
     }
 

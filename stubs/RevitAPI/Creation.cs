@@ -106,7 +106,7 @@ namespace Autodesk.Revit.Creation
     {
       if (profile == null || profile.IsEmpty) throw new Exceptions.ArgumentException("The profile is empty.");
       var sketch = _document.AddElement(new Sketch { SketchPlane = sketchPlane, Profile = profile });
-      return _document.AddElement(new Extrusion { IsSolid = isSolid, Sketch = sketch, EndOffset = end });
+      return _document.AddElement(new Extrusion { Sketch = sketch, EndOffset = end });
     }
 
     public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
@@ -121,7 +121,7 @@ namespace Autodesk.Revit.Creation
     {
       if (profile == null || profile.Size == 0 || direction == null || direction.IsZeroLength())
         throw new Exceptions.ArgumentException("The profile or the direction is not valid.");
-      return _document.AddElement(new Form { IsSolid = isSolid });
+      return _document.AddElement(new Form());
     }
 
     public Dimension NewAlignment(View view, Reference reference1, Reference reference2)

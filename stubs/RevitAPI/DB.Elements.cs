@@ -31,7 +31,6 @@ namespace Autodesk.Revit.DB
 
   public class StructuralAsset
   {
-    private XYZ _shear = XYZ.Zero;
     public StructuralAsset(string name, StructuralAssetClass structuralAssetClass) { Name = name; StructuralAssetClass = structuralAssetClass; }
     public string Name { get; set; }
     public StructuralAssetClass StructuralAssetClass { get; }
@@ -39,28 +38,27 @@ namespace Autodesk.Revit.DB
     public double MinimumYieldStress { get; set; }
     public double MinimumTensileStrength { get; set; }
     public double Density { get; set; }
-    public XYZ YoungModulus { get; private set; } = XYZ.Zero;
-    public XYZ PoissonRatio { get; private set; } = XYZ.Zero;
-    public XYZ ThermalExpansionCoefficient { get; private set; } = XYZ.Zero;
-    public void SetYoungModulus(double modulus) => YoungModulus = new XYZ(modulus, modulus, modulus);
-    public void SetPoissonRatio(double ratio) => PoissonRatio = new XYZ(ratio, ratio, ratio);
-    public void SetShearModulus(double modulus) => _shear = new XYZ(modulus, modulus, modulus);
-    public void SetThermalExpansionCoefficient(double coefficient) => ThermalExpansionCoefficient = new XYZ(coefficient, coefficient, coefficient);
+    internal double YoungModulus { get; private set; }
+    internal double PoissonRatio { get; private set; }
+    internal double ThermalExpansionCoefficient { get; private set; }
+    public void SetYoungModulus(double modulus) => YoungModulus = modulus;
+    public void SetPoissonRatio(double ratio) => PoissonRatio = ratio;
+    /// <summary>No parameter of the property set shows the shear modulus.</summary>
+    public void SetShearModulus(double modulus) { }
+    public void SetThermalExpansionCoefficient(double coefficient) => ThermalExpansionCoefficient = coefficient;
   }
 
   public class PropertySetElement : Element
   {
-    private StructuralAsset _asset;
-
     /// <summary>The element shows the asset's values as its structural parameters.</summary>
     public static PropertySetElement Create(Document document, StructuralAsset structuralAsset)
     {
-      var element = document.AddElement(new PropertySetElement { _asset = structuralAsset, Name = structuralAsset.Name });
+      var element = document.AddElement(new PropertySetElement { Name = structuralAsset.Name });
       element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_CLASS).Set((int)structuralAsset.StructuralAssetClass);
       element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_DENSITY).Set(structuralAsset.Density);
-      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MODULUS_OF_ELASTICITY).Set(structuralAsset.YoungModulus.X);
-      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_POISSON_RATIO).Set(structuralAsset.PoissonRatio.X);
-      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_THERMAL_EXPANSION_COEFF).Set(structuralAsset.ThermalExpansionCoefficient.X);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MODULUS_OF_ELASTICITY).Set(structuralAsset.YoungModulus);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_POISSON_RATIO).Set(structuralAsset.PoissonRatio);
+      element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_THERMAL_EXPANSION_COEFF).Set(structuralAsset.ThermalExpansionCoefficient);
       element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_CONCRETE_COMP_STRENGTH).Set(structuralAsset.ConcreteCompression);
       element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_STRENGTH).Set(structuralAsset.MinimumYieldStress);
       element.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_TENSILE_STRENGTH).Set(structuralAsset.MinimumTensileStrength);
@@ -143,7 +141,7 @@ namespace Autodesk.Revit.DB
     /// <summary>A wall along the curve, standing on the level, of the document's first basic wall type.</summary>
     public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
     {
-      var wall = NewWall(document, structural);
+      var wall = NewWall(document);
       wall.Location = new LocationCurve(wall, curve);
       wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).Set(levelId);
       return wall;
@@ -153,24 +151,19 @@ namespace Autodesk.Revit.DB
     public static Wall Create(Document document, IList<Curve> profile, bool structural)
     {
       if (profile == null || profile.Count < 3) throw new Exceptions.ArgumentException("The profile must hold at least three curves.");
-      var wall = NewWall(document, structural);
+      var wall = NewWall(document);
       Curve lowest = profile.OrderBy(c => c.GetEndPoint(0).Z + c.GetEndPoint(1).Z).First();
       wall.Location = new LocationCurve(wall, lowest);
-      wall.Profile = profile.ToList();
       return wall;
     }
 
-    private static Wall NewWall(Document document, bool structural)
+    private static Wall NewWall(Document document)
     {
       var wall = document.AddElement(new Wall());
       wall.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
       wall.WallType = document.Elements.OfType<WallType>().FirstOrDefault(t => t.Kind == WallKind.Basic);
-      wall.Structural = structural;
       return wall;
     }
-
-    public bool Structural { get; private set; }
-    public IList<Curve> Profile { get; private set; }
     public override string Name { get => WallType?.Name ?? base.Name; set => base.Name = value; }
   }
 
@@ -181,12 +174,11 @@ namespace Autodesk.Revit.DB
       get => Document?.GetElement(TypeId) as FloorType;
       set => TypeId = value?.Id ?? ElementId.InvalidElementId;
     }
-    public IList<CurveLoop> Profile { get; private set; }
 
     public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId, bool isStructural, Line slopeArrow, double slope)
     {
       if (profile == null || profile.Count == 0) throw new Exceptions.ArgumentException("The profile is empty.");
-      var floor = document.AddElement(new Floor { Profile = profile.ToList(), TypeId = floorTypeId });
+      var floor = document.AddElement(new Floor { TypeId = floorTypeId });
       floor.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
       floor.get_Parameter(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM).Set(levelId);
       return floor;
@@ -365,10 +357,7 @@ namespace Autodesk.Revit.DB
     public CurveArrArray Profile { get; internal set; } = new CurveArrArray();
   }
 
-  public class GenericForm : Element
-  {
-    public bool IsSolid { get; internal set; } = true;
-  }
+  public class GenericForm : Element { }
 
   public class Extrusion : GenericForm
   {
@@ -454,31 +443,22 @@ namespace Autodesk.Revit.DB
 
   public class ExternalDefinitionCreationOptions
   {
-    public ExternalDefinitionCreationOptions(string name, ForgeTypeId type) { Name = name; Type = type; }
+    public ExternalDefinitionCreationOptions(string name, ForgeTypeId type) { Name = name; }
     public string Name { get; }
-    public ForgeTypeId Type { get; }
     public bool UserModifiable { get; set; } = true;
     public bool Visible { get; set; } = true;
   }
 
-  public class ExternalDefinition : Definition
-  {
-    internal ExternalDefinition(ExternalDefinitionCreationOptions options) : base(options.Name) { GUID = Guid.NewGuid(); }
-    public Guid GUID { get; }
-  }
-
-  public class Definitions : IEnumerable<Definition>
+  public class Definitions
   {
     private readonly List<Definition> _definitions = new List<Definition>();
     public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
     public Definition Create(ExternalDefinitionCreationOptions options)
     {
-      var definition = new ExternalDefinition(options);
+      var definition = new Definition(options.Name);
       _definitions.Add(definition);
       return definition;
     }
-    public IEnumerator<Definition> GetEnumerator() => _definitions.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   public class DefinitionGroup
@@ -488,7 +468,7 @@ namespace Autodesk.Revit.DB
     public Definitions Definitions { get; } = new Definitions();
   }
 
-  public class DefinitionGroups : IEnumerable<DefinitionGroup>
+  public class DefinitionGroups
   {
     private readonly List<DefinitionGroup> _groups = new List<DefinitionGroup>();
     public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
@@ -498,19 +478,15 @@ namespace Autodesk.Revit.DB
       _groups.Add(group);
       return group;
     }
-    public IEnumerator<DefinitionGroup> GetEnumerator() => _groups.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   /// <summary>The shared parameter file of the session: its groups and definitions are kept in memory.</summary>
   public class DefinitionFile
   {
-    internal DefinitionFile(string filename) { Filename = filename; }
-    public string Filename { get; }
     public DefinitionGroups Groups { get; } = new DefinitionGroups();
   }
 
-  public class CategorySet : IEnumerable<Category>
+  public class CategorySet
   {
     private readonly List<Category> _categories = new List<Category>();
     public bool Insert(Category category)
@@ -519,31 +495,21 @@ namespace Autodesk.Revit.DB
       _categories.Add(category);
       return true;
     }
-    public IEnumerator<Category> GetEnumerator() => _categories.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
-  public abstract class ElementBinding
-  {
-    protected ElementBinding(CategorySet categories) { Categories = categories; }
-    public CategorySet Categories { get; }
-  }
+  public abstract class ElementBinding { }
 
   public class InstanceBinding : ElementBinding
   {
-    public InstanceBinding(CategorySet categories) : base(categories) { }
+    public InstanceBinding(CategorySet categories) { }
   }
 
+  /// <summary>The definitions bound to the document's elements.</summary>
   public class BindingMap
   {
-    private readonly Dictionary<Definition, ElementBinding> _bindings = new Dictionary<Definition, ElementBinding>();
-    public bool Insert(Definition key, ElementBinding item, ForgeTypeId parameterGroup)
-    {
-      if (key == null || _bindings.ContainsKey(key)) return false;
-      _bindings[key] = item;
-      return true;
-    }
-    public bool Contains(Definition key) => key != null && _bindings.ContainsKey(key);
+    private readonly HashSet<Definition> _bindings = new HashSet<Definition>();
+    public bool Insert(Definition key, ElementBinding item, ForgeTypeId parameterGroup) => key != null && _bindings.Add(key);
+    public bool Contains(Definition key) => key != null && _bindings.Contains(key);
     public bool Remove(Definition key) => key != null && _bindings.Remove(key);
   }
 
