@@ -39,8 +39,6 @@ namespace Autodesk.Revit.ApplicationServices
     public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
     /// <summary>Raised when the host opens a document file; nothing opens files here.</summary>
     public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
-    public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-    internal void OnDocumentChanged(Document document) => DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document));
 
     private readonly Dictionary<string, DefinitionFile> _sharedParameterFiles = new Dictionary<string, DefinitionFile>();
     /// <summary>The shared parameter file named by <see cref="SharedParametersFilename"/>; null when it does not exist.</summary>
@@ -115,11 +113,6 @@ namespace Autodesk.Revit.ApplicationServices
       add => _application.DocumentOpened += value;
       remove => _application.DocumentOpened -= value;
     }
-    public event EventHandler<DocumentChangedEventArgs> DocumentChanged
-    {
-      add => _application.DocumentChanged += value;
-      remove => _application.DocumentChanged -= value;
-    }
   }
 }
 
@@ -135,10 +128,5 @@ namespace Autodesk.Revit.DB.Events
   {
     internal DocumentOpenedEventArgs(Document document) { Document = document; }
     public Document Document { get; }
-  }
-
-  public class DocumentChangedEventArgs : EventArgs
-  {
-    internal DocumentChangedEventArgs(Document document) { }
   }
 }

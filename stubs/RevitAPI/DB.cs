@@ -453,9 +453,7 @@ namespace Autodesk.Revit.DB
         preprocessor.PreprocessFailures(new FailuresAccessor(_document, _firstFailure));
       _document.OpenTransactions.Remove(this);
       foreach (var group in _document.OpenTransactions) { group.Added.AddRange(Added); group.Deleted.AddRange(Deleted); }
-      _status = TransactionStatus.Committed;
-      _document.Application?.OnDocumentChanged(_document);
-      return _status;
+      return _status = TransactionStatus.Committed;
     }
 
     /// <summary>Takes the elements added since the start out of the document and puts back the deleted ones.</summary>
