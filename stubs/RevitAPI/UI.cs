@@ -64,7 +64,7 @@ namespace Autodesk.Revit.UI
   {
     public UIDocument(Document document) { Document = document; }
     public Document Document { get; }
-    public Selection.Selection Selection => UI.Selection.Selection.Of(Document);
+    public Selection.Selection Selection { get; } = new Selection.Selection();
     /// <summary>Zooms to the elements; nothing is drawn here.</summary>
     public void ShowElements(ICollection<ElementId> elementIds) { }
   }
@@ -95,9 +95,10 @@ namespace Autodesk.Revit.UI
     internal RibbonPanel(string name) { Name = name; }
     public string Name { get; }
 
+    /// <summary>A button for the data; push buttons are the only items made here.</summary>
     public RibbonItem AddItem(RibbonItemData itemData)
     {
-      RibbonItem item = itemData is PushButtonData data ? new PushButton(data) : new RibbonItem(itemData.Name, itemData.Text);
+      var item = new PushButton((PushButtonData)itemData);
       _items.Add(item);
       return item;
     }
@@ -127,17 +128,15 @@ namespace Autodesk.Revit.UI
 
   public class RibbonItem
   {
-    internal RibbonItem(string name, string text) { Name = name; ItemText = text; }
+    internal RibbonItem(string name) { Name = name; }
     public string Name { get; }
-    public string ItemText { get; set; }
-    public string ToolTip { get; set; }
   }
 
   public class PushButton : RibbonItem
   {
-    internal PushButton(PushButtonData data) : base(data.Name, data.Text)
+    internal PushButton(PushButtonData data) : base(data.Name)
     {
-      AssemblyName = data.AssemblyName; ClassName = data.ClassName; ToolTip = data.ToolTip;
+      AssemblyName = data.AssemblyName; ClassName = data.ClassName;
     }
     public string AssemblyName { get; }
     public string ClassName { get; }
@@ -146,15 +145,11 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Selection
 {
-  /// <summary>The elements selected in a document.</summary>
+  /// <summary>The elements selected in a document; nothing is drawn here, so nothing shows or reads them.</summary>
   public class Selection
   {
-    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Document, Selection> Selections =
-      new System.Runtime.CompilerServices.ConditionalWeakTable<Document, Selection>();
-    private List<ElementId> _ids = new List<ElementId>();
-
-    internal static Selection Of(Document document) => Selections.GetValue(document, d => new Selection());
-    public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
+    internal Selection() { }
+    public void SetElementIds(ICollection<ElementId> elementIds) { }
   }
 }
 
