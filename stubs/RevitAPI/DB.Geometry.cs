@@ -276,13 +276,11 @@ namespace Autodesk.Revit.DB
     public Curve Current => _curves[_index];
   }
 
-  public class ReferenceArray : IEnumerable<Reference>
+  public class ReferenceArray
   {
     private readonly List<Reference> _references = new List<Reference>();
     public int Size => _references.Count;
     public void Append(Reference reference) => _references.Add(reference);
-    public IEnumerator<Reference> GetEnumerator() => _references.GetEnumerator();
-    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   public class BoundingBoxXYZ

@@ -11,8 +11,7 @@ namespace Autodesk.Revit.DB.ResultsBuilder
 
   public class LineGraphParameters
   {
-    public LineGraphParameters(UnitsSystem unitsSystem) { UnitsSystem = unitsSystem; }
-    public UnitsSystem UnitsSystem { get; }
+    public LineGraphParameters(UnitsSystem unitsSystem) { }
   }
 
   public class LineGraph
