@@ -11,21 +11,18 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
   public enum AccessLevel { Public }
 
+  /// <summary>A field by its name; an entity keeps whatever value it is given, converted by the unit the call names.</summary>
   public class FieldBuilder
   {
-    internal FieldBuilder(string name, Type valueType) { Name = name; ValueType = valueType; }
+    internal FieldBuilder(string name) { Name = name; }
     internal string Name { get; }
-    internal Type ValueType { get; }
-    internal ForgeTypeId Spec { get; private set; }
-    public FieldBuilder SetSpec(ForgeTypeId specTypeId) { Spec = specTypeId; return this; }
+    public FieldBuilder SetSpec(ForgeTypeId specTypeId) => this;
   }
 
   public class Field
   {
-    internal Field(Schema schema, FieldBuilder builder) { Schema = schema; FieldName = builder.Name; ValueType = builder.ValueType; }
+    internal Field(FieldBuilder builder) { FieldName = builder.Name; }
     public string FieldName { get; }
-    public Type ValueType { get; }
-    public Schema Schema { get; }
   }
 
   public class SchemaBuilder
@@ -39,13 +36,14 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public SchemaBuilder SetVendorId(string vendorId) => this;
     public SchemaBuilder SetReadAccessLevel(AccessLevel readAccessLevel) => this;
     public SchemaBuilder SetWriteAccessLevel(AccessLevel writeAccessLevel) => this;
-    public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => Add(new FieldBuilder(fieldName, fieldType));
-    public FieldBuilder AddArrayField(string fieldName, Type fieldType) => Add(new FieldBuilder(fieldName, typeof(IList<>).MakeGenericType(fieldType)));
-    public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType) => Add(new FieldBuilder(fieldName, typeof(IDictionary<,>).MakeGenericType(keyType, valueType)));
+    public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => Add(fieldName);
+    public FieldBuilder AddArrayField(string fieldName, Type fieldType) => Add(fieldName);
+    public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType) => Add(fieldName);
 
-    private FieldBuilder Add(FieldBuilder field)
+    private FieldBuilder Add(string fieldName)
     {
-      if (_fields.Any(f => f.Name == field.Name)) throw new Exceptions.ArgumentException("A field of that name already exists.");
+      if (_fields.Any(f => f.Name == fieldName)) throw new Exceptions.ArgumentException("A field of that name already exists.");
+      var field = new FieldBuilder(fieldName);
       _fields.Add(field);
       return field;
     }
@@ -55,7 +53,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
       if (Schema.Lookup(_guid) != null) throw new Exceptions.InvalidOperationException("A schema with this guid already exists.");
       var schema = new Schema(_guid, _name);
-      foreach (var f in _fields) schema.Fields.Add(new Field(schema, f));
+      foreach (var f in _fields) schema.Fields.Add(new Field(f));
       Schema.All.Add(schema);
       return schema;
     }
