@@ -1,7 +1,7 @@
 // Stand-in for the host CAD application's API: family documents and family files. A family
 // document saved by this stand-in is a small XML file (family name, category, structural
-// material, and its types with their parameters); loading reads it back into family and symbol
-// elements. Any other file loads as a family of one type, both named after the file.
+// material, and the names of its types); loading reads it back into family and symbol elements.
+// Any other file loads as a family of one type, both named after the file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,33 +19,29 @@ namespace Autodesk.Revit.DB
 
   public class FamilyParameter
   {
-    internal FamilyParameter(string name, ForgeTypeId spec, bool isInstance) { Name = name; Spec = spec; IsInstance = isInstance; }
+    internal FamilyParameter(string name) { Name = name; }
     public string Name { get; }
-    public ForgeTypeId Spec { get; }
-    public bool IsInstance { get; }
   }
 
   /// <summary>The types and parameters of the family that a family document defines.</summary>
   public class FamilyManager
   {
     internal List<FamilyType> TypeList { get; } = new List<FamilyType>();
-    internal List<FamilyParameter> ParameterList { get; } = new List<FamilyParameter>();
-
-    public FamilyType CurrentType { get; set; }
+    private readonly List<FamilyParameter> _parameters = new List<FamilyParameter>();
 
     public FamilyType NewType(string typeName)
     {
       if (TypeList.Any(t => t.Name == typeName)) throw new Exceptions.ArgumentException("A type of that name already exists.");
       var type = new FamilyType(typeName);
       TypeList.Add(type);
-      return CurrentType = type;
+      return type;
     }
 
     public FamilyParameter AddParameter(string parameterName, ForgeTypeId groupTypeId, ForgeTypeId specTypeId, bool isInstance)
     {
-      if (ParameterList.Any(p => p.Name == parameterName)) throw new Exceptions.ArgumentException("A parameter of that name already exists.");
-      var parameter = new FamilyParameter(parameterName, specTypeId, isInstance);
-      ParameterList.Add(parameter);
+      if (_parameters.Any(p => p.Name == parameterName)) throw new Exceptions.ArgumentException("A parameter of that name already exists.");
+      var parameter = new FamilyParameter(parameterName);
+      _parameters.Add(parameter);
       return parameter;
     }
   }
@@ -59,9 +55,7 @@ namespace Autodesk.Revit.DB
         new XAttribute("Name", Path.GetFileNameWithoutExtension(fileName)),
         new XAttribute("Category", family?.FamilyCategory?.BuiltInCategory.ToString() ?? string.Empty),
         new XAttribute("MaterialType", (family?.StructuralMaterialType ?? StructuralMaterialType.Undefined).ToString()));
-      foreach (var type in familyDoc.FamilyManager.TypeList)
-        root.Add(new XElement("Type", new XAttribute("Name", type.Name),
-          familyDoc.FamilyManager.ParameterList.Select(p => new XElement("Parameter", new XAttribute("Name", p.Name), new XAttribute("Kind", "None")))));
+      root.Add(familyDoc.FamilyManager.TypeList.Select(type => new XElement("Type", new XAttribute("Name", type.Name))));
       new XDocument(root).Save(fileName);
     }
 
@@ -100,18 +94,6 @@ namespace Autodesk.Revit.DB
         if (symbol != null) continue;
         symbol = doc.AddElement(new FamilySymbol { Name = name, Family = family });
         symbol.Category = family.FamilyCategory;
-        foreach (var p in type.Elements("Parameter"))
-        {
-          Parameter parameter = symbol.LookupParameter((string)p.Attribute("Name"));
-          string value = (string)p.Attribute("Value");
-          switch ((string)p.Attribute("Kind"))
-          {
-            case "Integer": parameter.Set(int.Parse(value)); break;
-            case "Double": parameter.Set(double.Parse(value, System.Globalization.CultureInfo.InvariantCulture)); break;
-            case "String": parameter.Set(value); break;
-            default: break;
-          }
-        }
         loaded = true;
       }
       return loaded;
