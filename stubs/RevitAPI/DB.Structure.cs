@@ -169,8 +169,8 @@ namespace Autodesk.Revit.DB.Structure
     public string LoadCaseName => Case?.Name ?? string.Empty;
     public string LoadNatureName => (Document?.GetElement(Case?.NatureId) as LoadNature)?.Name ?? string.Empty;
     public LoadOrientTo OrientTo { get; set; }
-    public virtual bool IsOrientToPermitted(LoadOrientTo orientTo) => orientTo != LoadOrientTo.HostLocalCoordinateSystem || HostElement != null;
-    public Element HostElement { get; internal set; }
+    /// <summary>Loads are not hosted here, so none may follow a host's coordinate system.</summary>
+    public bool IsOrientToPermitted(LoadOrientTo orientTo) => orientTo != LoadOrientTo.HostLocalCoordinateSystem;
   }
 
   public class PointLoad : LoadBase

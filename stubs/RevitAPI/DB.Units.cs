@@ -20,11 +20,12 @@ namespace Autodesk.Revit.DB
   /// <summary>Each unit with the number of internal units it holds.</summary>
   public static class UnitTypeId
   {
-    internal static readonly Dictionary<string, double> ToInternal = new Dictionary<string, double>();
+    internal static readonly Dictionary<ForgeTypeId, double> ToInternal = new Dictionary<ForgeTypeId, double>();
     private static ForgeTypeId Unit(string name, double toInternal)
     {
-      ToInternal[name] = toInternal;
-      return new ForgeTypeId("autodesk.unit.unit:" + name);
+      var unit = new ForgeTypeId("autodesk.unit.unit:" + name);
+      ToInternal[unit] = toInternal;
+      return unit;
     }
     private const double Foot = 0.3048;
 
@@ -62,8 +63,7 @@ namespace Autodesk.Revit.DB
 
   public static class UnitUtils
   {
-    private static double Factor(ForgeTypeId unit) =>
-      unit != null && UnitTypeId.ToInternal.TryGetValue(unit.TypeId.Substring(unit.TypeId.IndexOf(':') + 1), out double f) ? f : 1;
+    private static double Factor(ForgeTypeId unit) => unit != null && UnitTypeId.ToInternal.TryGetValue(unit, out double f) ? f : 1;
 
     public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
     public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
@@ -75,9 +75,9 @@ namespace Autodesk.Revit.DB
 
   public class FormatOptions
   {
-    public FormatOptions(ForgeTypeId unitTypeId) { UnitTypeId = unitTypeId; }
-    public ForgeTypeId UnitTypeId { get; }
-    public ForgeTypeId GetUnitTypeId() => UnitTypeId;
+    private readonly ForgeTypeId _unitTypeId;
+    public FormatOptions(ForgeTypeId unitTypeId) { _unitTypeId = unitTypeId; }
+    public ForgeTypeId GetUnitTypeId() => _unitTypeId;
   }
 
   /// <summary>The units a document shows its values in: millimeters and degrees, as a metric template gives.</summary>
