@@ -29,11 +29,8 @@ namespace Autodesk.AdvanceSteel.CADAccess
 {
     public class FilerObject
     {
-        public enum eObjectType
-        {
-            kUnknown, kBeam, kPlate, kFoldedPlate, kPlateFold, kPlateFoldRelation, kScrewBoltPattern, kAnchorPattern, kWeldPattern,
-            kCut, kBoltNotch, kBeamShortening, kBeamNotch, kEndCope, kBeamNotchEx, kBoltHoleFeature, kNewFeature, kUserAutoConstructionObject, kUserDefinedPoint
-        }
+        /// <summary>The kinds the add-in tells features apart by; any other object is kUnknown.</summary>
+        public enum eObjectType { kUnknown, kCut, kBoltNotch, kBeamShortening, kBeamNotch, kEndCope, kBeamNotchEx, kBoltHoleFeature, kNewFeature }
 
         internal Guid _uid = Guid.NewGuid();
         public ObjectId Id { get; internal set; } = ObjectId.kNull;

@@ -83,7 +83,6 @@ namespace Autodesk.AdvanceSteel.ConstructionTypes
         public List<Point3d> Points { get; }
         public IEnumerable<ObjectId> Drivers => DriverObjects.Select(d => d.Id);
         public IEnumerable<FilerObject> CreatedObjects => _created.Select(c => c.CreatedObject);
-        public override eObjectType Type() => eObjectType.kUserAutoConstructionObject;
         public void SetCreatedObjects(List<CreatedObjectInformation> info, bool append) => _created = append ? _created.Concat(info).ToList() : info.ToList();
 
         /// <summary>The parameters, as written.</summary>
@@ -248,7 +247,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double EndOffset { get; set; }
         public string Material { get; set; }
         public ProfileType Profile { get; set; } = new ProfileType();
-        public override eObjectType Type() => eObjectType.kBeam;
 
         public Point3d GetPointAtStart() => PhysCSStart.Origin;
         public Point3d GetPointAtEnd() => PhysCSEnd.Origin;
@@ -302,7 +300,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double Thickness { get; set; } = 10;
         public double Portioning { get; set; }
         public Vector3d PlateNormal => _contour.Normal;
-        public override eObjectType Type() => eObjectType.kPlate;
 
         public Polyline3d GetOuterContour(Matrix3d transform, bool withFeatures, bool unused = false, eBodyContext context = eBodyContext.kNormal)
         {
@@ -345,7 +342,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public new int Id { get; internal set; }
         public FoldedPlate Parent { get; internal set; }
-        public override eObjectType Type() => eObjectType.kPlateFold;
     }
 
     public class PlateFoldRelation : FilerObject
@@ -355,7 +351,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double Radius { get; set; }
         /// <summary>The bend: an arc about the fold line's middle.</summary>
         public CircArc3d GeomExtents { get; internal set; }
-        public override eObjectType Type() => eObjectType.kPlateFoldRelation;
     }
 
     public class FoldedPlate : Plate
@@ -371,7 +366,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public PlateFold MainFold => _folds[0];
         public int MainFoldId => MainFold.Id;
-        public override eObjectType Type() => eObjectType.kFoldedPlate;
         public PlateFold[] GetAllFolds() => _folds.ToArray();
         public PlateFoldRelation[] GetAllFoldRelations() => _relations.ToArray();
         void Add(PlateFold f) { f.Id = _folds.Count; f.Parent = this; _folds.Add(f); }
@@ -391,10 +385,7 @@ namespace Autodesk.AdvanceSteel.Modelling
         }
     }
 
-    public class UserDefinedPoint : FilerObject
-    {
-        public override eObjectType Type() => eObjectType.kUserDefinedPoint;
-    }
+    public class UserDefinedPoint : FilerObject { }
 
     /// <summary>What connects elements: bolts, anchors, welds.</summary>
     public class Connector : ConstructionElement
@@ -424,7 +415,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double ScrewDiameter { get; set; }
         public double ScrewLength { get; set; }
         public Arranger.eArrangerType ArrangerType { get; set; } = Arranger.eArrangerType.RectArranger;
-        public override eObjectType Type() => eObjectType.kScrewBoltPattern;
         public virtual void GetMidpoints(out Point3d[] points) => points = new[] { CenterPoint };
     }
 
@@ -466,7 +456,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public AnchorPattern(Point3d corner1, Point3d corner2, Vector3d x, Vector3d y) : base(corner1, corner2, x, y) { }
         public eOrientationType OrientationType { get; set; }
-        public override eObjectType Type() => eObjectType.kAnchorPattern;
     }
 
     public class WeldPattern : Connector
@@ -479,7 +468,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public string AdditionalData { get; set; }
         public double Thickness { get; set; }
-        public override eObjectType Type() => eObjectType.kWeldPattern;
         public eWeldType GetWeldType(eSeamPosition p) => _types.TryGetValue(p, out var t) ? t : eWeldType.kGroove;
         public void SetWeldType(eSeamPosition p, eWeldType t) => _types[p] = t;
         public eWeldSurface GetFaceShape(eSeamPosition p) => _shapes.TryGetValue(p, out var s) ? s : eWeldSurface.kFlat;
