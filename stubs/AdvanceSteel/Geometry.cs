@@ -16,15 +16,6 @@ namespace Autodesk.AdvanceSteel.Geometry
         public double EqualVector { get; set; }
     }
 
-    public class Interval
-    {
-        public Interval(double lower, double upper) { LowerBound = lower; UpperBound = upper; }
-        public double LowerBound { get; set; }
-        public double UpperBound { get; set; }
-        public double Length => UpperBound - LowerBound;
-        public bool Contains(double v) => v >= LowerBound && v <= UpperBound;
-    }
-
     public class Vector2d
     {
         public double x, y;
@@ -32,17 +23,8 @@ namespace Autodesk.AdvanceSteel.Geometry
         public Vector2d(double x, double y) { this.x = x; this.y = y; }
     }
 
-    public class Point2d
-    {
-        public double x, y;
-        public Point2d() { }
-        public Point2d(double x, double y) { this.x = x; this.y = y; }
-    }
-
-    public class Matrix2d
-    {
-        public double[,] m = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
-    }
+    /// <summary>The plane system an arranger is given; the arrangers here lay their positions out about the origin without it.</summary>
+    public class Matrix2d { }
 
     public class Point3d
     {
@@ -216,8 +198,6 @@ namespace Autodesk.AdvanceSteel.Geometry
 
         /// <summary>This = left * this.</summary>
         public Matrix3d PreMultBy(Matrix3d left) { a = (left * this).a; return this; }
-        /// <summary>This = this * right.</summary>
-        public Matrix3d PostMultBy(Matrix3d right) { a = (this * right).a; return this; }
 
         public Matrix3d GetInverse() => new Matrix3d(this).Invert();
 

@@ -236,10 +236,8 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public Matrix3d PhysCSStart { get; set; } = new Matrix3d();
         public Matrix3d PhysCSEnd { get; set; } = new Matrix3d();
-        /// <summary>The system line's start; the physical one by default.</summary>
-        public Matrix3d SysCSStart { get => _sysStart ?? new Matrix3d(PhysCSStart); set => _sysStart = value; }
-        public Matrix3d SysCSEnd { get => _sysEnd ?? new Matrix3d(PhysCSEnd); set => _sysEnd = value; }
-        Matrix3d _sysStart, _sysEnd;
+        /// <summary>The system line's start: the physical one, as nothing sets it apart here.</summary>
+        public Matrix3d SysCSStart => new Matrix3d(PhysCSStart);
         public GeomRefAxis RefAxis { get; set; }
         public Vector2d Offsets { get; set; } = new Vector2d();
         public bool IsCrossSectionMirrored { get; set; }
@@ -262,7 +260,7 @@ namespace Autodesk.AdvanceSteel.Modelling
             return m.SetCoordSystem(axis.GetClosestPointTo(p), x, y, z);
         }
 
-        public void GetSystemlineCurve(ref Curve3d curve, bool withOffsets, bool extended) => curve = new LineSeg3d(SysCSStart.Origin, SysCSEnd.Origin);
+        public void GetSystemlineCurve(ref Curve3d curve, bool withOffsets, bool extended) => curve = new LineSeg3d(GetPointAtStart(), GetPointAtEnd());
     }
 
     /// <summary>A beam made of a folded cross section.</summary>
