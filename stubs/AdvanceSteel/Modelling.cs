@@ -107,7 +107,8 @@ namespace Autodesk.AdvanceSteel.Profiles
 {
     public class ProfileType
     {
-        public enum eProfType { kUnfoldedProfile, eProfTypeC, eProfTypeCEx, eProfTypeF, eProfTypeH, eProfTypeI, eProfTypeIAsym, eProfTypeLA, eProfTypeLZ, eProfTypeR, eProfTypeS, eProfTypeT, eProfTypeU, eProfTypeW }
+        /// <summary>The add-in tells only unfolded profiles apart; any other profile is an I section here.</summary>
+        public enum eProfType { kUnfoldedProfile, eProfTypeI }
         public eProfType Type { get; set; } = eProfType.eProfTypeI;
         /// <summary>"standard#@§@#name".</summary>
         public string InternalName { get; set; } = "";
@@ -136,7 +137,7 @@ namespace Autodesk.AdvanceSteel.Arrangement
 {
     public class Arranger
     {
-        public enum eArrangerType { RectArranger, PointArranger, CircleArranger }
+        public enum eArrangerType { RectArranger, PointArranger }
         /// <summary>The positions in the arranger's plane.</summary>
         public virtual List<Point3d> Positions() => new List<Point3d> { new Point3d() };
     }
@@ -448,7 +449,7 @@ namespace Autodesk.AdvanceSteel.Modelling
     {
         public enum eOrientationType
         {
-            kTypeA, kOrientTypeB, kOrientA, kOrientB, kOrientA1, kOrientA2, kOrientDC, kOrientUser,
+            kTypeA, kOrientTypeB, kOrientB, kOrientA1, kOrientA2, kOrientDC, kOrientUser,
             OT_StraightForward, OT_Outside_FromCenter, OT_Outside_ToCenter, OT_TowardsStraightForward, OT_TowardsLeft, OT_TowardsClockwise, OT_TowardsCounterClockwise
         }
 
@@ -460,7 +461,7 @@ namespace Autodesk.AdvanceSteel.Modelling
     {
         public enum eWeldType { kGroove, kFillet, kBevel, kSquare, kPlug, kSpot }
         public enum eWeldSurface { kFlat, kConvex, kConcave }
-        public enum eSeamPosition { kFront, kBack }
+        public enum eSeamPosition { kFront }
         readonly Dictionary<eSeamPosition, eWeldType> _types = new Dictionary<eSeamPosition, eWeldType>();
         readonly Dictionary<eSeamPosition, eWeldSurface> _shapes = new Dictionary<eSeamPosition, eWeldSurface>();
 
