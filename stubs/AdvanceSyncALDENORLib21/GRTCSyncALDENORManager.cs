@@ -42,10 +42,7 @@ namespace AdvanceSyncALDENORLib21
         private string _hostAppName = "";
         private string _hostAppModelName = "";
         private string _attElementTypeName = "";
-        private string _attEffortsName = "";
-        private string _attLevelStoreyName = "";
         private readonly string[] _torsorNames = { "Fx", "Fy", "Fz", "Mx", "My", "Mz" };
-        private bool _dialogBarModal;
         private bool _usedFromRevit;
         private ushort _language = 1033;
 
@@ -55,20 +52,23 @@ namespace AdvanceSyncALDENORLib21
         public void setALDENORFilePath(string strALDENORFilePath) { _fileName = strALDENORFilePath; }
         public void setHostAppFilePath(string strName) { _hostAppFilePath = strName; }
         public void setAttElementTypeName(string strName) { _attElementTypeName = strName; }
-        public void setAttEffortsName(string strName) { _attEffortsName = strName; }
         public void setAttTorsorFxName(string strName) { _torsorNames[0] = strName; }
         public void setAttTorsorFyName(string strName) { _torsorNames[1] = strName; }
         public void setAttTorsorFzName(string strName) { _torsorNames[2] = strName; }
         public void setAttTorsorMxName(string strName) { _torsorNames[3] = strName; }
         public void setAttTorsorMyName(string strName) { _torsorNames[4] = strName; }
         public void setAttTorsorMzName(string strName) { _torsorNames[5] = strName; }
-        public void setAttLevelStoreyName(string strName) { _attLevelStoreyName = strName; }
         public void addGARRONOTypeDesc(GRTCSyncGTCGREXTypeDesc pDesc) { _typeDescs.Add(pDesc); }
-        public void setDialogBarModal(bool bModal) { _dialogBarModal = bModal; }
         public void setIsUsedFromRevit(bool bUsed) { _usedFromRevit = bUsed; }
         public void setHostAppName(string strName) { _hostAppName = strName; }
         public void setLanguage(ushort nLanguage) { _language = nLanguage; }
         public void setHostAppModelName(string strName) { _hostAppModelName = strName; }
+
+        // Nothing here tells the efforts or the storey's level apart by their names, and the
+        // window is shown the one way it has: these settings are taken and not kept.
+        public void setAttEffortsName(string strName) { }
+        public void setAttLevelStoreyName(string strName) { }
+        public void setDialogBarModal(bool bModal) { }
 
         // The reserved slots of the COM interface: no call reaches them.
         void IGRTCSyncALDENORManager._VtblGap1_1() { }
