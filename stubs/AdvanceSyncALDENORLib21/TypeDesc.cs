@@ -23,11 +23,10 @@ namespace AdvanceSyncALDENORLib21
         }
     }
 
+    /// <summary>What the host reads of an attribute it evaluates: the key it knows it by.</summary>
     public interface IGRTCSyncALDENORAttDesc
     {
-        string AttName { get; set; }
-        string InternalAttName { get; set; }
-        bool EvaluatedByHostApp { get; set; }
+        string InternalAttName { get; }
     }
 
     /// <summary>
