@@ -112,18 +112,11 @@ namespace Autodesk.Revit.DB
 
   public class Plane : GeometryObject
   {
-    private Plane(XYZ normal, XYZ origin, XYZ xVec, XYZ yVec) { Normal = normal; Origin = origin; XVec = xVec; YVec = yVec; }
+    private Plane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
     public XYZ Normal { get; }
     public XYZ Origin { get; }
-    public XYZ XVec { get; }
-    public XYZ YVec { get; }
 
-    public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
-    {
-      XYZ n = normal.Normalize();
-      XYZ x = Math.Abs(n.Z) > 0.9 ? XYZ.BasisX.CrossProduct(n).CrossProduct(n).Negate().Normalize() : XYZ.BasisZ.CrossProduct(n).Normalize();
-      return new Plane(n, origin, x, n.CrossProduct(x));
-    }
+    public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal.Normalize(), origin);
   }
 
   public abstract class GeometryObject
