@@ -130,17 +130,14 @@ namespace Autodesk.SteelConnectionsDB
     {
         Dictionary<long, FilerObject> _before;
         readonly object _hostDocument;
+        readonly bool _readOnly;
 
         public FabricationTransaction(object hostDocument, bool readOnly, string name, bool notify = false)
         {
-            Name = name;
-            ReadOnly = readOnly;
+            _readOnly = readOnly;
             _hostDocument = hostDocument;
             _before = new Dictionary<long, FilerObject>(DatabaseManager.Objects);
         }
-
-        public string Name { get; }
-        public bool ReadOnly { get; }
 
         public void Commit()
         {
@@ -158,7 +155,7 @@ namespace Autodesk.SteelConnectionsDB
 
         public void CancelTransaction()
         {
-            if (_before != null && !ReadOnly) DatabaseManager.Objects = _before;
+            if (_before != null && !_readOnly) DatabaseManager.Objects = _before;
             _before = null;
         }
 

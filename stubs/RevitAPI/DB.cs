@@ -424,9 +424,8 @@ namespace Autodesk.Revit.DB
 
     private readonly Document _document;
 
-    public Transaction(Document document, string name) { _document = document; Name = name; }
+    public Transaction(Document document, string name) { _document = document; }
 
-    public string Name { get; }
     private List<Element> Added { get; } = new List<Element>();
     private List<Element> Deleted { get; } = new List<Element>();
     List<Element> ITracker.Added => Added;
@@ -478,8 +477,7 @@ namespace Autodesk.Revit.DB
     private readonly Document _document;
     private TransactionStatus _status = TransactionStatus.Uninitialized;
 
-    public TransactionGroup(Document document, string name) { _document = document; Name = name; }
-    public string Name { get; }
+    public TransactionGroup(Document document, string name) { _document = document; }
     List<Element> ITracker.Added { get; } = new List<Element>();
     List<Element> ITracker.Deleted { get; } = new List<Element>();
 
