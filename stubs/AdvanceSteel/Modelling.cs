@@ -74,13 +74,11 @@ namespace Autodesk.AdvanceSteel.ConstructionTypes
         {
             NewRuleTypeRunName = name;
             DriverObjects = drivers.Select(d => d.Item1).ToList();
-            Points = points;
             _filer = filer;
         }
 
         public string NewRuleTypeRunName { get; set; }
         internal List<FilerObject> DriverObjects;
-        public List<Point3d> Points { get; }
         public IEnumerable<ObjectId> Drivers => DriverObjects.Select(d => d.Id);
         public IEnumerable<FilerObject> CreatedObjects => _created.Select(c => c.CreatedObject);
         public void SetCreatedObjects(List<CreatedObjectInformation> info, bool append) => _created = append ? _created.Concat(info).ToList() : info.ToList();
