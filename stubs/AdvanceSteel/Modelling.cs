@@ -210,8 +210,7 @@ namespace Autodesk.AdvanceSteel.Connection
 
     public class ConnectionHoleBeam : ConnectionHoleFeature
     {
-        public ConnectionHoleBeam(Beam beam, Matrix3d cs, Beam.eEnd end) { CS = cs; End = end; }
-        public Beam.eEnd End { get; }
+        public ConnectionHoleBeam(Beam beam, Matrix3d cs, Beam.eEnd end) { CS = cs; }
     }
 }
 
@@ -505,8 +504,7 @@ namespace Autodesk.AdvanceSteel.Modelling
 
     public class BeamMultiContourNotch : ContourNotch
     {
-        public BeamMultiContourNotch(Beam beam, Beam.eEnd end, Polyline3d polygon, Vector3d normal, Vector3d x) : base(polygon, normal, x) { End = end; }
-        public Beam.eEnd End { get; }
+        public BeamMultiContourNotch(Beam beam, Beam.eEnd end, Polyline3d polygon, Vector3d normal, Vector3d x) : base(polygon, normal, x) { }
     }
 
     public class PlateContourNotch : ContourNotch
