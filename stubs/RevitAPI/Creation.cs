@@ -111,7 +111,7 @@ namespace Autodesk.Revit.Creation
 
     public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
     {
-      var curve = _document.AddElement(new ModelCurve { SketchPlane = sketchPlane });
+      var curve = _document.AddElement(new ModelCurve());
       curve.GeometryCurve = geometryCurve.CreateTransformed(Transform.Identity);
       curve.GeometryCurve.Reference = new Reference(curve);
       return curve;

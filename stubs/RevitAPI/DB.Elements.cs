@@ -346,7 +346,6 @@ namespace Autodesk.Revit.DB
   public class CurveElement : Element
   {
     public Curve GeometryCurve { get; internal set; }
-    public SketchPlane SketchPlane { get; internal set; }
   }
 
   public class ModelCurve : CurveElement { }
