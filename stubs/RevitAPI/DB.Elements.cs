@@ -431,13 +431,15 @@ namespace Autodesk.Revit.DB
     }
   }
 
+  /// <summary>
+  /// A shared parameter of a document. Nothing makes one here (the add-in's list of shared
+  /// parameters to bind is empty), so no document holds any and a lookup finds none.
+  /// </summary>
   public class SharedParameterElement : Element
   {
-    private Definition _definition;
-    public Guid GuidValue { get; private set; }
-    public Definition GetDefinition() => _definition;
-    public static SharedParameterElement Lookup(Document document, Guid guid) =>
-      document.Elements.OfType<SharedParameterElement>().FirstOrDefault(e => e.GuidValue == guid);
+    private SharedParameterElement() { }
+    public Definition GetDefinition() => null;
+    public static SharedParameterElement Lookup(Document document, Guid guid) => null;
   }
 
   public class ExternalDefinitionCreationOptions
