@@ -35,7 +35,6 @@ namespace Autodesk.AdvanceSteel.Geometry
         public static Point3d kOrigin => new Point3d();
 
         public Point3d Add(Vector3d v) { x += v.x; y += v.y; z += v.z; return this; }
-        public Point3d Subtract(Vector3d v) { x -= v.x; y -= v.y; z -= v.z; return this; }
         public Vector3d Subtract(Point3d p) => new Vector3d(x - p.x, y - p.y, z - p.z);
         public double DistanceTo(Point3d p) => Subtract(p).GetLength();
         public bool IsEqualTo(Point3d p, Tol tol = null) => DistanceTo(p) <= (tol ?? new Tol()).EqualPoint;
@@ -85,8 +84,6 @@ namespace Autodesk.AdvanceSteel.Geometry
         public Vector3d Set(double x, double y, double z) { this.x = x; this.y = y; this.z = z; return this; }
         public Vector3d Negate() => Set(-x, -y, -z);
         public Vector3d Add(Vector3d v) => Set(x + v.x, y + v.y, z + v.z);
-        public Vector3d Subtract(Vector3d v) => Set(x - v.x, y - v.y, z - v.z);
-        public Vector3d Multiply(double s) => Set(x * s, y * s, z * s);
 
         public Vector3d Normalize()
         {
@@ -160,11 +157,7 @@ namespace Autodesk.AdvanceSteel.Geometry
         public Matrix3d(Matrix3d m) { a = (double[,])m.a.Clone(); }
         public static Matrix3d kIdentity => new Matrix3d();
 
-        public double[][] Values
-        {
-            get => Enumerable.Range(0, 4).Select(i => Enumerable.Range(0, 4).Select(j => a[i, j]).ToArray()).ToArray();
-            set { for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) a[i, j] = value[i][j]; }
-        }
+        public double[][] Values => Enumerable.Range(0, 4).Select(i => Enumerable.Range(0, 4).Select(j => a[i, j]).ToArray()).ToArray();
 
         public void GetCoordSystem(out Point3d origin, out Vector3d x, out Vector3d y, out Vector3d z)
         {
@@ -236,17 +229,16 @@ namespace Autodesk.AdvanceSteel.Geometry
             return this;
         }
 
-        public Matrix3d SetToScaling(double s, Point3d center = null)
+        /// <summary>Scaling about the origin.</summary>
+        public Matrix3d SetToScaling(double s)
         {
             a = new Matrix3d().a;
-            var c = center ?? Point3d.kOrigin;
             a[0, 0] = a[1, 1] = a[2, 2] = s;
-            a[0, 3] = c.x * (1 - s); a[1, 3] = c.y * (1 - s); a[2, 3] = c.z * (1 - s);
             return this;
         }
 
-        /// <summary>Rotation by an angle about an axis through a point (the origin by default).</summary>
-        public Matrix3d SetToRotation(double angle, Vector3d axis, Point3d center = null)
+        /// <summary>Rotation by an angle about an axis through the origin.</summary>
+        public Matrix3d SetToRotation(double angle, Vector3d axis)
         {
             var u = new Vector3d(axis).Normalize();
             double c = Math.Cos(angle), s = Math.Sin(angle), t = 1 - c;
@@ -254,11 +246,6 @@ namespace Autodesk.AdvanceSteel.Geometry
             a[0, 0] = t * u.x * u.x + c; a[0, 1] = t * u.x * u.y - s * u.z; a[0, 2] = t * u.x * u.z + s * u.y;
             a[1, 0] = t * u.x * u.y + s * u.z; a[1, 1] = t * u.y * u.y + c; a[1, 2] = t * u.y * u.z - s * u.x;
             a[2, 0] = t * u.x * u.z - s * u.y; a[2, 1] = t * u.y * u.z + s * u.x; a[2, 2] = t * u.z * u.z + c;
-            if (center != null)
-            {
-                var moved = new Point3d(center).TransformBy(this);
-                a[0, 3] = center.x - moved.x; a[1, 3] = center.y - moved.y; a[2, 3] = center.z - moved.z;
-            }
             return this;
         }
 
@@ -273,8 +260,7 @@ namespace Autodesk.AdvanceSteel.Geometry
         }
 
         public static Matrix3d GetTranslation(Vector3d v) => new Matrix3d().SetToTranslation(v);
-        public static Matrix3d GetScaling(double s, Point3d center = null) => new Matrix3d().SetToScaling(s, center);
-        public static Matrix3d GetRotation(double angle, Vector3d axis, Point3d center) => new Matrix3d().SetToRotation(angle, axis, center);
+        public static Matrix3d GetScaling(double s) => new Matrix3d().SetToScaling(s);
 
         internal Point3d Origin => new Point3d(a[0, 3], a[1, 3], a[2, 3]);
         internal Vector3d AxisX => new Vector3d(a[0, 0], a[1, 0], a[2, 0]);
