@@ -74,16 +74,13 @@ namespace Autodesk.AdvanceSteel.ConstructionTypes
         {
             NewRuleTypeRunName = name;
             DriverObjects = drivers.Select(d => d.Item1).ToList();
-            Points = points;
             _filer = filer;
         }
 
         public string NewRuleTypeRunName { get; set; }
         internal List<FilerObject> DriverObjects;
-        public List<Point3d> Points { get; }
         public IEnumerable<ObjectId> Drivers => DriverObjects.Select(d => d.Id);
         public IEnumerable<FilerObject> CreatedObjects => _created.Select(c => c.CreatedObject);
-        public override eObjectType Type() => eObjectType.kUserAutoConstructionObject;
         public void SetCreatedObjects(List<CreatedObjectInformation> info, bool append) => _created = append ? _created.Concat(info).ToList() : info.ToList();
 
         /// <summary>The parameters, as written.</summary>
@@ -108,7 +105,8 @@ namespace Autodesk.AdvanceSteel.Profiles
 {
     public class ProfileType
     {
-        public enum eProfType { kUnfoldedProfile, eProfTypeC, eProfTypeCEx, eProfTypeF, eProfTypeH, eProfTypeI, eProfTypeIAsym, eProfTypeLA, eProfTypeLZ, eProfTypeR, eProfTypeS, eProfTypeT, eProfTypeU, eProfTypeW }
+        /// <summary>The add-in tells only unfolded profiles apart; any other profile is an I section here.</summary>
+        public enum eProfType { kUnfoldedProfile, eProfTypeI }
         public eProfType Type { get; set; } = eProfType.eProfTypeI;
         /// <summary>"standard#@§@#name".</summary>
         public string InternalName { get; set; } = "";
@@ -137,7 +135,7 @@ namespace Autodesk.AdvanceSteel.Arrangement
 {
     public class Arranger
     {
-        public enum eArrangerType { RectArranger, PointArranger, CircleArranger }
+        public enum eArrangerType { RectArranger, PointArranger }
         /// <summary>The positions in the arranger's plane.</summary>
         public virtual List<Point3d> Positions() => new List<Point3d> { new Point3d() };
     }
@@ -212,8 +210,7 @@ namespace Autodesk.AdvanceSteel.Connection
 
     public class ConnectionHoleBeam : ConnectionHoleFeature
     {
-        public ConnectionHoleBeam(Beam beam, Matrix3d cs, Beam.eEnd end) { CS = cs; End = end; }
-        public Beam.eEnd End { get; }
+        public ConnectionHoleBeam(Beam beam, Matrix3d cs, Beam.eEnd end) { CS = cs; }
     }
 }
 
@@ -237,10 +234,8 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public Matrix3d PhysCSStart { get; set; } = new Matrix3d();
         public Matrix3d PhysCSEnd { get; set; } = new Matrix3d();
-        /// <summary>The system line's start; the physical one by default.</summary>
-        public Matrix3d SysCSStart { get => _sysStart ?? new Matrix3d(PhysCSStart); set => _sysStart = value; }
-        public Matrix3d SysCSEnd { get => _sysEnd ?? new Matrix3d(PhysCSEnd); set => _sysEnd = value; }
-        Matrix3d _sysStart, _sysEnd;
+        /// <summary>The system line's start: the physical one, as nothing sets it apart here.</summary>
+        public Matrix3d SysCSStart => new Matrix3d(PhysCSStart);
         public GeomRefAxis RefAxis { get; set; }
         public Vector2d Offsets { get; set; } = new Vector2d();
         public bool IsCrossSectionMirrored { get; set; }
@@ -248,7 +243,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double EndOffset { get; set; }
         public string Material { get; set; }
         public ProfileType Profile { get; set; } = new ProfileType();
-        public override eObjectType Type() => eObjectType.kBeam;
 
         public Point3d GetPointAtStart() => PhysCSStart.Origin;
         public Point3d GetPointAtEnd() => PhysCSEnd.Origin;
@@ -264,7 +258,7 @@ namespace Autodesk.AdvanceSteel.Modelling
             return m.SetCoordSystem(axis.GetClosestPointTo(p), x, y, z);
         }
 
-        public void GetSystemlineCurve(ref Curve3d curve, bool withOffsets, bool extended) => curve = new LineSeg3d(SysCSStart.Origin, SysCSEnd.Origin);
+        public void GetSystemlineCurve(ref Curve3d curve, bool withOffsets, bool extended) => curve = new LineSeg3d(GetPointAtStart(), GetPointAtEnd());
     }
 
     /// <summary>A beam made of a folded cross section.</summary>
@@ -302,7 +296,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double Thickness { get; set; } = 10;
         public double Portioning { get; set; }
         public Vector3d PlateNormal => _contour.Normal;
-        public override eObjectType Type() => eObjectType.kPlate;
 
         public Polyline3d GetOuterContour(Matrix3d transform, bool withFeatures, bool unused = false, eBodyContext context = eBodyContext.kNormal)
         {
@@ -345,7 +338,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public new int Id { get; internal set; }
         public FoldedPlate Parent { get; internal set; }
-        public override eObjectType Type() => eObjectType.kPlateFold;
     }
 
     public class PlateFoldRelation : FilerObject
@@ -355,7 +347,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double Radius { get; set; }
         /// <summary>The bend: an arc about the fold line's middle.</summary>
         public CircArc3d GeomExtents { get; internal set; }
-        public override eObjectType Type() => eObjectType.kPlateFoldRelation;
     }
 
     public class FoldedPlate : Plate
@@ -371,7 +362,6 @@ namespace Autodesk.AdvanceSteel.Modelling
 
         public PlateFold MainFold => _folds[0];
         public int MainFoldId => MainFold.Id;
-        public override eObjectType Type() => eObjectType.kFoldedPlate;
         public PlateFold[] GetAllFolds() => _folds.ToArray();
         public PlateFoldRelation[] GetAllFoldRelations() => _relations.ToArray();
         void Add(PlateFold f) { f.Id = _folds.Count; f.Parent = this; _folds.Add(f); }
@@ -391,10 +381,7 @@ namespace Autodesk.AdvanceSteel.Modelling
         }
     }
 
-    public class UserDefinedPoint : FilerObject
-    {
-        public override eObjectType Type() => eObjectType.kUserDefinedPoint;
-    }
+    public class UserDefinedPoint : FilerObject { }
 
     /// <summary>What connects elements: bolts, anchors, welds.</summary>
     public class Connector : ConstructionElement
@@ -424,7 +411,6 @@ namespace Autodesk.AdvanceSteel.Modelling
         public double ScrewDiameter { get; set; }
         public double ScrewLength { get; set; }
         public Arranger.eArrangerType ArrangerType { get; set; } = Arranger.eArrangerType.RectArranger;
-        public override eObjectType Type() => eObjectType.kScrewBoltPattern;
         public virtual void GetMidpoints(out Point3d[] points) => points = new[] { CenterPoint };
     }
 
@@ -460,26 +446,24 @@ namespace Autodesk.AdvanceSteel.Modelling
     {
         public enum eOrientationType
         {
-            kTypeA, kOrientTypeB, kOrientA, kOrientB, kOrientA1, kOrientA2, kOrientDC, kOrientUser,
+            kTypeA, kOrientTypeB, kOrientB, kOrientA1, kOrientA2, kOrientDC, kOrientUser,
             OT_StraightForward, OT_Outside_FromCenter, OT_Outside_ToCenter, OT_TowardsStraightForward, OT_TowardsLeft, OT_TowardsClockwise, OT_TowardsCounterClockwise
         }
 
         public AnchorPattern(Point3d corner1, Point3d corner2, Vector3d x, Vector3d y) : base(corner1, corner2, x, y) { }
         public eOrientationType OrientationType { get; set; }
-        public override eObjectType Type() => eObjectType.kAnchorPattern;
     }
 
     public class WeldPattern : Connector
     {
         public enum eWeldType { kGroove, kFillet, kBevel, kSquare, kPlug, kSpot }
         public enum eWeldSurface { kFlat, kConvex, kConcave }
-        public enum eSeamPosition { kFront, kBack }
+        public enum eSeamPosition { kFront }
         readonly Dictionary<eSeamPosition, eWeldType> _types = new Dictionary<eSeamPosition, eWeldType>();
         readonly Dictionary<eSeamPosition, eWeldSurface> _shapes = new Dictionary<eSeamPosition, eWeldSurface>();
 
         public string AdditionalData { get; set; }
         public double Thickness { get; set; }
-        public override eObjectType Type() => eObjectType.kWeldPattern;
         public eWeldType GetWeldType(eSeamPosition p) => _types.TryGetValue(p, out var t) ? t : eWeldType.kGroove;
         public void SetWeldType(eSeamPosition p, eWeldType t) => _types[p] = t;
         public eWeldSurface GetFaceShape(eSeamPosition p) => _shapes.TryGetValue(p, out var s) ? s : eWeldSurface.kFlat;
@@ -520,8 +504,7 @@ namespace Autodesk.AdvanceSteel.Modelling
 
     public class BeamMultiContourNotch : ContourNotch
     {
-        public BeamMultiContourNotch(Beam beam, Beam.eEnd end, Polyline3d polygon, Vector3d normal, Vector3d x) : base(polygon, normal, x) { End = end; }
-        public Beam.eEnd End { get; }
+        public BeamMultiContourNotch(Beam beam, Beam.eEnd end, Polyline3d polygon, Vector3d normal, Vector3d x) : base(polygon, normal, x) { }
     }
 
     public class PlateContourNotch : ContourNotch

@@ -97,24 +97,26 @@ namespace Autodesk.Revit.DB
       return new Transform(n * (2 * plane.Origin.DotProduct(n)), refl(XYZ.BasisX), refl(XYZ.BasisY), refl(XYZ.BasisZ));
     }
 
+    /// <summary>The frame of a curve: X along it from its start, Y horizontal, Z up as far as it can.</summary>
+    internal static Transform CreateAlong(Curve curve)
+    {
+      XYZ x = (curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize();
+      XYZ y = XYZ.BasisZ.CrossProduct(x);
+      y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
+      return new Transform(curve.GetEndPoint(0), x, y, x.CrossProduct(y));
+    }
+
     public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
     public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
   }
 
   public class Plane : GeometryObject
   {
-    private Plane(XYZ normal, XYZ origin, XYZ xVec, XYZ yVec) { Normal = normal; Origin = origin; XVec = xVec; YVec = yVec; }
+    private Plane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
     public XYZ Normal { get; }
     public XYZ Origin { get; }
-    public XYZ XVec { get; }
-    public XYZ YVec { get; }
 
-    public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
-    {
-      XYZ n = normal.Normalize();
-      XYZ x = Math.Abs(n.Z) > 0.9 ? XYZ.BasisX.CrossProduct(n).CrossProduct(n).Negate().Normalize() : XYZ.BasisZ.CrossProduct(n).Normalize();
-      return new Plane(n, origin, x, n.CrossProduct(x));
-    }
+    public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal.Normalize(), origin);
   }
 
   public abstract class GeometryObject
@@ -267,13 +269,11 @@ namespace Autodesk.Revit.DB
     public Curve Current => _curves[_index];
   }
 
-  public class ReferenceArray : IEnumerable<Reference>
+  public class ReferenceArray
   {
     private readonly List<Reference> _references = new List<Reference>();
     public int Size => _references.Count;
     public void Append(Reference reference) => _references.Add(reference);
-    public IEnumerator<Reference> GetEnumerator() => _references.GetEnumerator();
-    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   public class BoundingBoxXYZ

@@ -25,18 +25,7 @@ namespace Autodesk.Revit.DB.Structure
     public abstract Curve GetCurve();
     public bool IsSingleCurve() => GetCurve() != null;
 
-    /// <summary>X along the member from its start, Y horizontal, Z up as far as it can.</summary>
-    public Transform GetTransform()
-    {
-      var t = Transform.Identity;
-      Curve c = GetCurve();
-      if (c == null) return t;
-      XYZ x = (c.GetEndPoint(1) - c.GetEndPoint(0)).Normalize();
-      XYZ y = XYZ.BasisZ.CrossProduct(x);
-      y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
-      t.Origin = c.GetEndPoint(0); t.BasisX = x; t.BasisY = y; t.BasisZ = x.CrossProduct(y);
-      return t;
-    }
+    public Transform GetTransform() => GetCurve() == null ? Transform.Identity : Transform.CreateAlong(GetCurve());
   }
 
   public class AnalyticalMember : AnalyticalElement
@@ -110,8 +99,8 @@ namespace Autodesk.Revit.DB.Structure
   public class Hub : Element
   {
     private XYZ _origin;
-    private readonly ConnectorManager _connectors;
-    private Hub() { _connectors = new ConnectorManager(this); }
+    private readonly ConnectorManager _connectors = new ConnectorManager();
+    private Hub() { }
 
     public XYZ GetOrigin() => _origin;
     public ConnectorManager GetHubConnectorManager() => _connectors;
@@ -180,8 +169,8 @@ namespace Autodesk.Revit.DB.Structure
     public string LoadCaseName => Case?.Name ?? string.Empty;
     public string LoadNatureName => (Document?.GetElement(Case?.NatureId) as LoadNature)?.Name ?? string.Empty;
     public LoadOrientTo OrientTo { get; set; }
-    public virtual bool IsOrientToPermitted(LoadOrientTo orientTo) => orientTo != LoadOrientTo.HostLocalCoordinateSystem || HostElement != null;
-    public Element HostElement { get; internal set; }
+    /// <summary>Loads are not hosted here, so none may follow a host's coordinate system.</summary>
+    public bool IsOrientToPermitted(LoadOrientTo orientTo) => orientTo != LoadOrientTo.HostLocalCoordinateSystem;
   }
 
   public class PointLoad : LoadBase

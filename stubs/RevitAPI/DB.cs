@@ -259,7 +259,7 @@ namespace Autodesk.Revit.DB
     public static Category GetCategory(Document document, BuiltInCategory categoryId) => document?.Settings.Categories.get_Item(categoryId);
   }
 
-  public class Categories : IEnumerable<Category>
+  public class Categories
   {
     private readonly Dictionary<BuiltInCategory, Category> _categories = new Dictionary<BuiltInCategory, Category>();
 
@@ -276,9 +276,6 @@ namespace Autodesk.Revit.DB
       }
       return c;
     }
-
-    public IEnumerator<Category> GetEnumerator() => _categories.Values.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   public class Settings
@@ -352,11 +349,10 @@ namespace Autodesk.Revit.DB
     public bool Export(string folder, string name, ICollection<ElementId> views, SATExportOptions options) => false;
 
     /// <summary>Saves a family document as a family file that <see cref="LoadFamily(string, out Family)"/> reads back.</summary>
-    public void SaveAs(string filepath) => SaveAs(filepath, new SaveAsOptions());
-    public void SaveAs(string filepath, SaveAsOptions options)
+    public void SaveAs(string filepath)
     {
       if (!IsFamilyDocument) throw new Exceptions.InvalidOperationException("Only family documents are saved here.");
-      if (System.IO.File.Exists(filepath) && !options.OverwriteExistingFile) throw new Exceptions.InvalidOperationException("The file already exists.");
+      if (System.IO.File.Exists(filepath)) throw new Exceptions.InvalidOperationException("The file already exists.");
       FamilyFile.Save(this, filepath);
       PathName = filepath;
     }
@@ -402,8 +398,12 @@ namespace Autodesk.Revit.DB
       ExtensibleStorage.Schema.All.Remove(schema);
     }
 
-    internal void Restore(Element element) => _elements[element.Id.Value] = element;
-    internal void Remove(Element element) => _elements.Remove(element.Id.Value);
+    /// <summary>Takes the elements the tracker added out of the document and puts back the ones it deleted.</summary>
+    internal void Undo(ITracker tracker)
+    {
+      foreach (var e in tracker.Added) _elements.Remove(e.Id.Value);
+      foreach (var e in tracker.Deleted.Where(d => !tracker.Added.Contains(d))) _elements[e.Id.Value] = e;
+    }
   }
 
   public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
@@ -415,11 +415,6 @@ namespace Autodesk.Revit.DB
     List<Element> Deleted { get; }
   }
 
-  public class SaveAsOptions
-  {
-    public bool OverwriteExistingFile { get; set; }
-  }
-
   public class Transaction : IDisposable, ITracker
   {
     private FailureHandlingOptions _failureOptions = new FailureHandlingOptions();
@@ -429,9 +424,8 @@ namespace Autodesk.Revit.DB
 
     private readonly Document _document;
 
-    public Transaction(Document document, string name) { _document = document; Name = name; }
+    public Transaction(Document document, string name) { _document = document; }
 
-    public string Name { get; }
     private List<Element> Added { get; } = new List<Element>();
     private List<Element> Deleted { get; } = new List<Element>();
     List<Element> ITracker.Added => Added;
@@ -455,15 +449,10 @@ namespace Autodesk.Revit.DB
       // the preprocessor sees the warnings posted during the transaction
       var preprocessor = _failureOptions.GetFailuresPreprocessor();
       if (preprocessor != null && _document.Failures.Count > _firstFailure)
-      {
-        var accessor = new FailuresAccessor(_document, _firstFailure);
-        if (preprocessor.PreprocessFailures(accessor) == FailureProcessingResult.ProceedWithRollBack) return RollBack();
-      }
+        preprocessor.PreprocessFailures(new FailuresAccessor(_document, _firstFailure));
       _document.OpenTransactions.Remove(this);
       foreach (var group in _document.OpenTransactions) { group.Added.AddRange(Added); group.Deleted.AddRange(Deleted); }
-      _status = TransactionStatus.Committed;
-      _document.Application?.OnDocumentChanged(_document);
-      return _status;
+      return _status = TransactionStatus.Committed;
     }
 
     /// <summary>Takes the elements added since the start out of the document and puts back the deleted ones.</summary>
@@ -471,8 +460,7 @@ namespace Autodesk.Revit.DB
     {
       if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
       _document.OpenTransactions.Remove(this);
-      foreach (var e in Added) _document.Remove(e);
-      foreach (var e in Deleted.Where(d => !Added.Contains(d))) _document.Restore(e);
+      _document.Undo(this);
       if (_document.Failures.Count > _firstFailure) _document.Failures.RemoveRange(_firstFailure, _document.Failures.Count - _firstFailure);
       return _status = TransactionStatus.RolledBack;
     }
@@ -489,8 +477,7 @@ namespace Autodesk.Revit.DB
     private readonly Document _document;
     private TransactionStatus _status = TransactionStatus.Uninitialized;
 
-    public TransactionGroup(Document document, string name) { _document = document; Name = name; }
-    public string Name { get; }
+    public TransactionGroup(Document document, string name) { _document = document; }
     List<Element> ITracker.Added { get; } = new List<Element>();
     List<Element> ITracker.Deleted { get; } = new List<Element>();
 
@@ -502,9 +489,7 @@ namespace Autodesk.Revit.DB
     public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
     public TransactionStatus RollBack()
     {
-      var tracker = (ITracker)this;
-      foreach (var e in tracker.Added) _document.Remove(e);
-      foreach (var e in tracker.Deleted.Where(d => !tracker.Added.Contains(d))) _document.Restore(e);
+      _document.Undo(this);
       return End(TransactionStatus.RolledBack);
     }
     private TransactionStatus End(TransactionStatus status)
@@ -527,7 +512,7 @@ namespace Autodesk.Revit.DB
 
   public enum FailureSeverity { None, Warning }
 
-  public enum FailureProcessingResult { Continue, ProceedWithRollBack }
+  public enum FailureProcessingResult { Continue }
 
   public class FailureDefinition
   {
@@ -548,11 +533,11 @@ namespace Autodesk.Revit.DB
 
   public class FailureMessage
   {
-    private List<ElementId> _additional = new List<ElementId>();
     public FailureMessage(FailureDefinitionId id) { FailureDefinitionId = id; }
     public FailureDefinitionId FailureDefinitionId { get; }
     public FailureSeverity GetSeverity() => FailureDefinition.Find(FailureDefinitionId)?.Severity ?? FailureSeverity.None;
-    public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) { _additional = additionalElements.ToList(); return this; }
+    /// <summary>The elements the warning also names; nothing shows them here.</summary>
+    public FailureMessage SetAdditionalElements(ICollection<ElementId> additionalElements) => this;
   }
 
   public interface IFailuresPreprocessor
@@ -656,29 +641,19 @@ namespace Autodesk.Revit.DB
     public StructuralType StructuralType { get; internal set; }
     public StructuralMaterialType StructuralMaterialType => Symbol?.Family?.StructuralMaterialType ?? StructuralMaterialType.Undefined;
     public bool Mirrored { get; internal set; }
-    internal Steel.SteelElementProperties SteelProperties { get; set; }
     public bool FacingFlipped { get; private set; }
     public bool flipFacing() { FacingFlipped = !FacingFlipped; return true; }
     /// <summary>A column is slanted when it is driven by a curve rather than by a point.</summary>
     public bool IsSlantedColumn => StructuralType == StructuralType.Column && Location is LocationCurve;
     public XYZ FacingOrientation => FacingFlipped ? GetTransform().BasisY.Negate() : GetTransform().BasisY;
 
-    /// <summary>
-    /// Along a curve: X follows the curve from its start, Y is horizontal and Z points up as far as
-    /// it can. At a point: X and Y turn about the vertical by the location's rotation.
-    /// </summary>
+    /// <summary>Along a curve: the curve's frame. At a point: X and Y turn about the vertical by the location's rotation.</summary>
     public Transform GetTransform()
     {
-      var t = Transform.Identity;
       if (Location is LocationCurve lc && lc.Curve != null)
-      {
-        XYZ start = lc.Curve.GetEndPoint(0);
-        XYZ x = (lc.Curve.GetEndPoint(1) - start).Normalize();
-        XYZ y = XYZ.BasisZ.CrossProduct(x);
-        y = y.IsZeroLength() ? XYZ.BasisY : y.Normalize();
-        t.Origin = start; t.BasisX = x; t.BasisY = y; t.BasisZ = x.CrossProduct(y);
-      }
-      else if (Location is LocationPoint lp)
+        return Transform.CreateAlong(lc.Curve);
+      var t = Transform.Identity;
+      if (Location is LocationPoint lp)
       {
         t = Transform.CreateRotation(XYZ.BasisZ, lp.Rotation);
         t.Origin = lp.Point;
@@ -779,8 +754,6 @@ namespace Autodesk.Revit.DB
 
   public class ConnectorManager
   {
-    internal ConnectorManager(Element owner) { Owner = owner; }
-    public Element Owner { get; }
     public ConnectorSet Connectors { get; } = new ConnectorSet();
   }
 }
