@@ -10,7 +10,6 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.Exceptions;
 
 using Autodesk.AdvanceSteel.Geometry;
-using Asgi = Autodesk.AdvanceSteel.Geometry.Interval;
 using Asc = Autodesk.AdvanceSteel.ConstructionTypes;
 using Asca = Autodesk.AdvanceSteel.CADAccess;
 using Asg = Autodesk.AdvanceSteel.Geometry;
