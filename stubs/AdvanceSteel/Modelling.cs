@@ -294,7 +294,8 @@ namespace Autodesk.AdvanceSteel.Modelling
         }
 
         public double Thickness { get; set; } = 10;
-        public double Portioning { get; set; }
+        /// <summary>Where the body lies from the contour along the normal; 1 for a new plate, whose contour is its reference.</summary>
+        public double Portioning { get; set; } = 1;
         public Vector3d PlateNormal => _contour.Normal;
 
         public Polyline3d GetOuterContour(Matrix3d transform, bool withFeatures, bool unused = false, eBodyContext context = eBodyContext.kNormal)
