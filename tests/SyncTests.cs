@@ -83,7 +83,13 @@ public class SyncTests
         var steel = new GARRONOMaterialClass { ID = 2, Name = "S235", MaterialType = eMaterialType.eMT_Steel };
         var ipe200 = new GARRONOSectionClass { ID = 3, Name = "IPE200", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
         var ipe240 = new GARRONOSectionClass { ID = 4, Name = "IPE240", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
-        foreach (object item in new object[] { level, steel, ipe200, ipe240, Beam(10, level, steel, ipe200, 0), Beam(11, level, steel, ipe200, 4), Beam(12, level, steel, ipe200, 8) })
+        var plate = new GARRONOPlateClass { ID = 14, Level = level, Material = steel, Thickness = 0.02, Normal = new GARRONOGeometryVectorClass { Z = 1 } };
+        foreach (var p in new[] { Point(-0.2, -0.2, 0), Point(0.2, -0.2, 0), Point(0.2, 0.2, 0), Point(-0.2, 0.2, 0) })
+        {
+            plate.AddPoint(p);
+            plate.AddBulge(0);
+        }
+        foreach (object item in new object[] { level, steel, ipe200, ipe240, Beam(10, level, steel, ipe200, 0), Beam(11, level, steel, ipe200, 4), Beam(12, level, steel, ipe200, 8), plate })
             model.AddObject(item);
         string file = Path.Combine(folder, "model.smlx");
         model.SaveToFile(file);
@@ -120,7 +126,7 @@ public class SyncTests
         manager.restoreSettingsOnLoad();
         var elements = Fill(manager, out Dictionary<string, string> runNames);
 
-        Assert.Equal(new[] { 10, 11, 12, 13 }, elements.Keys.OrderBy(x => x));
+        Assert.Equal(new[] { 10, 11, 12, 13, 14 }, elements.Keys.OrderBy(x => x));
         Assert.Equal(eElementStatus.esModified, elements[10].ElementStatus);
         Assert.Equal(eAttributeStatus.attModified, elements[10][runNames["Position"]]);
         Assert.Equal(eAttributeStatus.attIdentical, elements[10][runNames["Type"]]);
@@ -129,6 +135,9 @@ public class SyncTests
         Assert.Equal(eAttributeStatus.attIdentical, elements[11][runNames["Position"]]);
         Assert.Equal(eElementStatus.esFileOnly, elements[13].ElementStatus);
         Assert.Equal(eElementStatus.esHostAppOnly, elements[12].ElementStatus);
+        // the plate's corners (±0.2 m) read in the document's millimetres on both sides
+        foreach (eAttributeSource source in new[] { eAttributeSource.eFromHostApp, eAttributeSource.eFromFile })
+            Assert.Equal("-200,-200,0-->-200,200,0-->200,-200,0-->200,200,0", manager.getFormattedAttributeValue(runNames["Position"], source, elements[14], FormatFor.ffGrid));
 
         // Apply (btnApply): the ticked cells become accepted; a ticked row ticks all its cells.
         elements[10][runNames["Position"]] = eAttributeStatus.attAccepted;
@@ -156,7 +165,7 @@ public class SyncTests
         onIdling.Invoke(command, new object[] { uiApp, new IdlingEventArgs() });
         Assert.Equal(ManagerState.msOk, manager.init(false, false));
         elements = Fill(manager, out runNames);
-        Assert.Equal(new[] { 10, 11, 13 }, elements.Keys.OrderBy(x => x));
+        Assert.Equal(new[] { 10, 11, 13, 14 }, elements.Keys.OrderBy(x => x));
         Assert.All(elements.Values, x => Assert.Equal(eElementStatus.esIdentical, x.ElementStatus));
     }
 }

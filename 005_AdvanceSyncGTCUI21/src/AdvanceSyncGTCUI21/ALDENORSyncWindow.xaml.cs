@@ -367,7 +367,7 @@ namespace AdvanceSyncGTCUI21
                 for (int i = 0; i < arrAttrData.Count(); ++i)
                 {
                     // hide the element type column
-                    if (arrAttrData[i].InternalName == "ElementType")
+                    if (arrAttrData[i].InternalName == "Element type")
                     {
                         continue;
                     }
@@ -1853,7 +1853,7 @@ namespace AdvanceSyncGTCUI21
         /// Joins the header Tag of every shown column with commas, skipping headers without a tag
         /// and keys that start with [F]. Model keys are plain run names and file keys carry the
         /// file suffix, so Length and Length#ALDENOR# give Length,Length#ALDENOR#. The built-in
-        /// XAML columns have no header tag and are never listed.
+        /// XAML columns carry [F] tags and are never listed.
         /// </summary>
         private string GetVisibleColumns()
         {

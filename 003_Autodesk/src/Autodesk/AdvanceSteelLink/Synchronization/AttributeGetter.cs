@@ -180,12 +180,11 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             else if (obj is ADVANCEEXCHANGEMODELLib21.GARRONOPlate)
             {
                 ADVANCEEXCHANGEMODELLib21.GARRONOPlate plate = obj as ADVANCEEXCHANGEMODELLib21.GARRONOPlate;
-                // The outline is moved along the plate normal by the offset, in feet, so the
-                // reported corners sit on the offset face rather than the reference face. The
-                // conversion must happen before the translation because the polyline has already
-                // been converted to feet.
-                double thickness = plate.Offset.MeterToFeet();
-                var polyline3D = plate.ToPolyline().MeterToFeet();
+                // The outline is moved along the plate normal by the offset, so the reported
+                // corners sit on the offset face rather than the reference face. Both stay in
+                // meters, the unit FormatXYZ takes.
+                double thickness = plate.Offset;
+                var polyline3D = plate.ToPolyline();
                 var normalForPlate = plate.Normal.ToVector3d();
                 polyline3D.TransformBy(Matrix3d.GetTranslation(thickness * normalForPlate));
                 var list = polyline3D.Vertices.OfType<Point3d>().ToList();
