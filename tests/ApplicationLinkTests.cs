@@ -125,10 +125,10 @@ public class ApplicationLinkTests
         MappingUtils.AddAppMapping("EURO", "HE 300 A", "HEA", "HEA300", SyncObjectType.Beam);
 
         var descriptors = new FamilyDescriptorArray();
-        descriptors.Add(new FamilyDescriptor("HEA200", "HEA", "HEA", SyncObjectType.ConcreteBeam, false));
-        descriptors.Add(new FamilyDescriptor("HE 300 A", "HEA", "EURO", SyncObjectType.ConcreteBeam, false));
-        descriptors.Add(new FamilyDescriptor("UB 203", "UB", "BS", SyncObjectType.ConcreteBeam, false));
-        descriptors.Add(new FamilyDescriptor("R 30x60", "R", "Concrete", SyncObjectType.ConcreteBeam, true));
+        descriptors.Add(new FamilyDescriptor("HEA200", "HEA", "HEA", SyncObjectType.Beam, false));
+        descriptors.Add(new FamilyDescriptor("HE 300 A", "HEA", "EURO", SyncObjectType.Beam, false));
+        descriptors.Add(new FamilyDescriptor("UB 203", "UB", "BS", SyncObjectType.Beam, false));
+        descriptors.Add(new FamilyDescriptor("R 30x60", "R", "Concrete", SyncObjectType.Beam, true));
 
         FamilyDescriptorArray unresolved = FamilyMappingUtils.Instance.ResolveDescriptors(service, new ProfileDataProvider(), doc, descriptors);
 

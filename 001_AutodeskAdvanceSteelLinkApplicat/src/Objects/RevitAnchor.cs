@@ -45,7 +45,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         {
             get
             {
-                return SyncObjectType.tAnchor;
+                return SyncObjectType.Anchor;
             }
         }
 

@@ -51,7 +51,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         public List<Point3d> Origins { get; set; }
         public ePlaceOfAssembly AssemblyLocation { get; set; }
 
-        public override SyncObjectType SyncType => SyncObjectType.AS2024_Bolt;
+        public override SyncObjectType SyncType => SyncObjectType.Bolt;
 
         /// <summary>
         /// Create AS object from Revit input 

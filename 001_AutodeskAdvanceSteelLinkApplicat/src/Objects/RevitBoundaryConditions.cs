@@ -43,7 +43,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.eBoundaryConditions_AS; }
+            get { return SyncObjectType.Support; }
         }
 
         public override Element CreateToRevit(UIApplication app, Element element)

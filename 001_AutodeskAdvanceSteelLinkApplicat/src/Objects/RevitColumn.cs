@@ -177,7 +177,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         {
             get
             {
-                return SyncObjectType.eColumn_Revit;
+                return SyncObjectType.Column;
             }
         }
 

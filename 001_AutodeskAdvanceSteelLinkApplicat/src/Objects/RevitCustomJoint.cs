@@ -17,7 +17,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.ePlate_Revit_CJ; }
+            get { return SyncObjectType.CustomJoint; }
         }
 
         public override Element CreateToRevit(UIApplication app, Element element)

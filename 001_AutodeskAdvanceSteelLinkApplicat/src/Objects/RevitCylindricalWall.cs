@@ -150,7 +150,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.WALL; }
+            get { return SyncObjectType.Wall; }
         }
 
         public Vector3d Normal 

@@ -142,7 +142,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.FOOTING; }
+            get { return SyncObjectType.FootingC; }
         }
 
         private Material getMaterial(WallFoundation footing)

@@ -194,7 +194,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         /// </summary>
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.Sync_FootingI; }
+            get { return SyncObjectType.FootingI; }
         }
 
         #endregion

@@ -338,7 +338,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     {
       get
       {
-        return SyncObjectType.SyncComposite;
+        return SyncObjectType.Joint;
       }
     }
 

@@ -124,7 +124,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             return null;
         }
 
-        public override SyncObjectType SyncType => SyncObjectType.AnalyticalNode;
+        public override SyncObjectType SyncType => SyncObjectType.Node;
 
         public static Dictionary<ElementId, List<object[]>> GetResultsAccess(object analyser, Document doc, Hub hub)
         {

@@ -384,7 +384,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         /// gets the sync type
         /// </summary>
         /// <returns></returns>
-        public override SyncObjectType SyncType { get => SyncObjectType.PLATE; }
+        public override SyncObjectType SyncType { get => SyncObjectType.Plate; }
 
         /// <summary>
         /// creates the plate extrusion in the family document

@@ -153,6 +153,6 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             return rvtWall;
         }
 
-        public override SyncObjectType SyncType => SyncObjectType.EOT_Wall;
+        public override SyncObjectType SyncType => SyncObjectType.Wall;
     }
 }

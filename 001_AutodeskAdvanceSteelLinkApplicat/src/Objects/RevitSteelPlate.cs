@@ -28,7 +28,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             _featManager = new FeaturesManager<GARRONOPlate>();
         }
 
-        public override SyncObjectType SyncType { get { return SyncObjectType.ObjectType_Plate; } }
+        public override SyncObjectType SyncType { get { return SyncObjectType.Plate; } }
 
 
         public override Element CreateToRevit(UIApplication app, Element element)

@@ -22,10 +22,6 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
         private static readonly FamilyMappingUtils _instance = new FamilyMappingUtils();
 
-        private static readonly SyncObjectType[] FramingTypes = { SyncObjectType.Beam, SyncObjectType.ConcreteBeam, SyncObjectType.BEAM };
-        private static readonly SyncObjectType[] ColumnTypes = { SyncObjectType.Column, SyncObjectType.ConcreteColumn, SyncObjectType.COLUMN, SyncObjectType.eColumn_Revit };
-        private static readonly SyncObjectType[] FoundationTypes = { SyncObjectType.FootingI, SyncObjectType.Sync_FootingI, SyncObjectType.ISOLATEDFOOTING };
-
         private readonly List<MappingElement> _elements = new List<MappingElement>();
 
         private FamilyMappingUtils()
@@ -190,11 +186,11 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
         public BuiltInCategory GetCategory(SyncObjectType objectType)
         {
-            if (FramingTypes.Contains(objectType))
+            if (objectType == SyncObjectType.Beam)
                 return BuiltInCategory.OST_StructuralFraming;
-            if (ColumnTypes.Contains(objectType))
+            if (objectType == SyncObjectType.Column)
                 return BuiltInCategory.OST_StructuralColumns;
-            if (FoundationTypes.Contains(objectType))
+            if (objectType == SyncObjectType.FootingI)
                 return BuiltInCategory.OST_StructuralFoundation;
             return BuiltInCategory.INVALID;
         }

@@ -47,7 +47,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             _dict.Add(SyncObjectType.AssemblyBolted, new SyncInfo(0, ResourceManager.GetString("S103")));
             _dict.Add(SyncObjectType.Beam, new SyncInfo(0, ResourceManager.GetString("S104")));
             _dict.Add(SyncObjectType.Column, new SyncInfo(0, ResourceManager.GetString("S105")));
-            _dict.Add(SyncObjectType.Footing, new SyncInfo(0, ResourceManager.GetString("S106")));
+            _dict.Add(SyncObjectType.FootingC, new SyncInfo(0, ResourceManager.GetString("S106")));
             _dict.Add(SyncObjectType.Purlin, new SyncInfo(0, ResourceManager.GetString("S108")));
             _dict.Add(SyncObjectType.Brace, new SyncInfo(0, ResourceManager.GetString("S109")));
             _dict.Add(SyncObjectType.Rebar, new SyncInfo(0, ResourceManager.GetString("S111")));

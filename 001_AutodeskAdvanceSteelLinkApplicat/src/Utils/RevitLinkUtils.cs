@@ -906,10 +906,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			Autodesk.Revit.DB.Document doc = getActiveDocument(App);
 			Category category = Category.GetCategory(doc, BuiltInCategory.OST_StructuralColumns);
 			if (category != null && categoryName.Equals(category.Name))
-				return SyncObjectType.ConcreteColumn;
+				return SyncObjectType.Column;
 			category = Category.GetCategory(doc, BuiltInCategory.OST_StructuralFraming);
 			if (category != null && categoryName.Equals(category.Name))
-				return SyncObjectType.ConcreteBeam;
+				return SyncObjectType.Beam;
 			return SyncObjectType.Unknown;
 		}
 
@@ -1010,22 +1010,22 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 				Tuple<IGREXLine, IGREXLine> concreteAndSteelColumns = GetFirstLineConcreteAndSteel(tabFileObjectsColumns, id);
 				if (concreteAndSteelBeams.Item1 != null)
 				{
-					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.ConcreteBeam, true, section is IGREXSectionType));
+					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.Beam, true, section is IGREXSectionType));
 				}
 
 				if (concreteAndSteelBeams.Item2 != null)
 				{
-					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.ConcreteBeam, false, section is IGREXSectionType));
+					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.Beam, false, section is IGREXSectionType));
 				}
 
 				if (concreteAndSteelColumns.Item1 != null)
 				{
-					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.ConcreteColumn, true, section is IGREXSectionType));
+					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.Column, true, section is IGREXSectionType));
 				}
 
 				if (concreteAndSteelColumns.Item2 != null)
 				{
-					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.ConcreteColumn, false, section is IGREXSectionType));
+					familyDescriptors.Add(new FamilyDescriptor(section.Name, section.Class, sectionStandard, SyncObjectType.Column, false, section is IGREXSectionType));
 				}
 			}
 			return familyDescriptors;

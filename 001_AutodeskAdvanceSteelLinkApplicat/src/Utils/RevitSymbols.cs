@@ -44,25 +44,25 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
             switch (obj.SyncType)
             {
-                case SyncObjectType.BEAM:
+                case SyncObjectType.Beam:
                     symbol = GetElementType(doc, obj as RevitBeam);
                     break;
 
-                case SyncObjectType.COLUMN:
+                case SyncObjectType.Column:
                     symbol = GetElementType(doc, obj as RevitColumn);
                     break;
 
-                case SyncObjectType.WALL:
+                case SyncObjectType.Wall:
                     symbol = GetElementType(doc, obj as RevitWall);
                     break;
 
-                case SyncObjectType.STRUCTURALSLAB:
+                case SyncObjectType.Slab:
                     symbol = GetElementType(doc, obj as RevitSlab);
                     break;
-                case SyncObjectType.FOOTING:
+                case SyncObjectType.FootingC:
                     symbol = GetElementType(doc, obj as RevitFootingC);
                     break;
-                case SyncObjectType.ISOLATEDFOOTING:
+                case SyncObjectType.FootingI:
                     symbol = GetElementType(doc, obj as RevitFootingI);
                     break;
             }
@@ -89,26 +89,26 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             ElementType symbol = null;
             switch (obj.SyncType)
             {
-                case SyncObjectType.BEAM:
+                case SyncObjectType.Beam:
                     symbol = CreateElementType(doc, obj as RevitBeam);
                     break;
 
-                case SyncObjectType.COLUMN:
+                case SyncObjectType.Column:
                     symbol = CreateElementType(doc, obj as RevitColumn);
                     break;
 
-                case SyncObjectType.WALL:
+                case SyncObjectType.Wall:
                     symbol = CreateElementType(doc, obj as RevitWall);
                     break;
 
-                case SyncObjectType.STRUCTURALSLAB:
+                case SyncObjectType.Slab:
                     symbol = CreateElementType(doc, obj as RevitSlab);
                     break;
 
-                case SyncObjectType.FOOTING:
+                case SyncObjectType.FootingC:
                     symbol = CreateElementType(doc, obj as RevitFootingC);
                     break;
-                case SyncObjectType.ISOLATEDFOOTING:
+                case SyncObjectType.FootingI:
                     symbol = CreateElementType(doc, obj as RevitFootingI);
                     break;
             }

@@ -53,7 +53,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.FeatureCope; }
+            get { return SyncObjectType.Feature; }
         }
 
         public override IGREXObject GetALDENORObject(GARRONOModel model)

@@ -91,7 +91,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
         /// </summary>
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.FeaturesCutOut; }
+            get { return SyncObjectType.Feature; }
         }
 
         /// <summary>

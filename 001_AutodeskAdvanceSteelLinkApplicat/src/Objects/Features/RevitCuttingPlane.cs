@@ -36,7 +36,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.CuttingPlane; }
+            get { return SyncObjectType.Feature; }
         }
 
         public AsGeometry.Point3d Origin { get; set; }

@@ -51,7 +51,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
 
         public override SyncObjectType SyncType
         {
-            get { return SyncObjectType.sotHole; }
+            get { return SyncObjectType.Hole; }
         }
 
         public override IGREXObject GetALDENORObject(GARRONOModel model)

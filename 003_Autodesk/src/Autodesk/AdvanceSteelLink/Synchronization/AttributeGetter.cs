@@ -242,7 +242,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
                 ADVANCEEXCHANGEMODELLib21.GARRONOBeam beam = obj as ADVANCEEXCHANGEMODELLib21.GARRONOBeam;
                 // The family key falls back to the section class when the section has no standard.
                 string key = string.IsNullOrEmpty(beam.SectionStart.Standard) ? beam.SectionStart.Class : beam.SectionStart.Standard;
-                FamilyInfoImpl info = new FamilyInfoImpl(SyncObjectType.eBeam, key, beam.SectionStart.Name, beam.SectionStart.Class, true, beam.SectionStart is ADVANCEEXCHANGEMODELLib21.IGREXSectionType);
+                FamilyInfoImpl info = new FamilyInfoImpl(SyncObjectType.Beam, key, beam.SectionStart.Name, beam.SectionStart.Class, true, beam.SectionStart is ADVANCEEXCHANGEMODELLib21.IGREXSectionType);
                 prof = new ALDENORBeamProfileData(beam, info);
 
             }
@@ -250,7 +250,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             {
                 ADVANCEEXCHANGEMODELLib21.GARRONOColumn column = obj as ADVANCEEXCHANGEMODELLib21.GARRONOColumn;
                 string key = string.IsNullOrEmpty(column.SectionStart.Standard) ? column.SectionStart.Class : column.SectionStart.Standard;
-                FamilyInfoImpl info = new FamilyInfoImpl(SyncObjectType.eColumn, key, column.SectionStart.Name, column.SectionStart.Class, true, column.SectionStart is ADVANCEEXCHANGEMODELLib21.IGREXSectionType);
+                FamilyInfoImpl info = new FamilyInfoImpl(SyncObjectType.Column, key, column.SectionStart.Name, column.SectionStart.Class, true, column.SectionStart is ADVANCEEXCHANGEMODELLib21.IGREXSectionType);
                 prof = new ALDENORColumnProfileData(column, info);
             }
             if (prof != null)
