@@ -182,6 +182,33 @@ public class ImportTests
         }
     }
 
+    // A type serves only members of its family's category: an HEA200 column takes the column
+    // family's type, while an HEA200 beam, which no framing family holds, goes to the mapping dialog.
+    [Fact]
+    public void SectionIsMappedOnlyToATypeOfTheMembersCategory()
+    {
+        Document doc = NewDocument(out UIApplication app, "HEA|HEA200|OST_StructuralColumns");
+        Level.Create(doc, 0);
+        var section = new GARRONOSectionClass { ID = 1, Name = "HEA200", Class = "HEA", Standard = "HEA", Family = eSectionFamily.eLibrary };
+        var s235 = new GARRONOMaterialClass { Name = "S235", MaterialType = eMaterialType.eMaterialSteel };
+        var beam = Member(new GARRONOBeamClass { ID = 2 }, section, null, s235, Point(0, 0, 3), Point(5, 0, 3));
+        var column = Member(new GARRONOColumnClass { ID = 3 }, section, null, s235, Point(0, 0, 0), Point(0, 0, 3));
+
+        FamilyDescriptorArray unresolved = FamilyMappingUtils.Instance.ResolveDescriptors(null, new ProfileDataProvider(), doc,
+            RevitLinkUtils.GetDescriptors(new IGREXObject[] { beam, column }));
+        Assert.Equal(BuiltInCategory.OST_StructuralFraming, FamilyMappingUtils.Instance.GetCategory(unresolved.Single().ObjectType));
+
+        var importer = new Importer(false);
+        using (var transaction = new Transaction(doc, "import"))
+        {
+            transaction.Start();
+            Assert.Null(importer.ImportElement(beam, app));
+            var created = Assert.IsType<FamilyInstance>(importer.ImportElement(column, app));
+            Assert.Equal(FamilyMappingUtils.Instance.GetSymbol(doc, "HEA", "HEA200").Id, created.Symbol.Id);
+            transaction.Commit();
+        }
+    }
+
     // The exchange ids kept in the document link the file's objects to their elements, so a
     // second import of the same file finds them all and adds nothing.
     [Fact]

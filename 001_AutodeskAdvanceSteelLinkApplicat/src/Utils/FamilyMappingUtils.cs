@@ -244,7 +244,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     }
                 }
 
-                if (symbol != null)
+                if (symbol != null && GetCategory(symbol.GetSyncObjectTypeFromSymbol()) == GetCategory(descriptor.ObjectType))
                 {
                     AddType(new MappingElement(descriptor.ObjectType, descriptor.SectionStandard, descriptor.SectionName, symbol.Family.Name, symbol.Name, symbol.Id));
                     return true;
