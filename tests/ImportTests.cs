@@ -106,6 +106,7 @@ public class ImportTests
     public void ImportFillsTheDocumentWithTheLevelsMaterialsAndMembersOfTheFile()
     {
         Document doc = NewDocument(out _, "HEA|HEA200|OST_StructuralColumns", "IPE|IPE300|OST_StructuralFraming");
+        ResourceManager.Init(Autodesk.Revit.ApplicationServices.LanguageType.English_US);
         GARRONOModel model = NewModel();
         string fileName = Path.GetRandomFileName() + ".smlx";
         DateTime start = DateTime.Now.AddMinutes(-1);
@@ -145,9 +146,9 @@ public class ImportTests
         Assert.Equal(new[] { "A", "B" }, grids.Select(x => x.Name));
         AssertCurve(grids[1], 6, -1, 0, 6, 6, 0);
 
-        // with the log on, the import log names the file
+        // with the log on, the import log names the file and counts the beams under their own label
         Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
-            x => File.ReadAllText(x).Contains(fileName));
+            x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains("Beam : 2"));
     }
 
     // A section that no family maps is handed to the mapping dialog and gives no member until a

@@ -42,16 +42,16 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             // Every type starts at zero, and its label comes from the resources by key.
             // Dictionary.Add throws on a repeated key, so each type must appear once.
             _dict = new Dictionary<SyncObjectType, SyncInfo>();
-            _dict.Add(SyncObjectType.Assembly, new SyncInfo(0, ResourceManager.GetString("S101")));
-            _dict.Add(SyncObjectType.AssemblyPart, new SyncInfo(0, ResourceManager.GetString("S102")));
-            _dict.Add(SyncObjectType.AssemblyBolted, new SyncInfo(0, ResourceManager.GetString("S103")));
-            _dict.Add(SyncObjectType.Beam, new SyncInfo(0, ResourceManager.GetString("S104")));
-            _dict.Add(SyncObjectType.Column, new SyncInfo(0, ResourceManager.GetString("S105")));
-            _dict.Add(SyncObjectType.FootingC, new SyncInfo(0, ResourceManager.GetString("S106")));
-            _dict.Add(SyncObjectType.Purlin, new SyncInfo(0, ResourceManager.GetString("S108")));
-            _dict.Add(SyncObjectType.Brace, new SyncInfo(0, ResourceManager.GetString("S109")));
-            _dict.Add(SyncObjectType.Rebar, new SyncInfo(0, ResourceManager.GetString("S111")));
-            _dict.Add(SyncObjectType.Plate, new SyncInfo(0, ResourceManager.GetString("S119")));
+            _dict.Add(SyncObjectType.Assembly, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Assembly")));
+            _dict.Add(SyncObjectType.AssemblyPart, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_AssemblyPart")));
+            _dict.Add(SyncObjectType.AssemblyBolted, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_AssemblyBolted")));
+            _dict.Add(SyncObjectType.Beam, new SyncInfo(0, ResourceManager.GetString("S109")));
+            _dict.Add(SyncObjectType.Column, new SyncInfo(0, ResourceManager.GetString("S108")));
+            _dict.Add(SyncObjectType.FootingC, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Footing")));
+            _dict.Add(SyncObjectType.Purlin, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Purlin")));
+            _dict.Add(SyncObjectType.Brace, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Brace")));
+            _dict.Add(SyncObjectType.Rebar, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Rebar")));
+            _dict.Add(SyncObjectType.Plate, new SyncInfo(0, ResourceManager.GetString("S103")));
             _dict.Add(SyncObjectType.Bolt, new SyncInfo(0, ResourceManager.GetString("R196")));
             _dict.Add(SyncObjectType.Weld, new SyncInfo(0, ResourceManager.GetString("R197")));
             _dict.Add(SyncObjectType.Report, new SyncInfo(0, ResourceManager.GetString("R198")));
