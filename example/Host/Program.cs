@@ -39,7 +39,17 @@ class Program
             }
             var command = (IExternalCommand)Assembly.LoadFrom(Path.Combine(folder, button.AssemblyName)).CreateInstance(button.ClassName);
             string message = string.Empty;
-            Result result = command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+            Result result;
+            try
+            {
+                result = command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+            }
+            catch (Exception e)
+            {
+                // as the host does: a command that throws has failed, and the next one runs
+                result = Result.Failed;
+                message = e.Message;
+            }
             Console.WriteLine(name + ": " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
             if (result == Result.Failed)
                 rc = 1;
