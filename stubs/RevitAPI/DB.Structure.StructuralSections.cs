@@ -156,9 +156,9 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
     public static StructuralSection GetStructuralSection(Document document, ElementId familySymbolId) => null;
 
     /// <summary>
-    /// For a family instance along a curve: the curve, the section's normal turned by the
-    /// cross-section rotation, its justifications and offsets, and its shortenings (the opposite
-    /// of the end extensions).
+    /// For a family instance along a curve: the curve, the section's normal (the Z of the instance's
+    /// frame, the X of a column's, whose Z runs along it), its justifications and offsets, and its
+    /// shortenings (the opposite of the end extensions).
     /// </summary>
     public static StructuralSectionErrorCode GetStructuralElementDefinitionData(Document document, ElementId elementId, out StructuralElementDefinitionData data)
     {
@@ -171,7 +171,7 @@ namespace Autodesk.Revit.DB.Structure.StructuralSections
         Curve = lc.Curve,
         CenterCurve = lc.Curve,
         IsMirrored = fi.Mirrored,
-        Normal = Transform.CreateRotation(t.BasisX, fi.get_Parameter(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE).AsDouble()).OfVector(t.BasisZ),
+        Normal = fi.StructuralType == StructuralType.Column ? t.BasisX : t.BasisZ,
         YJust = (YJustification)fi.get_Parameter(BuiltInParameter.Y_JUSTIFICATION).AsInteger(),
         ZJust = (ZJustification)fi.get_Parameter(BuiltInParameter.Z_JUSTIFICATION).AsInteger(),
         YOffset = fi.get_Parameter(BuiltInParameter.Y_OFFSET_VALUE).AsDouble(),

@@ -647,11 +647,29 @@ namespace Autodesk.Revit.DB
     public bool IsSlantedColumn => StructuralType == StructuralType.Column && Location is LocationCurve;
     public XYZ FacingOrientation => FacingFlipped ? GetTransform().BasisY.Negate() : GetTransform().BasisY;
 
-    /// <summary>Along a curve: the curve's frame. At a point: X and Y turn about the vertical by the location's rotation.</summary>
+    /// <summary>
+    /// Along a curve: the curve's frame (a column's Z runs along the curve, its X is level across it, world X
+    /// on a vertical one), turned by the cross-section rotation about the curve from its end towards its
+    /// start. At a point: X and Y turn about the vertical by the location's rotation.
+    /// </summary>
     public Transform GetTransform()
     {
       if (Location is LocationCurve lc && lc.Curve != null)
-        return Transform.CreateAlong(lc.Curve);
+      {
+        Transform frame = Transform.CreateAlong(lc.Curve);
+        XYZ axis = frame.BasisX;
+        if (StructuralType == StructuralType.Column)
+        {
+          frame.BasisX = axis.CrossProduct(XYZ.BasisZ).IsZeroLength() ? XYZ.BasisX : frame.BasisY;
+          frame.BasisY = axis.CrossProduct(frame.BasisX);
+          frame.BasisZ = axis;
+        }
+        Transform turn = Transform.CreateRotation(axis.Negate(), get_Parameter(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE).AsDouble());
+        frame.BasisX = turn.OfVector(frame.BasisX);
+        frame.BasisY = turn.OfVector(frame.BasisY);
+        frame.BasisZ = turn.OfVector(frame.BasisZ);
+        return frame;
+      }
       var t = Transform.Identity;
       if (Location is LocationPoint lp)
       {
