@@ -210,6 +210,58 @@ public class ImportTests
         }
     }
 
+    // What the import gives the steel object behind a beam (coating, phase, role, a hole and a cope)
+    // comes back in the export after it, and so do the members' places and the turn of their
+    // sections: a beam turned 30 degrees about its axis, a column facing X.
+    [Fact]
+    public void ExportAfterImportGivesBackFabricationDataAndSectionTurns()
+    {
+        NewDocument(out UIApplication app, "HEA|HEA200|OST_StructuralColumns", "IPE|IPE300|OST_StructuralFraming");
+        var model = new GARRONOModelClass();
+        var level = new GARRONOLevelClass { Name = "Ground", AltSup = 0 };
+        var steel = new GARRONOMaterialClass { Name = "S355", MaterialType = eMaterialType.eMaterialSteel };
+        var ipe = new GARRONOSectionClass { Name = "IPE300", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
+        var hea = new GARRONOSectionClass { Name = "HEA200", Class = "HEA", Standard = "HEA", Family = eSectionFamily.eLibrary };
+        var beam = Member(new GARRONOBeamClass { Coating = "Galvanized", Phase = "Phase 2", Role = "Rafter" }, ipe, level, steel, Point(0, 0, 3), Point(6, 0, 3));
+        Func<double, double, double, GARRONOGeometryPoint, GARRONOCoordinateSystem> system = (x, y, z, origin) => new GARRONOCoordinateSystemClass
+            { Origin = origin, Xaxis = new GARRONOGeometryVectorClass { X = x, Y = y, Z = z }, Yaxis = new GARRONOGeometryVectorClass { Z = 1 } };
+        var hole = new GARRONOHoleClass { Type = eHoleType.kHoleRound, Diameter = 0.022, Depth = 0.01, CoordinateSystem = system(1, 0, 0, Point(1.5, 0, 0)) };
+        hole.AddLocation(Point(0, 0, 0));
+        var cope = new GARRONOCopeClass { Radius = 0.01, CoordinateSystem = system(0, 1, 0, Point(0.2, 0, 0.1)) };
+        beam.AddHole(hole);
+        beam.AddCutOut(cope);
+        var turned = Member(new GARRONOBeamClass(), ipe, level, steel, Point(0, 5, 3), Point(6, 5, 3));
+        turned.Normal = new GARRONOGeometryVectorClass { Y = 0.5, Z = Math.Sqrt(3) / 2 };
+        var column = Member(new GARRONOColumnClass(), hea, level, steel, Point(0, 0, 0), Point(0, 0, 3));
+        column.Normal = new GARRONOGeometryVectorClass { X = 1 };
+        foreach (object o in new object[] { level, steel, ipe, hea, hole, cope, beam, turned, column })
+            model.AddObject(o);
+
+        Assert.True(new Importer(false).Import(model, "members.smlx"));
+        var exported = new GARRONOModelClass();
+        Assert.True(new Exporter(false).Export(app, exported, ""));
+
+        Func<IGREXLine, IGREXLine> back = x => ((object[])exported.Objects).OfType<IGREXLine>().Single(y => y.ID == x.ID);
+        Action<GARRONOGeometryPoint, GARRONOGeometryPoint> samePoint = (x, y) =>
+            Assert.True(new XYZ(x.X, x.Y, x.Z).IsAlmostEqualTo(new XYZ(y.X, y.Y, y.Z), 1e-6), $"expected ({x.X}, {x.Y}, {x.Z}), got ({y.X}, {y.Y}, {y.Z})");
+        foreach (IGREXLine member in new IGREXLine[] { beam, turned, column })
+        {
+            samePoint(member.CADStart, back(member).CADStart);
+            samePoint(member.CADEnd, back(member).CADEnd);
+            samePoint(Point(member.Normal.X, member.Normal.Y, member.Normal.Z), Point(back(member).Normal.X, back(member).Normal.Y, back(member).Normal.Z));
+        }
+        var exportedBeam = back(beam);
+        Assert.Equal(new[] { "Galvanized", "Phase 2", "Rafter" }, new[] { exportedBeam.Coating, exportedBeam.Phase, exportedBeam.Role });
+        GARRONOHole exportedHole = exportedBeam.get_Hole(0);
+        Assert.Equal(1, exportedBeam.NbOfHoles);
+        Assert.Equal(0.022, exportedHole.Diameter, 9);
+        samePoint(hole.CoordinateSystem.Origin, exportedHole.CoordinateSystem.Origin);
+        var exportedCope = Assert.IsAssignableFrom<GARRONOCope>(exportedBeam.get_CutOut(0));
+        Assert.Equal(1, exportedBeam.NbOfCutOuts);
+        Assert.Equal(0.01, exportedCope.Radius, 9);
+        samePoint(cope.CoordinateSystem.Origin, exportedCope.CoordinateSystem.Origin);
+    }
+
     // The exchange ids kept in the document link the file's objects to their elements, so a
     // second import of the same file finds them all and adds nothing.
     [Fact]

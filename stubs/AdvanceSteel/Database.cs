@@ -84,6 +84,12 @@ namespace Autodesk.AdvanceSteel.CADAccess
 
 namespace Autodesk.AdvanceSteel.DocumentManagement
 {
+    using Autodesk.AdvanceSteel.Geometry;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Steel;
+    using Autodesk.Revit.DB.Structure;
+    using Autodesk.Revit.DB.Structure.StructuralSections;
+
     public static class DocumentManager
     {
         static readonly Document _current = new Document();
@@ -103,17 +109,33 @@ namespace Autodesk.AdvanceSteel.DocumentManagement
     public class UidDictionary
     {
         /// <summary>The handle of the object with the unique id. The application keeps an object for each host
-        /// element with fabrication data: one that nothing holds yet gets a plain element here.</summary>
+        /// element with fabrication data: one that nothing holds yet gets one here, a beam for a structural
+        /// framing or column instance, a plain element for any other.</summary>
         public ObjectId GetHandle(Guid uid)
         {
             if (uid == Guid.Empty) return ObjectId.kNull;
             var o = DatabaseManager.ByUid(uid);
+            SteelElementProperties.Fabricated.TryGetValue(uid, out var element);
+            var instance = element as FamilyInstance;
+            bool member = instance?.StructuralType is StructuralType.Beam or StructuralType.Brace or StructuralType.Column;
             if (o == null)
             {
-                o = new ConstructionTypes.AtomicElement { _uid = uid };
+                o = member ? new Modelling.Beam { _uid = uid } : new ConstructionTypes.AtomicElement { _uid = uid };
                 o.WriteToDb();
             }
+            if (member && o is Modelling.Beam beam) Follow(beam, instance);
             return o.Id;
+        }
+
+        /// <summary>A member's beam follows its instance: the ends of its curve, its type as the section, the
+        /// turn and the mirroring of its cross section.</summary>
+        static void Follow(Modelling.Beam beam, FamilyInstance instance)
+        {
+            if (StructuralSectionUtils.GetStructuralElementDefinitionData(instance.Document, instance.Id, out var data) != StructuralSectionErrorCode.Success) return;
+            Func<XYZ, Point3d> mm = p => new Point3d(p.X, p.Y, p.Z) * 304.8;
+            beam.SetAxis(mm(data.Curve.GetEndPoint(0)), mm(data.Curve.GetEndPoint(1)), new Vector3d(data.Normal.X, data.Normal.Y, data.Normal.Z));
+            beam.Profile.InternalName = instance.Symbol.FamilyName + "#@§@#" + instance.Symbol.Name;
+            beam.IsCrossSectionMirrored = data.IsMirrored;
         }
     }
 }

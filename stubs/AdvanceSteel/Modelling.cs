@@ -224,7 +224,10 @@ namespace Autodesk.AdvanceSteel.Modelling
         public enum eEnd { kStart, kEnd, kEndStart }
 
         public Beam() { }
-        public Beam(Point3d start, Point3d end, Vector3d normal)
+        public Beam(Point3d start, Point3d end, Vector3d normal) => SetAxis(start, end, normal);
+
+        /// <summary>Lays the beam from start to end, the z of its systems along the normal's part across it.</summary>
+        internal void SetAxis(Point3d start, Point3d end, Vector3d normal)
         {
             var x = (end - start).Normalize();
             var z = (normal - x * normal.DotProduct(x)).Normalize();

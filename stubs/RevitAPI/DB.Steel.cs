@@ -19,8 +19,14 @@ namespace Autodesk.Revit.DB.Steel
     public static void AddFabricationInformationForRevitElements(Document document, System.Collections.Generic.ICollection<ElementId> elementIds)
     {
       foreach (var element in elementIds.Select(document.GetElement).Where(e => e != null && e.SteelProperties == null))
+      {
         element.SteelProperties = new SteelElementProperties(Guid.NewGuid());
+        Fabricated[element.SteelProperties.UniqueID] = element;
+      }
     }
+
+    /// <summary>The elements given fabrication data here, by unique id: the steel application makes their objects.</summary>
+    internal static readonly System.Collections.Generic.Dictionary<Guid, Element> Fabricated = new System.Collections.Generic.Dictionary<Guid, Element>();
 
     /// <summary>The element the host keeps for a stand-alone steel object (plate, bolts, anchors, weld), tied to it.</summary>
     internal static Element AddSteelElement(Document document, BuiltInCategory category, string name, Guid uniqueId)

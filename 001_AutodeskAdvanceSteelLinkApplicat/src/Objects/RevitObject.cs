@@ -1,10 +1,12 @@
 using System.Linq;
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.AdvanceSteelLink.Mapping.Utils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Autodesk.SteelConnectionsDB;
 
 namespace Autodesk.AdvanceSteelLink.Application.Objects
 {
@@ -91,6 +93,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         /// <summary>
         /// Reads the level and the material of the element (both registered for the export), its
         /// creation phase and its comment; RevitPhases.ImportParameters writes the last two back.
+        /// A steel element's coating, phase, note and role come from its steel object, where the
+        /// import wrote them.
         /// </summary>
         public virtual bool SetFromRevit(Document doc, Reference reference)
         {
@@ -114,6 +118,22 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             parameter = element.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS);
             if (parameter != null)
                 PostIt = ParameterUtils.GetParameterValue<string>(parameter) ?? string.Empty;
+
+            if (element.HasFabrication())
+            {
+                using (new FabricationTransaction(doc, true, ResourceManager.GetString("R186")))
+                {
+                    if (doc.GetFilerObject(reference) is ConstructionElement fabrication)
+                    {
+                        Coating = fabrication.Coating;
+                        JointTransferID = fabrication.Role;
+                        if (!string.IsNullOrEmpty(fabrication.Assembly))
+                            Phase = fabrication.Assembly;
+                        if (!string.IsNullOrEmpty(fabrication.Note))
+                            PostIt = fabrication.Note;
+                    }
+                }
+            }
 
             return true;
         }
