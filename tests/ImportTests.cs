@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
@@ -73,8 +74,12 @@ public class ImportTests
 
     // A project document active in the add-in's application, cleared of an earlier import's caches
     // as the import command does, holding a steel family for each "family|type|category" given.
+    // The host's steel-connections settings are loaded as the host example loads them, naming the
+    // data folder it ships.
     internal static Document NewDocument(out UIApplication uiApp, params string[] families)
     {
+        Environment.SetEnvironmentVariable("SteelConnectionsDataPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SteelConnections"));
+        Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ASSettings.dll"));
         var app = new RevitApplication();
         Document doc = app.NewProjectDocument(string.Empty);
         uiApp = new UIApplication(app);
@@ -149,6 +154,40 @@ public class ImportTests
         // with the log on, the import log names the file and counts the beams under their own label
         Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
             x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains("Beam : 2"));
+    }
+
+    // An isolated footing and a concrete member take types made from family templates: the
+    // footing's beside the add-in, the member's in the host's steel-connections library.
+    [Fact]
+    public void FootingAndConcreteMemberTakeTypesMadeFromTemplates()
+    {
+        Document doc = NewDocument(out _);
+        var model = new GARRONOModelClass();
+        var ground = new GARRONOLevelClass { Name = "Ground", AltSup = 0 };
+        var concrete = new GARRONOMaterialClass { Name = "C25/30", MaterialType = eMaterialType.eMaterialConcrete };
+        var section = new GARRONOSectionClass { Name = "R300x500", Class = "R", Standard = "Concrete", Family = eSectionFamily.eLibrary };
+        section.put_DoubleParameter("WebWidth", 0.3);
+        section.put_DoubleParameter("WebHeight", 0.5);
+        var footing = new GARRONOFootingIClass { Level = ground, Material = concrete, Origin = Point(2, 3, 0) };
+        footing.put_Volume(1.2, 1.0, 0.5);
+        var beam = Member(new GARRONOBeamClass(), section, ground, concrete, Point(0, 0, 3), Point(5, 0, 3));
+        foreach (object o in new object[] { ground, concrete, section, footing, beam })
+            model.AddObject(o);
+
+        Assert.True(new Importer(false).Import(model, "concrete.smlx"));
+
+        StorageTableUtils.Create(doc);
+        Func<int, FamilyInstance> imported = id => (FamilyInstance)doc.GetElement(StorageTableUtils.GetReferences(id).Single());
+        FamilyInstance pad = imported(footing.ID);
+        Assert.Equal("Footing-Rectangular", pad.Symbol.Family.Name);
+        Assert.Equal(1.2 / Foot, pad.Symbol.get_Parameter(BuiltInParameter.STRUCTURAL_FOUNDATION_WIDTH).AsDouble(), 6);
+        Assert.Equal(0.5 / Foot, pad.Symbol.LookupParameter("Thickness").AsDouble(), 6);
+        AssertPoint(2, 3, 0, ((LocationPoint)pad.Location).Point);
+        FamilyInstance member = imported(beam.ID);
+        Assert.Equal(new[] { "Concrete-Rectangular Beam", "R300x500" }, new[] { member.Symbol.Family.Name, member.Symbol.Name });
+        Assert.Equal(0.3 / Foot, member.Symbol.LookupParameter("b").AsDouble(), 6);
+        Assert.Equal(0.5 / Foot, member.Symbol.LookupParameter("h").AsDouble(), 6);
+        AssertCurve(member, 0, 0, 3, 5, 0, 3);
     }
 
     // A section that no family maps is handed to the mapping dialog and gives no member until a

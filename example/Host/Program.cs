@@ -20,6 +20,11 @@ class Program
         var controlled = new UIControlledApplication(application);
         var uiApp = new UIApplication(application);
         string folder = AppDomain.CurrentDomain.BaseDirectory;
+        // the host's install names its steel-connections data folder in the machine environment,
+        // and the host loads its settings assembly before the add-ins start
+        if (Environment.GetEnvironmentVariable("SteelConnectionsDataPath") == null)
+            Environment.SetEnvironmentVariable("SteelConnectionsDataPath", Path.Combine(folder, "SteelConnections"));
+        Assembly.LoadFrom(Path.Combine(folder, "ASSettings.dll"));
         var started = Directory.GetFiles(folder, "*.addin")
             .SelectMany(manifest => XDocument.Load(manifest).Descendants("AddIn"))
             .Where(addIn => (string)addIn.Attribute("Type") == "Application")

@@ -72,7 +72,7 @@ namespace Autodesk.Revit.ApplicationServices
       return doc;
     }
 
-    /// <summary>A new family document from the template file, which must exist; a family file as template gives its category and types.</summary>
+    /// <summary>A new family document from the template file, which must exist; a family file as template gives its category, material and extrusions.</summary>
     public Document NewFamilyDocument(string templateFileName)
     {
       if (string.IsNullOrEmpty(templateFileName) || !File.Exists(templateFileName))
@@ -81,6 +81,7 @@ namespace Autodesk.Revit.ApplicationServices
       Family template = null;
       project.LoadFamily(templateFileName, out template);
       var doc = NewFamilyDocumentOf(Path.GetFileNameWithoutExtension(templateFileName), template?.FamilyCategory, template?.StructuralMaterialType ?? StructuralMaterialType.Undefined);
+      FamilyFile.AddExtrusions(doc, templateFileName);
       return doc;
     }
 

@@ -1,9 +1,12 @@
 // Stand-in for the host CAD application's API: family documents and family files. A family
 // document saved by this stand-in is a small XML file (family name, category, structural
 // material, and the names of its types); loading reads it back into family and symbol elements.
-// Any other file loads as a family of one type, both named after the file.
+// Any other file loads as a family of one type, both named after the file. A family template is
+// such a file that may also hold extrusions, each with the normal of its sketch plane (through the
+// origin) and its offsets, which a new family document made from it holds.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -57,6 +60,20 @@ namespace Autodesk.Revit.DB
         new XAttribute("MaterialType", (family?.StructuralMaterialType ?? StructuralMaterialType.Undefined).ToString()));
       root.Add(familyDoc.FamilyManager.TypeList.Select(type => new XElement("Type", new XAttribute("Name", type.Name))));
       new XDocument(root).Save(fileName);
+    }
+
+    /// <summary>Adds the extrusions of the template file to the family document, each on its own sketch plane.</summary>
+    internal static void AddExtrusions(Document familyDoc, string templateFileName)
+    {
+      XElement root = null;
+      try { root = XDocument.Load(templateFileName).Root; } catch (Exception) { }
+      foreach (var extrusion in root?.Elements("Extrusion") ?? Enumerable.Empty<XElement>())
+      {
+        double[] normal = ((string)extrusion.Attribute("Normal")).Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+        var plane = SketchPlane.Create(familyDoc, Plane.CreateByNormalAndOrigin(new XYZ(normal[0], normal[1], normal[2]), XYZ.Zero));
+        var sketch = familyDoc.AddElement(new Sketch { SketchPlane = plane });
+        familyDoc.AddElement(new Extrusion { Sketch = sketch, StartOffset = (double)extrusion.Attribute("StartOffset"), EndOffset = (double)extrusion.Attribute("EndOffset") });
+      }
     }
 
     /// <summary>Loads the family, or only the named type of it; false when the file is missing or nothing new was loaded.</summary>

@@ -14,7 +14,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         public static string GetDirectory(UIApplication app)
         {
             string strRet = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            strRet += @"\" + HardcodedValues.FamilyTemplatesDir + @"\";
+            strRet = Path.Combine(strRet, HardcodedValues.FamilyTemplatesDir) + Path.DirectorySeparatorChar;
             return strRet;
         }
     }

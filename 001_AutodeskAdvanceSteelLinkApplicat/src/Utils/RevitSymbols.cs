@@ -537,7 +537,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     return null;
                 }
 
-                var templatePath = RevitLinkUtils.GetLibraryPath(doc) + "\\" + FamilyMappingUtils.Instance.GetDefaultFamilyFileName(desc);
+                var templatePath = Path.Combine(RevitLinkUtils.GetLibraryPath(doc), FamilyMappingUtils.Instance.GetDefaultFamilyFileName(desc));
                 var categoryName = Path.GetFileNameWithoutExtension(templatePath);
 
                 defaultSymbol = FamilyMappingUtils.Instance.GetSymbol(doc, categoryName, desc.SectionName);
@@ -1208,7 +1208,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             var matrix = new Matrix3d().SetToAlignCoordSys(Point3d.kOrigin, Vector3d.kXAxis, Vector3d.kYAxis, Vector3d.kZAxis, Point3d.kOrigin, -Vector3d.kYAxis, Vector3d.kZAxis, -Vector3d.kXAxis);
             profileOuter.TransformBy(matrix);
 
-            var templatePath = RevitLinkUtils.GetLibraryPath(doc) + "\\" + FamilyMappingUtils.Instance.GetDefaultFamilyTemplateName(doc, desc.ObjectType);
+            var templatePath = Path.Combine(RevitLinkUtils.GetLibraryPath(doc), FamilyMappingUtils.Instance.GetDefaultFamilyTemplateName(doc, desc.ObjectType));
             if (!File.Exists(templatePath))
             {
                 return null;

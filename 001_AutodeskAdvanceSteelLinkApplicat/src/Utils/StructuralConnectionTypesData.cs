@@ -20,7 +20,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
         PaletteData data = null;
 
-        var file = RevitLinkUtils.GetASSettingsValue("SteelConnectionsDataPath") + @"\SteelConnectionsData.xml";
+        var file = Path.Combine(RevitLinkUtils.GetASSettingsValue("SteelConnectionsDataPath"), "SteelConnectionsData.xml");
         if (File.Exists(file))
           data = Autodesk.AdvanceSteelLink.IndexingService.Utils.Deserialize<PaletteData>(file);
 
