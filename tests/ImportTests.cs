@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ADVANCEEXCHANGEMODELLib21;
+using Autodesk.AdvanceSteel.CADAccess;
+using Autodesk.AdvanceSteel.ConstructionTypes;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteel.Modelling;
 using Autodesk.AdvanceSteelLink.Application;
@@ -14,6 +16,8 @@ using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Application.Utils;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Steel;
+using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Xunit;
 using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
@@ -188,6 +192,47 @@ public class ImportTests
         Assert.Equal(0.3 / Foot, member.Symbol.LookupParameter("b").AsDouble(), 6);
         Assert.Equal(0.5 / Foot, member.Symbol.LookupParameter("h").AsDouble(), 6);
         AssertCurve(member, 0, 0, 3, 5, 0, 3);
+    }
+
+    // A joint of a connection type that the host's steel-connections data names becomes a
+    // connection of that type on the beams it joins, whose steel object keeps the rule and its
+    // parameters, and is exported back with them; a joint of another type is left out.
+    [Fact]
+    public void JointOfAKnownTypeMakesAConnectionThatExportsBack()
+    {
+        Document doc = NewDocument(out UIApplication app, "IPE|IPE300|OST_StructuralFraming");
+        var model = new GARRONOModelClass();
+        var level = new GARRONOLevelClass { Name = "First floor", AltSup = 3.5 };
+        var steel = new GARRONOMaterialClass { Name = "S355", MaterialType = eMaterialType.eMaterialSteel };
+        var ipe = new GARRONOSectionClass { Name = "IPE300", Class = "IPE", Standard = "IPE", Family = eSectionFamily.eLibrary };
+        var beams = new[] { Point(0, 0, 3.5), Point(6, 5, 3.5) }.Select(p => Member(new GARRONOBeamClass(), ipe, level, steel, p, Point(6, 0, 3.5))).ToList();
+        var endPlate = new GARRONOJointClass { InternalName = "EndPlate", Version = 3 };
+        endPlate.AddParameter("Thickness", 20.0);
+        endPlate.AddParameter("Bolts", 4);
+        var gusset = new GARRONOJointClass { InternalName = "Gusset" };
+        foreach (var joint in new[] { endPlate, gusset })
+            beams.ForEach(joint.AddLink);
+        foreach (object o in new object[] { level, steel, ipe, beams[0], beams[1], endPlate, gusset })
+            model.AddObject(o);
+
+        Assert.True(new Importer(false).Import(model, "joint.smlx"));
+
+        var connection = new FilteredElementCollector(doc).OfClass(typeof(StructuralConnectionHandler)).Cast<StructuralConnectionHandler>().Single();
+        var type = (StructuralConnectionHandlerType)doc.GetElement(connection.GetTypeId());
+        Assert.Equal(new Guid("2f0c8b4e-6a1d-4c3b-9e57-1d2a3b4c5d01"), type.ConnectionGuid);
+        var rule = (UserAutoConstructionObject)doc.GetFilerObject(new Reference(connection));
+        Assert.Equal("EndPlate", rule.NewRuleTypeRunName);
+        Assert.Equal(beams.Select(x => StorageTableUtils.GetReferences(x.ID).Single().ElementId),
+            rule.Drivers.Select(x => SteelElementProperties.GetReference(doc, DatabaseManager.Open(x).GetUniqueId()).ElementId));
+
+        var exported = new GARRONOModelClass();
+        Assert.True(new Exporter(false).Export(app, exported, ""));
+        var written = exported.Objects.OfType<GARRONOJoint>().Single();
+        Assert.Equal("EndPlate", written.InternalName);
+        Assert.Equal(3, written.Version);
+        Assert.Equal(new object[] { "Thickness", 20.0, "Bolts", 4 },
+            Enumerable.Range(0, written.NbOfParameters).SelectMany(i => new[] { written.get_ParameterName(i), written.get_ParameterValue(i) }));
+        Assert.Equal(beams.Select(x => x.ID), Enumerable.Range(0, written.NbOfLinks).Select(i => ((IGREXObject)written.get_Link(i)).ID));
     }
 
     // A section that no family maps is handed to the mapping dialog and gives no member until a

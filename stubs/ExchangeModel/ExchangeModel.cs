@@ -139,6 +139,11 @@ namespace ADVANCEEXCHANGEMODELLib21
         public string InternalName { get => Str(); set => Set(value); }
         public GREXParameters<string> StringParameter => new GREXParameters<string>(this, "StringParameter");
         public string get_StringParameter(string name) => StringParameter[name];
+        public int Version { get => Get<int>(); set => Set(value); }
+        public void AddParameter(string name, object value) { L("ParameterName").Add(name); L("ParameterValue").Add(value); }
+        public int NbOfParameters => L("ParameterName").Count;
+        public string get_ParameterName(int i) => At<string>("ParameterName", i);
+        public object get_ParameterValue(int i) => L("ParameterValue")[i];
         public int NbOfLinks => L("Link").Count;
         public object get_Link(int i) => L("Link")[i];
         public eApprovalStatus ApprovalStatus { get => Get<eApprovalStatus>(); set => Set(value); }

@@ -144,6 +144,12 @@ namespace ADVANCEEXCHANGEMODELLib21
         string InternalName { get; set; }
         GREXParameters<string> StringParameter { get; }
         string get_StringParameter(string name);
+        /// <summary>The version and the named values of the rule's parameters.</summary>
+        int Version { get; set; }
+        void AddParameter(string name, object value);
+        int NbOfParameters { get; }
+        string get_ParameterName(int index);
+        object get_ParameterValue(int index);
         void AddLink(object member);
         int NbOfLinks { get; }
         object get_Link(int index);

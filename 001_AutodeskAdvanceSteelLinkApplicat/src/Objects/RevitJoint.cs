@@ -128,8 +128,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     }
 
     /// <summary>
-    /// Reads the joint: its rule, the members it connects and the objects it created, each
-    /// found in the document through the storage table.
+    /// Reads the joint: its rule with the version and values of its parameters, the members it
+    /// connects and the objects it created, each found in the document through the storage table.
     /// </summary>
     public override bool SetFromALDENOR(IGREXObject garronoObject)
     {
@@ -140,6 +140,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         return false;
 
       InternalName = joint.InternalName;
+      Version = joint.Version;
+      for (int i = 0; i < joint.NbOfParameters; i++)
+        Parameters[joint.get_ParameterName(i)] = joint.get_ParameterValue(i);
       for (int i = 0; i < joint.NbOfLinks; i++)
       {
         var link = joint.get_Link(i) as IGREXObject;
@@ -160,8 +163,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     }
 
     /// <summary>
-    /// Writes the joint with the members it connects and, as "CreatedObjects", the ids of the
-    /// objects it created.
+    /// Writes the joint with its rule's parameters, the members it connects and, as
+    /// "CreatedObjects", the ids of the objects it created.
     /// </summary>
     public override IGREXObject GetALDENORObject(GARRONOModel model)
     {
@@ -169,6 +172,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       SetInfo(joint);
 
       joint.InternalName = InternalName;
+      joint.Version = Version;
+      foreach (var parameter in Parameters)
+        joint.AddParameter(parameter.Key, parameter.Value);
       joint.ApprovalStatus = ApprovalStatus;
       foreach (var member in ConnectedElementIds.GetConnectedMembers(model))
         joint.AddLink(member);
