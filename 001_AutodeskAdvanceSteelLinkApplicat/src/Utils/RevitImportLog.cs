@@ -47,7 +47,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             _dict.Add(SyncObjectType.AssemblyBolted, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_AssemblyBolted")));
             _dict.Add(SyncObjectType.Beam, new SyncInfo(0, ResourceManager.GetString("S109")));
             _dict.Add(SyncObjectType.Column, new SyncInfo(0, ResourceManager.GetString("S108")));
-            _dict.Add(SyncObjectType.FootingC, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Footing")));
+            _dict.Add(SyncObjectType.FootingI, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Footing")));
             _dict.Add(SyncObjectType.Purlin, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Purlin")));
             _dict.Add(SyncObjectType.Brace, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Brace")));
             _dict.Add(SyncObjectType.Rebar, new SyncInfo(0, ResourceManager.GetString("Application_ImportLog_Rebar")));
