@@ -161,11 +161,12 @@ public class ImportTests
     }
 
     // An isolated footing and a concrete member take types made from family templates: the
-    // footing's beside the add-in, the member's in the host's steel-connections library.
+    // footing's beside the add-in, the member's in the host's steel-connections library; the
+    // footing exports back with its size.
     [Fact]
     public void FootingAndConcreteMemberTakeTypesMadeFromTemplates()
     {
-        Document doc = NewDocument(out _);
+        Document doc = NewDocument(out UIApplication app);
         var model = new GARRONOModelClass();
         var ground = new GARRONOLevelClass { Name = "Ground", AltSup = 0 };
         var concrete = new GARRONOMaterialClass { Name = "C25/30", MaterialType = eMaterialType.eMaterialConcrete };
@@ -192,15 +193,22 @@ public class ImportTests
         Assert.Equal(0.3 / Foot, member.Symbol.LookupParameter("b").AsDouble(), 6);
         Assert.Equal(0.5 / Foot, member.Symbol.LookupParameter("h").AsDouble(), 6);
         AssertCurve(member, 0, 0, 3, 5, 0, 3);
+
+        // the footing exports back with its width, length and thickness
+        var exported = new GARRONOModelClass();
+        Assert.True(new Exporter(false).Export(app, exported, ""));
+        exported.Objects.OfType<GARRONOFootingI>().Single().get_Volume(out double width, out double length, out double height);
+        Assert.Equal(new[] { 1.2, 1.0, 0.5 }, new[] { width, length, height }.Select(x => Math.Round(x, 6)));
     }
 
     // A joint of a connection type that the host's steel-connections data names becomes a
     // connection of that type on the beams it joins, whose steel object keeps the rule and its
-    // parameters, and is exported back with them; a joint of another type is left out.
+    // parameters, is counted in the import log and is exported back; a joint of another type is left out.
     [Fact]
     public void JointOfAKnownTypeMakesAConnectionThatExportsBack()
     {
         Document doc = NewDocument(out UIApplication app, "IPE|IPE300|OST_StructuralFraming");
+        ResourceManager.Init(Autodesk.Revit.ApplicationServices.LanguageType.English_US);
         var model = new GARRONOModelClass();
         var level = new GARRONOLevelClass { Name = "First floor", AltSup = 3.5 };
         var steel = new GARRONOMaterialClass { Name = "S355", MaterialType = eMaterialType.eMaterialSteel };
@@ -215,7 +223,11 @@ public class ImportTests
         foreach (object o in new object[] { level, steel, ipe, beams[0], beams[1], endPlate, gusset })
             model.AddObject(o);
 
-        Assert.True(new Importer(false).Import(model, "joint.smlx"));
+        string fileName = Path.GetRandomFileName() + ".smlx";
+        DateTime start = DateTime.Now.AddMinutes(-1);
+        Assert.True(new Importer(true).Import(model, fileName));
+        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
+            x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains("Steel connection : 1"));
 
         var connection = new FilteredElementCollector(doc).OfClass(typeof(StructuralConnectionHandler)).Cast<StructuralConnectionHandler>().Single();
         var type = (StructuralConnectionHandlerType)doc.GetElement(connection.GetTypeId());

@@ -51,12 +51,16 @@ namespace Autodesk.Revit.DB
       return p;
     }
 
-    /// <summary>A named parameter comes into being on first use, holding no value.</summary>
+    /// <summary>A named parameter comes into being on first use, holding no value; an element
+    /// finds none under a name that its type holds, as a name is the type's or the instance's.</summary>
     public Parameter LookupParameter(string name)
     {
       if (string.IsNullOrEmpty(name)) return null;
       if (!_namedParameters.TryGetValue(name, out var p))
+      {
+        if (Document?.GetElement(TypeId) is Element type && type._namedParameters.ContainsKey(name)) return null;
         _namedParameters[name] = p = new Parameter(this, new ElementId(-100 - _namedParameters.Count), name);
+      }
       return p;
     }
 

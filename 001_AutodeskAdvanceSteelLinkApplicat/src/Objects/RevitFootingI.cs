@@ -76,14 +76,14 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             {
                 parameter = familyInstance.get_Parameter(BuiltInParameter.STRUCTURAL_FOUNDATION_WIDTH);
             }
-            Length = ParameterUtils.GetParameterValue<double>(parameter).FeetToMeter();
+            Width = ParameterUtils.GetParameterValue<double>(parameter).FeetToMeter();
 
             parameter = familyInstance.Symbol.get_Parameter(BuiltInParameter.STRUCTURAL_FOUNDATION_LENGTH);
             if (parameter == null)
             {
                 parameter = familyInstance.get_Parameter(BuiltInParameter.STRUCTURAL_FOUNDATION_LENGTH);
             }
-            Width = ParameterUtils.GetParameterValue<double>(parameter).FeetToMeter();
+            Length = ParameterUtils.GetParameterValue<double>(parameter).FeetToMeter();
 
             parameter = familyInstance.ParameterByName("Thickness");
             if (parameter == null)

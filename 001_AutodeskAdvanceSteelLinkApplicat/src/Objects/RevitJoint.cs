@@ -344,7 +344,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     {
       get
       {
-        return SyncObjectType.Joint;
+        return SyncObjectType.SteelConnection;
       }
     }
 
