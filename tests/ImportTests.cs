@@ -104,6 +104,13 @@ public class ImportTests
         Assert.True(p.IsAlmostEqualTo(new XYZ(x, y, z) / Foot, 1e-6), $"expected ({x}, {y}, {z}) m, got {p * Foot} m");
     }
 
+    // An import log written since the start names the file and holds the line.
+    static void AssertImportLog(DateTime start, string fileName, string line)
+    {
+        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
+            x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains(line));
+    }
+
     static void AssertCurve(Element element, double x0, double y0, double z0, double x1, double y1, double z1)
     {
         Curve curve = element is Grid grid ? grid.Curve : ((LocationCurve)element.Location).Curve;
@@ -156,8 +163,7 @@ public class ImportTests
         AssertCurve(grids[1], 6, -1, 0, 6, 6, 0);
 
         // with the log on, the import log names the file and counts the beams under their own label
-        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
-            x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains("Beam : 2"));
+        AssertImportLog(start, fileName, "Beam : 2");
     }
 
     // An isolated footing and a concrete member take types made from family templates: the
@@ -226,8 +232,7 @@ public class ImportTests
         string fileName = Path.GetRandomFileName() + ".smlx";
         DateTime start = DateTime.Now.AddMinutes(-1);
         Assert.True(new Importer(true).Import(model, fileName));
-        Assert.Contains(Directory.GetFiles(Path.GetTempPath(), "ASAC_Import_log *.txt").Where(x => File.GetLastWriteTime(x) >= start),
-            x => File.ReadAllText(x).Contains(fileName) && File.ReadAllLines(x).Contains("Steel connection : 1"));
+        AssertImportLog(start, fileName, "Steel connection : 1");
 
         var connection = new FilteredElementCollector(doc).OfClass(typeof(StructuralConnectionHandler)).Cast<StructuralConnectionHandler>().Single();
         var type = (StructuralConnectionHandlerType)doc.GetElement(connection.GetTypeId());
