@@ -48,6 +48,9 @@ public class ExportTests
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(Material.Create(doc, "S355"));
             FamilyInstance column = doc.Create.NewFamilyInstance(new XYZ(20, 0, 0), steel, ground, StructuralType.Column);
             Grid.Create(doc, Line.CreateBound(new XYZ(0, -5, 0), new XYZ(0, 15, 0))).Name = "A";
+            var floorType = (FloorType)new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>().First().Duplicate("Slab 250");
+            floorType.SetCompoundStructure(CompoundStructure.CreateSingleLayerCompoundStructure(MaterialFunctionAssignment.Structure, 0.25.MeterToFeet(), Material.Create(doc, "C25/30")));
+            Floor.Create(doc, new List<CurveLoop> { CurveLoop.Create(new List<Curve> { Line.CreateBound(new XYZ(0, 0, 10), new XYZ(20, 0, 10)) }) }, floorType.Id, upper.Id, true, null, 0);
             StorageTableUtils.Create(doc);
             StorageTableUtils.Insert(beam, new GARRONOBeamClass { ID = 42 });
             StorageTableUtils.Save();
@@ -78,6 +81,10 @@ public class ExportTests
             Assert.Equal(new[] { "Ground", "Upper" }, levels.Select(x => x.Name));
             Assert.Equal(3.048, levels[1].AltSup, 9);
             Assert.Equal(StorageTableUtils.GetValue(upper.UniqueId), levels[1].ID);
+
+            // the slab keeps its type's thickness and name
+            var slab = objects.OfType<GARRONOSlab>().Single();
+            Assert.Equal(new object[] { 0.25, "Slab 250" }, new object[] { System.Math.Round(slab.Thickness, 9), slab.Name });
 
             var line = objects.OfType<GARRONOGrid>().Single().get_GridLineX(0);
             Assert.Equal("A", line.Name);

@@ -183,6 +183,10 @@ namespace Autodesk.Revit.DB
       floor.get_Parameter(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM).Set(levelId);
       return floor;
     }
+    public override string Name { get => FloorType?.Name ?? base.Name; set => base.Name = value; }
+    /// <summary>The core thickness is the width of its type's layers.</summary>
+    internal override object ShownValue(BuiltInParameter parameterId) =>
+      parameterId == BuiltInParameter.STRUCTURAL_FLOOR_CORE_THICKNESS ? FloorType?.GetCompoundStructure()?.GetWidth() : null;
   }
 
   public class WallFoundationType : ElementType { }

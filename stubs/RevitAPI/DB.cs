@@ -42,10 +42,13 @@ namespace Autodesk.Revit.DB
     public Category Category { get; internal set; }
     public virtual Location Location { get; internal set; }
 
-    /// <summary>A built-in parameter comes into being on first use, holding no value.</summary>
+    /// <summary>A built-in parameter comes into being on first use, holding no value; one that the
+    /// element takes from its type or its host holds that value, read-only.</summary>
     public Parameter get_Parameter(BuiltInParameter parameterId)
     {
       if (parameterId == BuiltInParameter.INVALID) return null;
+      object shown = ShownValue(parameterId);
+      if (shown != null) return new Parameter(this, new ElementId(parameterId), parameterId.ToString(), shown);
       if (!_builtInParameters.TryGetValue(parameterId, out var p))
         _builtInParameters[parameterId] = p = new Parameter(this, new ElementId(parameterId), parameterId.ToString());
       return p;
@@ -115,6 +118,8 @@ namespace Autodesk.Revit.DB
     public IList<Guid> GetEntitySchemaGuids() => _entities.Keys.ToList();
 
     internal virtual void OnParameterChanged(Parameter parameter) { }
+    /// <summary>The value of a parameter that the element takes from another element; none here.</summary>
+    internal virtual object ShownValue(BuiltInParameter parameterId) => null;
     /// <summary>An element goes when its type goes.</summary>
     internal virtual bool DependsOn(Element element) => element.Id == TypeId;
     /// <summary>The elements that go when this one goes, that pass the filter when one is given.</summary>
@@ -215,6 +220,10 @@ namespace Autodesk.Revit.DB
     internal Parameter(Element element, ElementId id, string name)
     {
       Element = element; Id = id; Definition = new Definition(name);
+    }
+    internal Parameter(Element element, ElementId id, string name, object value) : this(element, id, name)
+    {
+      _value = value; IsReadOnly = true;
     }
 
     public Element Element { get; }
