@@ -19,7 +19,7 @@ using static ImportTests;
 public class ApplicationLinkTests
 {
     // A rectangle of 4 by 3 in the plane of the normal (z up, or x and z for a wall).
-    static T Surface<T>(T surface, XYZ normal) where T : IGREXSurface
+    internal static T Surface<T>(T surface, XYZ normal) where T : IGREXSurface
     {
         bool vertical = normal.Z == 0;
         foreach (var p in new[] { new XYZ(0, 0, 0), new XYZ(4, 0, 0), new XYZ(4, vertical ? 0 : 3, vertical ? 3 : 0), new XYZ(0, vertical ? 0 : 3, vertical ? 3 : 0) })

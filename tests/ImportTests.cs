@@ -168,7 +168,7 @@ public class ImportTests
 
     // An isolated footing and a concrete member take types made from family templates: the
     // footing's beside the add-in, the member's in the host's steel-connections library; the
-    // footing exports back with its size.
+    // footing exports back with its size, a wall's continuous footing with its wall and section.
     [Fact]
     public void FootingAndConcreteMemberTakeTypesMadeFromTemplates()
     {
@@ -182,8 +182,12 @@ public class ImportTests
         var footing = new GARRONOFootingIClass { Level = ground, Material = concrete, Origin = Point(2, 3, 0) };
         footing.put_Volume(1.2, 1.0, 0.5);
         var beam = Member(new GARRONOBeamClass(), section, ground, concrete, Point(0, 0, 3), Point(5, 0, 3));
-        foreach (object o in new object[] { ground, concrete, section, footing, beam })
+        var wall = ApplicationLinkTests.Surface(new GARRONOWallClass { Level = ground, Material = concrete }, new XYZ(0, 1, 0));
+        foreach (object o in new object[] { ground, concrete, section, footing, beam, wall })
             model.AddObject(o);
+        var strip = new GARRONOFootingCClass { Level = ground, Material = concrete, Section = section, WallID = wall.ID,
+            CADStartPoint = wall.CADStartPoint, CADEndPoint = wall.CADEndPoint, CADBulge = new GARRONOGeometryVectorClass() };
+        model.AddObject(strip);
 
         Assert.True(new Importer(false).Import(model, "concrete.smlx"));
 
@@ -205,6 +209,10 @@ public class ImportTests
         Assert.True(new Exporter(false).Export(app, exported, ""));
         exported.Objects.OfType<GARRONOFootingI>().Single().get_Volume(out double width, out double length, out double height);
         Assert.Equal(new[] { 1.2, 1.0, 0.5 }, new[] { width, length, height }.Select(x => Math.Round(x, 6)));
+        // the wall's continuous footing is made on the wall and exports back linked to it with its section
+        var exportedStrip = exported.Objects.OfType<GARRONOFootingC>().Single();
+        Assert.Equal(new[] { strip.ID, wall.ID }, new[] { exportedStrip.ID, exportedStrip.WallID });
+        Assert.Equal(new[] { 0.3, 0.5 }, new[] { "WebWidth", "WebHeight" }.Select(x => Math.Round(exportedStrip.Section.get_DoubleParameter(x), 6)));
     }
 
     // A joint of a connection type that the host's steel-connections data names becomes a

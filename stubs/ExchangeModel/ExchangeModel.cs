@@ -97,6 +97,8 @@ namespace ADVANCEEXCHANGEMODELLib21
         public GARRONOGeometryPoint StartPoint { get => Get<GARRONOGeometryPoint>(); set => Set(value); }
 
         // footings, nodes, holes
+        public int WallID { get => Get<int>(); set => Set(value); }
+        public IGREXSection Section { get => Get<IGREXSection>(); set => Set(value); }
         public GARRONOGeometryPoint Origin { get => Get<GARRONOGeometryPoint>(); set => Set(value); }
         public double Angle { get => Dbl(); set => Set(value); }
         public void put_Volume(double a, double b, double c) { Set(a, "Volume1"); Set(b, "Volume2"); Set(c, "Volume3"); }

@@ -81,7 +81,15 @@ namespace ADVANCEEXCHANGEMODELLib21
         void put_Volume(double a, double b, double c);
         void get_Volume(out double a, out double b, out double c);
     }
-    public interface IGREXFootingC : IGREXMember { }
+    /// <summary>A continuous footing under a wall: its wall's ID, its axis and the section across it.</summary>
+    public interface IGREXFootingC : IGREXMember
+    {
+        int WallID { get; set; }
+        GARRONOGeometryPoint CADStartPoint { get; set; }
+        GARRONOGeometryPoint CADEndPoint { get; set; }
+        GARRONOGeometryVector CADBulge { get; set; }
+        IGREXSection Section { get; set; }
+    }
 
     public interface IGREXCutOut : IGREXObject { GARRONOCoordinateSystem CoordinateSystem { get; set; } }
     public interface IGREXHole : IGREXObject

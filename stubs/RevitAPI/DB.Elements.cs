@@ -189,7 +189,27 @@ namespace Autodesk.Revit.DB
       parameterId == BuiltInParameter.STRUCTURAL_FLOOR_CORE_THICKNESS ? FloorType?.GetCompoundStructure()?.GetWidth() : null;
   }
 
-  public class WallFoundationType : ElementType { }
+  /// <summary>
+  /// A wall foundation type: its thickness (the width parameter) and how far it stands out on
+  /// either side of its wall (left offset, base offset), shown also as its foundation thickness
+  /// and its dimensions A1 (thickness), A2 and A3.
+  /// </summary>
+  public class WallFoundationType : ElementType
+  {
+    internal override object ShownValue(BuiltInParameter parameterId)
+    {
+      switch (parameterId)
+      {
+        case BuiltInParameter.STRUCTURAL_FOUNDATION_THICKNESS:
+        case BuiltInParameter.WALL_FOUNDATION_A1: return Held(BuiltInParameter.WALL_ATTR_WIDTH_PARAM);
+        case BuiltInParameter.WALL_FOUNDATION_A2: return Held(BuiltInParameter.RBS_WALL_LEFT_OFFSET_PARAM);
+        case BuiltInParameter.WALL_FOUNDATION_A3: return Held(BuiltInParameter.WALL_BASE_OFFSET);
+        default: return null;
+      }
+    }
+
+    internal double? Held(BuiltInParameter parameterId) => get_Parameter(parameterId) is Parameter p && p.HasValue ? p.AsDouble() : (double?)null;
+  }
 
   public class WallFoundation : Element
   {
@@ -204,6 +224,15 @@ namespace Autodesk.Revit.DB
     }
 
     internal override bool DependsOn(Element element) => element.Id == WallId || base.DependsOn(element);
+    public override string Name { get => Document?.GetElement(TypeId)?.Name ?? base.Name; set => base.Name = value; }
+
+    /// <summary>Its width is its wall's and what its type stands out on either side.</summary>
+    internal override object ShownValue(BuiltInParameter parameterId)
+    {
+      if (parameterId != BuiltInParameter.STRUCTURAL_FOUNDATION_WIDTH || !(Document?.GetElement(TypeId) is WallFoundationType type)) return null;
+      Parameter wallWidth = (Document.GetElement(WallId) as Wall)?.WallType?.get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM);
+      return wallWidth != null && wallWidth.HasValue ? wallWidth.AsDouble() + type.Held(BuiltInParameter.RBS_WALL_LEFT_OFFSET_PARAM) + type.Held(BuiltInParameter.WALL_BASE_OFFSET) : null;
+    }
   }
 
   /// <summary>An opening cut in a host, by a rectangle (two corners) or by a closed loop of curves.</summary>

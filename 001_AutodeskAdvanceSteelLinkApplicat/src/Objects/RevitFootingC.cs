@@ -1,3 +1,4 @@
+using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteel.Geometry;
 using Autodesk.AdvanceSteelLink.Application.ExtensibleStorage;
 using Autodesk.AdvanceSteelLink.Application.Utils;
@@ -54,6 +55,50 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 #endregion
 
 #region Public functions
+
+        public override IGREXObject GetALDENORObject(GARRONOModel model)
+        {
+            GARRONOFootingC garronoFootingC = new GARRONOFootingCClass();
+            SetInfo(garronoFootingC);
+
+            LevelStructure levelStructure = RevitLevels.GetLevelByName(LevelId);
+            string levelName = (levelStructure != null && levelStructure.ALDENORLevel != null) ? levelStructure.ALDENORLevel.Name : ResourceManager.GetString("R210");
+            garronoFootingC.Folder = ResourceManager.GetString("R138") + "/" + levelName + "/" + model.ProjectName;
+
+            SectionStructure section = RevitSections.GetSectionFromRevitNames(Standard, Name, SyncType);
+            if (section != null)
+                garronoFootingC.Section = section.Section;
+
+            garronoFootingC.WallID = _aldenorWallId;
+            garronoFootingC.CADStartPoint = StartPoint.FeetToMeter().ToGeometryPoint();
+            garronoFootingC.CADEndPoint = EndPoint.FeetToMeter().ToGeometryPoint();
+            garronoFootingC.CADBulge = _bulge.ToGeometryVector(); //m
+            garronoFootingC.Role = Role;
+            garronoFootingC.Name = Name;
+
+            model.AddObject(garronoFootingC);
+
+            return garronoFootingC;
+        }
+
+        public override bool SetFromALDENOR(IGREXObject garronoObject)
+        {
+            base.SetFromALDENOR(garronoObject);
+
+            GARRONOFootingC garronoFootingC = (GARRONOFootingC)garronoObject;
+            if (garronoFootingC.Section == null)
+                return false;
+
+            Width = garronoFootingC.Section.get_DoubleParameter("WebWidth").MeterToFeet();
+            Thickness = garronoFootingC.Section.get_DoubleParameter("WebHeight").MeterToFeet();
+            _aldenorWallId = garronoFootingC.WallID;
+            StartPoint = garronoFootingC.CADStartPoint.ToPoint3d().MeterToFeet();
+            EndPoint = garronoFootingC.CADEndPoint.ToPoint3d().MeterToFeet();
+            _bulge = garronoFootingC.CADBulge.ToVector3d(); //m
+            Name = garronoFootingC.Name;
+
+            return true;
+        }
 
         public override bool SetFromRevit(Autodesk.Revit.DB.Document doc, Autodesk.Revit.DB.Reference reference)
         {
