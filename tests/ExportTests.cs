@@ -98,6 +98,32 @@ public class ExportTests
         }
     }
 
+    // A point support at a beam's end, fixed in translation and free in rotation, and a line
+    // support along the beam with a spring in Z are written at their points, in metres, with how
+    // each direction is restrained.
+    [Fact]
+    public void SupportsAreWrittenAtTheirPointsWithTheirRestraints()
+    {
+        Document doc = MappingTests.NewDocument(0, out Level level, out FamilySymbol steel);
+        FamilyInstance beam = doc.Create.NewFamilyInstance(Line.CreateBound(new XYZ(0, 0, 10), new XYZ(20, 0, 10)), steel, level, StructuralType.Beam);
+        Element member = doc.GetElement(AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).GetAssociatedElementId(beam.Id));
+        Hub start = new FilteredElementCollector(doc).OfClass(typeof(Hub)).Cast<Hub>().Single(x => x.GetOrigin().X == 0);
+        TranslationRotationValue fix = TranslationRotationValue.Fixed, free = TranslationRotationValue.Release;
+        doc.Create.NewPointBoundaryConditions(new Reference(start), fix, 0, fix, 0, fix, 0, free, 0, free, 0, free, 0);
+        doc.Create.NewLineBoundaryConditions(new Reference(member), free, 0, free, 0, TranslationRotationValue.Spring, 5000, free, 0);
+
+        var model = new GARRONOModelClass();
+        Assert.True(new Exporter(false).Export(Start(doc), model, ""));
+
+        var supports = model.Objects.OfType<GARRONOSupportClass>().OrderBy(x => x.NbOfPoints).ToList();
+        Assert.Equal(new[] { 1, 2 }, supports.Select(x => x.NbOfPoints));
+        AssertPoint(0, 0, 3.048, supports[0].get_Point(0));
+        AssertPoint(6.096, 0, 3.048, supports[1].get_Point(1));
+        GARRONOGeometryTorsor point = supports[0].Release, line = supports[1].Release;
+        Assert.Equal(new double[] { float.MaxValue, float.MaxValue, float.MaxValue, 0, 0, 0 }, new[] { point.Fx, point.Fy, point.Fz, point.Mx, point.My, point.Mz });
+        Assert.Equal(new double[] { 0, 0, 5000, 0 }, new[] { line.Fx, line.Fy, line.Fz, line.Mx });
+    }
+
     // A node where a steel beam ends carries, for each load combination, the forces and moments
     // that the analysis results give at that end of the beam (part 006, with its signs), linked to
     // the exported beam; the exchange file keeps them.

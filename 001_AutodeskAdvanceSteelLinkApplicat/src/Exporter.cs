@@ -126,7 +126,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             BuiltInCategory.OST_Walls, BuiltInCategory.OST_Floors, BuiltInCategory.OST_AnalyticalNodes,
             BuiltInCategory.OST_StructConnections, BuiltInCategory.OST_StructConnectionPlates, BuiltInCategory.OST_StructConnectionBolts,
             BuiltInCategory.OST_StructConnectionAnchors, BuiltInCategory.OST_StructConnectionWelds, BuiltInCategory.OST_StructConnectionModifiers,
-            BuiltInCategory.OST_StructConnectionProfiles
+            BuiltInCategory.OST_StructConnectionProfiles, BuiltInCategory.OST_BoundaryConditions
         };
 
         private bool _buildLog;

@@ -12,6 +12,29 @@ namespace Autodesk.Revit.Creation
     private readonly DB.Document _document;
     internal Document(DB.Document document) { _document = document; }
 
+    /// <summary>Boundary conditions at the analytical node of the reference.</summary>
+    public BoundaryConditions NewPointBoundaryConditions(Reference reference,
+      TranslationRotationValue X_Translation, double X_TranslationSpringModulus, TranslationRotationValue Y_Translation, double Y_TranslationSpringModulus,
+      TranslationRotationValue Z_Translation, double Z_TranslationSpringModulus, TranslationRotationValue X_Rotation, double X_RotationSpringModulus,
+      TranslationRotationValue Y_Rotation, double Y_RotationSpringModulus, TranslationRotationValue Z_Rotation, double Z_RotationSpringModulus)
+    {
+      if (!(_document.GetElement(reference) is Hub hub)) throw new Exceptions.ArgumentException("The reference is not an analytical node.");
+      return BoundaryConditions.Create(_document, BoundaryConditionsType.Point, hub.GetOrigin(), null,
+        (X_Translation, X_TranslationSpringModulus), (Y_Translation, Y_TranslationSpringModulus), (Z_Translation, Z_TranslationSpringModulus),
+        (X_Rotation, X_RotationSpringModulus), (Y_Rotation, Y_RotationSpringModulus), (Z_Rotation, Z_RotationSpringModulus));
+    }
+
+    /// <summary>Boundary conditions along the analytical member of the reference.</summary>
+    public BoundaryConditions NewLineBoundaryConditions(Reference reference,
+      TranslationRotationValue X_Translation, double X_TranslationSpringModulus, TranslationRotationValue Y_Translation, double Y_TranslationSpringModulus,
+      TranslationRotationValue Z_Translation, double Z_TranslationSpringModulus, TranslationRotationValue X_Rotation, double X_RotationSpringModulus)
+    {
+      if (!(_document.GetElement(reference) is AnalyticalMember member)) throw new Exceptions.ArgumentException("The reference is not an analytical member.");
+      return BoundaryConditions.Create(_document, BoundaryConditionsType.Line, null, member.GetCurve(),
+        (X_Translation, X_TranslationSpringModulus), (Y_Translation, Y_TranslationSpringModulus), (Z_Translation, Z_TranslationSpringModulus),
+        (X_Rotation, X_RotationSpringModulus));
+    }
+
     /// <summary>A beam or brace along the curve, on the level; the host makes its analytical member too.</summary>
     public FamilyInstance NewFamilyInstance(Curve curve, FamilySymbol symbol, Level level, StructuralType structuralType)
     {

@@ -41,7 +41,7 @@ namespace Autodesk.Revit.DB
   public enum BuiltInCategory
   {
     INVALID = -1,
-    OST_AnalyticalNodes = -2000000, OST_AnalyticalMember, OST_LoadCases,
+    OST_AnalyticalNodes = -2000000, OST_AnalyticalMember, OST_LoadCases, OST_BoundaryConditions,
     OST_Columns, OST_Doors, OST_Fascia, OST_Floors, OST_GenericModel, OST_Grids, OST_Joist, OST_Levels,
     OST_ProjectInformation, OST_Purlin, OST_Ramps, OST_Roofs, OST_Stairs, OST_StairsRailing,
     OST_StructConnectionAnchors, OST_StructConnectionBolts, OST_StructConnectionModifiers, OST_StructConnectionPlates, OST_StructConnectionProfiles,

@@ -199,7 +199,38 @@ namespace Autodesk.Revit.DB.Structure
     public IList<CurveLoop> GetLoops() => _loops.ToList();
   }
 
-  public class BoundaryConditions : Element { }
+  public enum BoundaryConditionsType { Point, Line, Area }
+
+  public enum TranslationRotationValue { Fixed, Release, Spring }
+
+  /// <summary>
+  /// Boundary conditions at an analytical node (a point) or along an analytical member (a line).
+  /// Each direction (X, Y, Z translation, then X, Y, Z rotation) is fixed (0), released (1) or a
+  /// spring (2) in its direction parameter (-1140502 down to -1140507), the spring's modulus in its
+  /// own (-1140508 down to -1140513); a line holds its rotation about X only.
+  /// </summary>
+  public class BoundaryConditions : Element
+  {
+    private BoundaryConditionsType _type;
+    private Curve _curve;
+    public XYZ Point { get; private set; }
+    public BoundaryConditionsType GetBoundaryConditionsType() => _type;
+    public Curve GetCurve() => _curve;
+    /// <summary>Only area conditions have an outline, and none are made here.</summary>
+    public IList<CurveLoop> GetLoops() => new List<CurveLoop>();
+
+    internal static BoundaryConditions Create(Document document, BoundaryConditionsType type, XYZ point, Curve curve, params (TranslationRotationValue value, double spring)[] directions)
+    {
+      var boundary = document.AddElement(new BoundaryConditions { _type = type, Point = point, _curve = curve });
+      boundary.Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_BoundaryConditions);
+      for (int i = 0; i < directions.Length; i++)
+      {
+        boundary.get_Parameter((BuiltInParameter)(-1140502 - i)).Set((int)directions[i].value);
+        boundary.get_Parameter((BuiltInParameter)(-1140508 - i)).Set(directions[i].spring);
+      }
+      return boundary;
+    }
+  }
 
   public class StructuralConnectionApprovalType : ElementType
   {

@@ -41,6 +41,48 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             return base.SetFromALDENOR(garronoObject);
         }
 
+        /// <summary>
+        /// A point condition gives its point, a line condition its ends (the first with the
+        /// bulge of an arc), an area condition the start of each curve of its outline; the
+        /// torsor holds how each direction is restrained.
+        /// </summary>
+        public override bool SetFromRevit(Document doc, Reference reference)
+        {
+            base.SetFromRevit(doc, reference);
+
+            BoundaryConditions boundary = doc.GetElement(reference) as BoundaryConditions;
+            if (boundary == null)
+                return false;
+
+            switch (boundary.GetBoundaryConditionsType())
+            {
+                case BoundaryConditionsType.Point:
+                    Points.Add(boundary.Point);
+                    Bulges.Add(0.0);
+                    break;
+                case BoundaryConditionsType.Line:
+                    AddCurve(boundary.GetCurve());
+                    Points.Add(boundary.GetCurve().GetEndPoint(1));
+                    Bulges.Add(0.0);
+                    break;
+                case BoundaryConditionsType.Area:
+                    foreach (CurveLoop loop in boundary.GetLoops())
+                        foreach (Curve curve in loop)
+                            AddCurve(curve);
+                    break;
+            }
+
+            Torsor = RevitReleases.GetTorsor(boundary);
+            return true;
+        }
+
+        // The curve's start, with the distance from its chord's middle to its own (feet) for an arc.
+        private void AddCurve(Curve curve)
+        {
+            Points.Add(curve.GetEndPoint(0));
+            Bulges.Add(curve is Arc ? curve.Evaluate(0.5, true).DistanceTo(RevitLinkUtils.GetMidPoint(curve.GetEndPoint(0), curve.GetEndPoint(1))) : 0.0);
+        }
+
         public override SyncObjectType SyncType
         {
             get { return SyncObjectType.Support; }

@@ -150,6 +150,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 return new RevitSlab();
             if (element is WallFoundation)
                 return new RevitFootingC();
+            if (element is BoundaryConditions)
+                return new RevitBoundaryConditions();
             if (element is Wall)
             {
                 var location = (element as Wall).Location as LocationCurve;

@@ -27,6 +27,20 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       _filePath = string.Empty;
     }
 
+    public override IGREXObject GetALDENORObject(GARRONOModel model)
+    {
+      GARRONOSpecialPart part = new GARRONOSpecialPartClass();
+      SetInfo(part);
+      part.Name = Name;
+      part.Role = Role;
+
+      if (_wasExported)
+        RevitLinkUtils.LinkWithExternalReference(part, model, System.IO.Path.Combine(AcisExporter.Instance.SavePath, _filePath));
+
+      model.AddObject(part);
+      return part;
+    }
+
     public override bool SetFromALDENOR(IGREXObject garronoObject)
     {
       base.SetFromALDENOR(garronoObject);
