@@ -86,7 +86,7 @@ namespace Autodesk.AdvanceSteelLink.Application.ExtensibleStorage
         public void Save()
         {
             var schema = GetSchema();
-            var ds = LookupDataStorage(_doc, schema);
+            var ds = LookupDataStorage(_doc, schema) ?? CreateDataStorage(_doc, schema);
             var entity = ds.GetEntity(schema);
 
             // Check if entity exist (should be already created in Read)
