@@ -92,7 +92,14 @@ namespace Autodesk.AdvanceSteelLink.Application
         {
             NativeWindow nw = new NativeWindow();
             nw.AssignHandle(handle);
-            return base.ShowDialog(nw);
+            try
+            {
+                return base.ShowDialog(nw);
+            }
+            finally
+            {
+                nw.ReleaseHandle();
+            }
         }
 
         /// <summary>
@@ -135,19 +142,19 @@ namespace Autodesk.AdvanceSteelLink.Application
             _dataGridView.Columns[TYPE_COL_INDEX].HeaderCell.SortGlyphDirection = SortOrder.None;
             _dataGridView.Columns[TYPE_COL_INDEX].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             _dataGridView.Columns[TYPE_COL_INDEX].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            _dataGridView.Columns[TYPE_COL_INDEX].SortMode = DataGridViewColumnSortMode.Automatic;
+            _dataGridView.Columns[TYPE_COL_INDEX].SortMode = DataGridViewColumnSortMode.NotSortable;
 
             _dataGridView.Columns[SECTION_COL_INDEX].Name = ResourceManager.GetString("R158");
             _dataGridView.Columns[SECTION_COL_INDEX].ReadOnly = true;
             _dataGridView.Columns[SECTION_COL_INDEX].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             _dataGridView.Columns[SECTION_COL_INDEX].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            _dataGridView.Columns[SECTION_COL_INDEX].SortMode = DataGridViewColumnSortMode.Automatic;
+            _dataGridView.Columns[SECTION_COL_INDEX].SortMode = DataGridViewColumnSortMode.NotSortable;
 
             _dataGridView.Columns[CLASS_COL_INDEX].Name = ResourceManager.GetString("R159");
             _dataGridView.Columns[CLASS_COL_INDEX].ReadOnly = true;
             _dataGridView.Columns[CLASS_COL_INDEX].HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             _dataGridView.Columns[CLASS_COL_INDEX].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            _dataGridView.Columns[CLASS_COL_INDEX].SortMode = DataGridViewColumnSortMode.Automatic;
+            _dataGridView.Columns[CLASS_COL_INDEX].SortMode = DataGridViewColumnSortMode.NotSortable;
 
             // DisplayStyle Nothing hides the drop-down button until the cell is edited; with
             // EditOnEnter the list opens on entering the cell.
@@ -156,7 +163,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             comboBoxClass.AutoComplete = true;
             comboBoxClass.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
             comboBoxClass.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            comboBoxClass.SortMode = DataGridViewColumnSortMode.Automatic;
+            comboBoxClass.SortMode = DataGridViewColumnSortMode.NotSortable;
             comboBoxClass.Width = 150;
             comboBoxClass.ValueType = typeof(System.String);
             _dataGridView.Columns.Add(comboBoxClass);
@@ -166,7 +173,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             comboBoxSymbol.AutoComplete = true;
             comboBoxSymbol.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
             comboBoxSymbol.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
-            comboBoxSymbol.SortMode = DataGridViewColumnSortMode.Automatic;
+            comboBoxSymbol.SortMode = DataGridViewColumnSortMode.NotSortable;
             comboBoxSymbol.Width = 150;
             comboBoxSymbol.ValueType = typeof(System.String);
             _dataGridView.Columns.Add(comboBoxSymbol);
@@ -455,6 +462,7 @@ namespace Autodesk.AdvanceSteelLink.Application
                     }
                 }
             }
+            selectSymbolsForm.Dispose();
 
             // Refreshes lists in place without clearing rows, so newly loaded families and types
             // become selectable while existing selections are re-evaluated.
