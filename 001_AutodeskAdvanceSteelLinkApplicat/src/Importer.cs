@@ -43,10 +43,12 @@ namespace Autodesk.AdvanceSteelLink.Application
 
             if (familyArrayResolved.Any())
             {
-                ImportMappingDlg dlg = new ImportMappingDlg(familyArrayResolved, uiApp);
-                System.Windows.Forms.DialogResult result = dlg.ShowDialog(uiApp.MainWindowHandle);
-                if ( result == System.Windows.Forms.DialogResult.Cancel )
-                    return true;
+                using (ImportMappingDlg dlg = new ImportMappingDlg(familyArrayResolved, uiApp))
+                {
+                    System.Windows.Forms.DialogResult result = dlg.ShowDialog(uiApp.MainWindowHandle);
+                    if ( result == System.Windows.Forms.DialogResult.Cancel )
+                        return true;
+                }
             }
 
             // collect all level and materials

@@ -1222,8 +1222,8 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
         FamilyDescriptorArray unresolved = FamilyMappingUtils.Instance.ResolveDescriptors(fdService, new ProfileDataProvider(), RevitLinkUtils.getActiveDocument(App), RevitLinkUtils.GetDescriptors(modelObjects.Cast<IGREXObject>()));
         if (unresolved.Any())
         {
-          ImportMappingDlg dlg = new ImportMappingDlg(unresolved, App);
-          dlg.ShowDialog();
+          using (ImportMappingDlg dlg = new ImportMappingDlg(unresolved, App))
+            dlg.ShowDialog();
         }
         return true;
       }, null);
