@@ -335,9 +335,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                 List<Polyline3d> cutOuts = new List<Polyline3d>();
 
                 var dw = groupedDoorsAndWindows[gi].FirstOrDefault();
+                Document famDoc = null;
                 try
                 {
-                    var famDoc = doc.EditFamily(dw.Symbol.Family);
+                    famDoc = doc.EditFamily(dw.Symbol.Family);
 
                     foreach (var op in new FilteredElementCollector(famDoc).OfClass(typeof(Opening)))
                     {
@@ -345,9 +346,11 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                     }
 
                     famDoc.Close(false);
+                    famDoc = null;
                 }
                 catch (Exception)
                 {
+                    famDoc?.Close(false);
                     continue;
                 }
 
@@ -364,8 +367,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                                 transform.BasisZ.ToVector3d());
                             foreach (var contour in cutOuts)
                             {
-                                contour.TransformBy(m);
-                                polyList.Add(contour);
+                                var placed = new Polyline3d(contour);
+                                placed.TransformBy(m);
+                                polyList.Add(placed);
                             }
                         }
                     }
