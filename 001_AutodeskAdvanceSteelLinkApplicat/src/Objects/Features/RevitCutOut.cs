@@ -384,6 +384,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                 }
                 catch (Exception)
                 {
+                    if (ret != null)
+                    {
+                        doc.Delete(ret.Id);
+                    }
                     ret = null;
                 }
             }
