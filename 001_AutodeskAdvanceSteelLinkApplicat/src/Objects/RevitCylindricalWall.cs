@@ -74,7 +74,14 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             _featManager.SetFromRevit(doc, reference, Autodesk.AdvanceSteel.Geometry.Matrix3d.kIdentity, true);
 
             Autodesk.Revit.DB.Wall wall = elem as Autodesk.Revit.DB.Wall;
-            ComputeContour(wall);
+            try
+            {
+                ComputeContour(wall);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             if (wall.Location != null && wall.Location is LocationCurve)
             {
                 Autodesk.Revit.DB.Curve curve = (wall.Location as LocationCurve).Curve as Autodesk.Revit.DB.Curve;
@@ -143,7 +150,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             catch (Exception)
             {
-
+                if (rWall != null && rWall.IsValidObject)
+                    rWall.Document.Delete(rWall.Id);
+                rWall = null;
             }
             return rWall;
         }
@@ -250,7 +259,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
