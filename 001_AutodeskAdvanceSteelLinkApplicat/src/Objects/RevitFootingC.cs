@@ -301,6 +301,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             catch (Exception e)
             {
+                throw;
             }
         }
 
