@@ -254,7 +254,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 angle = Math.PI / 2;
             }
 
-            angle = angle + angle;
+            angle = angle + Angle;
 
             LocationPoint locationPoint = (LocationPoint)element.Location;
             if (locationPoint != null && !angle.ISEQUAL(0.0))
