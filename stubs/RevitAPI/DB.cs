@@ -41,6 +41,8 @@ namespace Autodesk.Revit.DB
     public virtual string Name { get; set; } = string.Empty;
     public Category Category { get; internal set; }
     public virtual Location Location { get; internal set; }
+    /// <summary>The element is valid while its document holds it.</summary>
+    public bool IsValidObject => Document?.GetElement(Id) == this;
 
     /// <summary>A built-in parameter comes into being on first use, holding no value; one that the
     /// element takes from its type or its host holds that value, read-only.</summary>
@@ -610,6 +612,7 @@ namespace Autodesk.Revit.DB
     public FilteredElementCollector WhereElementIsNotElementType() { _elements = _elements.Where(e => !(e is ElementType)).ToList(); return this; }
 
     public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
+    public int GetElementCount() => _elements.Count();
 
     public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

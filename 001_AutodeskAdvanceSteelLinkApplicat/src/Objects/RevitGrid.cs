@@ -116,12 +116,12 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         return;
 
       Document doc = RevitLinkUtils.getActiveDocument(app);
+      Autodesk.Revit.DB.Grid grid = null;
 
       try
       {
         string strOldName = element.Name;
         Autodesk.Revit.DB.Grid oldGrid = element as Autodesk.Revit.DB.Grid;
-        Autodesk.Revit.DB.Grid grid = null;
 
         if (gridLine != null)
         {
@@ -166,7 +166,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         grid.Name = strOldName;
       }
       catch (Exception)
-      { }
+      {
+        if (grid != null && grid.IsValidObject && element != null && element.IsValidObject)
+          doc.Delete(grid.Id);
+      }
     }
 
     private static Dictionary<int, KeyValuePair<ADVANCEEXCHANGEMODELLib21.GARRONOGrid, List<RevitGrid>>> s_dictAxesToGridsMapping = new Dictionary<int, KeyValuePair<ADVANCEEXCHANGEMODELLib21.GARRONOGrid, List<RevitGrid>>>();
@@ -296,7 +299,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
           if (startPoint.Z == view.GenLevel.Elevation)
           {
-            convertedLineToReturn = Line.CreateUnbound(
+            convertedLineToReturn = Line.CreateBound(
               new XYZ(startPoint.X, startPoint.Y, startPoint.Z + viewOffset),
               new XYZ(endPoint.X, endPoint.Y, endPoint.Z + viewOffset));
           }
@@ -876,8 +879,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       }
 
       int j = 1;
+      int maxTries = new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Grid)).GetElementCount() + 1;
 
-      while (!nameIsUsed)
+      while (!nameIsUsed && j <= maxTries)
       {
         string name = template._viewName + " - " + j.ToString();
 
@@ -942,7 +946,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 catch (Exception)
                 { }
               }
-              else if (m_SpecificViews.Count <= 1)
+              else if (specialView != m_SpecificViews[0])
               {
                 bool bFoundFit = false;
 
