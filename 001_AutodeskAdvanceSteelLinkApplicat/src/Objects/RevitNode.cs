@@ -48,8 +48,6 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                         double distance1 = Origin.DistanceTo(line.CADStart.ToXYZ());
                         double distance2 = Origin.DistanceTo(line.CADEnd.ToXYZ());
                         bool isFirstClosest = distance1 < distance2;
-                        if (Settings.AllowFamilyMapping)
-                            isFirstClosest = !isFirstClosest;
                         int loadCase = 0;
                         foreach (var record in kvp.Value)
                         {
@@ -132,7 +130,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             {
                 return new Dictionary<ElementId, List<object[]>>();
             }
-            Dictionary<ElementId, List<object[]>> dictionary = null;
+            Dictionary<ElementId, List<object[]>> dictionary = new Dictionary<ElementId, List<object[]>>();
             try
             {
                 MethodInfo method = analyser.GetType().GetMethod("GetResultsAccessFromHub");
