@@ -322,6 +322,8 @@ namespace Autodesk.Revit.DB
     public bool IsModifiable => OpenTransactions.OfType<Transaction>().Any();
     public bool IsReadOnly => false;
     public bool IsFamilyDocument { get; }
+    /// <summary>The document is valid while it is open.</summary>
+    public bool IsValidObject => Application.OpenDocuments.Contains(this);
     public DisplayUnit DisplayUnitSystem => DisplayUnit.METRIC;
     public Units GetUnits() => _units;
     public BindingMap ParameterBindings => _bindings;

@@ -258,6 +258,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             _isAdaptive = IsAdaptiveComponent(refElement);
 
             ReadDataFromExtensibleStorage(refElement);
+            if (!_isAdaptive && _plateData == null) { return false; }
 
             if (_isAdaptive)
             {
@@ -994,9 +995,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         private Autodesk.Revit.DB.FamilyInstance CreatePlateOnTheFly(UIApplication app, Document revitDoc, string strFamilyTemplate)
         {
             Autodesk.Revit.DB.FamilyInstance rvtElementSlab = null;
+            Document rvtFamilyDoc = null;
             try
             {
-                var rvtFamilyDoc = app.Application.NewFamilyDocument(strFamilyTemplate);
+                rvtFamilyDoc = app.Application.NewFamilyDocument(strFamilyTemplate);
 
                 if (rvtFamilyDoc == null) { return rvtElementSlab; }
 
@@ -1005,6 +1007,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 {
                     string strFamilyTemplate2 = RevitPlateObsolete.FamilyPlate + _id.ToString();
                     string path = RevitFamily.SaveAsAndCloseFamily(rvtFamilyDoc, strFamilyTemplate2);
+                    rvtFamilyDoc = null;
 
                     // and insert the new family into the current document
                     Autodesk.Revit.DB.FamilySymbol symbol = RevitFamily.LoadFamily(revitDoc, path, strFamilyTemplate2);
@@ -1018,9 +1021,17 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
                     RevitFamily.DeleteFamilyFile(path);
                 }
+                else
+                {
+                    rvtFamilyDoc.Close(false);
+                }
             }
             catch (System.Exception)
             {
+                if (rvtFamilyDoc != null && rvtFamilyDoc.IsValidObject)
+                {
+                    rvtFamilyDoc.Close(false);
+                }
             }
 
             return rvtElementSlab;
@@ -1083,6 +1094,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             catch (System.Exception)
             {
+                _plateData = null;
             }
         }
 
