@@ -23,7 +23,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
     public RevitPolyBeam()
     {
       _ALDENORSegments = new List<GARRONOBeam>();
-      _RVTSegments = new List<Element>();
+      if (_RVTSegments == null)
+        _RVTSegments = new List<Element>();
     }
 
     public override IGREXObject GetALDENORObject(GARRONOModel model)
@@ -169,6 +170,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         _RVTSegments.Add(result);
       }
+
+      // Separator so segments of different poly beams are not treated as adjacent
+      _RVTSegments.Add(null);
 
       Settings.DisableJoin = disableJoinOld;
 
