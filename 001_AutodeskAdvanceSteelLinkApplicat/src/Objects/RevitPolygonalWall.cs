@@ -148,6 +148,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             catch (Exception)
             {
+                if (rvtWall != null && rvtWall.IsValidObject)
+                    rvtWall.Document.Delete(rvtWall.Id);
+                return null;
             }
 
             return rvtWall;
