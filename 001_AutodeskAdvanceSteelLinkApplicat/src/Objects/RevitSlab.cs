@@ -160,7 +160,12 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         _featManager.CreateToRevit(doc, new Reference(flr));
       }
-      catch (Exception) { }
+      catch (Exception)
+      {
+        if (flr != null && flr.IsValidObject)
+          doc.Delete(flr.Id);
+        flr = null;
+      }
       return flr;
     }
 
