@@ -96,6 +96,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             }
             catch (System.Exception ex)
             {
+                Utils.ExceptionDumper.DumpException(ex);
             }
         }
         private FileTypeReportGenerator _fileType;
