@@ -44,7 +44,14 @@ namespace Autodesk.AdvanceSteelLink.Application
       var moveDialog = new System.Windows.Forms.NativeWindow();
       moveDialog.AssignHandle(handle);
 
-      return ShowDialog(moveDialog);
+      try
+      {
+        return ShowDialog(moveDialog);
+      }
+      finally
+      {
+        moveDialog.ReleaseHandle();
+      }
     }
 
     private void PopulateView()
@@ -66,11 +73,11 @@ namespace Autodesk.AdvanceSteelLink.Application
 
     private void button_ok_Click(object sender, EventArgs e)
     {
-      // Only items in Items, those passing the current filter, are read; a checked type hidden by
-      // the search is left out.
-      _familySelectedSymbols.AddRange(listView1.Items.OfType<ListViewItem>()
+      // All items are read, hidden ones included, so a checked type hidden by the search is kept.
+      _familySelectedSymbols.AddRange(listView1.VisibleItems
         .Where(x => x.Checked)
-        .Select(x => x.Text));
+        .Select(x => x.Text)
+        .OrderBy(x => x, StringComparer.CurrentCulture));
     }
 
     private void button_clear_Click(object sender, EventArgs e)
