@@ -177,7 +177,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     R1 = UnitUtils.ConvertFromInternalUnits(col.InnerFillet, UnitTypeId.Meters);
                     R2 = 0;
                     H2 = R1 + tf;
-                    H1 = 0.5 * h;
+                    H1 = UnitUtils.ConvertFromInternalUnits(col.CentroidHorizontal, UnitTypeId.Meters);
                     H3 = 0;
                     W1 = 0;
                     var profile_U = new GARRONOSectionTypeUClass();
