@@ -143,7 +143,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             // Make a check for really big files, we don't want to keep too much information
             if (!CheckedForBigSize())
             {
-                CheckForBigSize();
+                try
+                {
+                    CheckForBigSize();
+                }
+                catch (Exception)
+                {
+                }
                 SetCheckedForBigSize(true);
             }
 
