@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -106,10 +107,22 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         {
             if (image == null)
                 return null;
-            var src = Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), System.IntPtr.Zero,
-                System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            return src;
+            System.IntPtr hBitmap = image.GetHbitmap();
+            try
+            {
+                var src = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero,
+                    System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                return src;
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(System.IntPtr hObject);
 
         public static Point3d ToPoint3d(this XYZ point)
         {
@@ -1017,7 +1030,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
                 angleStep = angle / numSteps;
 
-                pnts = new List<Point3d>(numSteps);
+                pnts = new List<Point3d>(numSteps) { start };
                 for (int i = 0; i < numSteps - 1; ++i)
                 {
                     nz = nz.RotateBy(angleStep, info.Normal);
