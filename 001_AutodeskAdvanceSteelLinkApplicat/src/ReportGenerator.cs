@@ -39,7 +39,7 @@ namespace Autodesk.AdvanceSteelLink.Application
 
         public void DecorateFileName()
         {
-            string decorate = System.DateTime.Now.ToString("dd_MMMM_yyyy_hh_mm");
+            string decorate = System.DateTime.Now.ToString("dd_MMMM_yyyy_HH_mm");
             if (FileType() == FileTypeReportGenerator.eRtf)
             {
                 decorate = decorate + ".rtf";

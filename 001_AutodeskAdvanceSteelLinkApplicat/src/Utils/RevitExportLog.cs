@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.AdvanceSteelLink.Application.Utils
@@ -91,7 +90,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             titleLine = "Date : ";
             titleLine += DateTime.Now.ToString("dd MMMM yyyy ");
             titleLine += "Time : ";
-            titleLine += DateTime.Now.ToString("hh:mm");
+            titleLine += DateTime.Now.ToString("HH:mm");
             report.AddReportLine(titleLine);
 
             string docInfo = "";
@@ -121,11 +120,11 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 report.AddReportLine(sHeaderLine);
                 report.AddReportLine("\n");
 
-                Parallel.ForEach(_logEntries, entry =>
+                foreach (var entry in _logEntries)
                 {
                     string sLine = string.Format(format, entry.CategoryName, entry.Name, entry.Id.ToString());
                     report.AddReportLine(sLine);
-                });
+                }
             }
             lineValue = Path.Combine(Path.GetTempPath(), "ASAC_Export_log ");
             report.SetFileName(lineValue);
