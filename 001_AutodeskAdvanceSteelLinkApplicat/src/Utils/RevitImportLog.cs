@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using ADVANCEEXCHANGEMODELLib21;
 using Autodesk.AdvanceSteelLink.Mapping;
 using Autodesk.Revit.DB;
@@ -121,7 +120,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             reportText = "Date : ";
             reportText += System.DateTime.Now.ToString("dd MMMM yyyy ");
             reportText += "Time : ";
-            reportText += System.DateTime.Now.ToString("hh:mm");
+            reportText += System.DateTime.Now.ToString("HH:mm");
             report.AddReportLine(reportText);
 
             reportText = "";
@@ -142,14 +141,14 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
             // Writes one line per type with its label and count, including types whose count is
             // zero.
-            Parallel.ForEach(_dict, entry => { report.AddReportLine(entry.Value.Name + " : " + entry.Value.Count); });
+            foreach (var entry in _dict) { report.AddReportLine(entry.Value.Name + " : " + entry.Value.Count); }
 
             // The error heading and messages are written only when at least one import produced no
             // element.
             if (_errorMessages.Count > 0)
             {
                 report.AddReportLine(ResourceManager.GetString("R202"));
-                Parallel.ForEach(_errorMessages, entry => { report.AddReportLine(entry); });
+                foreach (var entry in _errorMessages) { report.AddReportLine(entry); }
             }
 
             // The log file is placed in the system temp folder and written by the report
