@@ -85,7 +85,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             var altitudeObject = level.AltSup; // Dimensions in meters
             var doc = RevitLinkUtils.getActiveDocument(app);
 
-            if (!DocumentLevels.Any())
+            if (!DocumenteViewPlanes.Any())
             {
                 DocumenteViewPlanes.AddRange(Utilities.GetElementsFromModel<Autodesk.Revit.DB.ViewPlan>(doc));
             }
@@ -228,7 +228,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             {
                 level.Name = newName;
             }
-            catch (Exception) { }
+            catch (Exception) { return; }
             foreach (var item in DocumenteViewPlanes.Cast<ViewPlan>().Where(param => param.GenLevel != null && param.GenLevel.Id.Value == level.Id.Value && param.Name.Contains(oldName)))
             {
                 try
