@@ -159,6 +159,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             }
 			catch (Exception)
 			{ 
+				//restore original shared param file
+				App.Application.SharedParametersFilename = originalParameterFile;
+
 				if (transaction != null && transaction.HasStarted())
 				{
 					transaction.RollBack();
@@ -362,8 +365,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 					XYZ endPntRevitTMP = GetCurveEndPoint(curve, 1);
 					Point3d startPnt = startPntRevitTMP.ToPoint3d();
 					Point3d endPnt = endPntRevitTMP.ToPoint3d();
-					polylineGlobal.Append(endPnt);
 					polylineGlobal.Append(startPnt);
+					polylineGlobal.Append(endPnt);
 				}
 			}
 			if (!hasInitArc)
@@ -681,7 +684,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 								_bitmaps.Add(image);
 						}
 					}
-					if (nCounter < _bitmaps.Count)
+					if (nCounter > 0 && nCounter <= _bitmaps.Count)
 						ret = _bitmaps[nCounter - 1];
 				}
 			}
@@ -1047,7 +1050,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 						{
 							if (lineConcrete == null && material.MaterialType == eMaterialType.kConcrete)
 								lineConcrete = line;
-							else if (lineSteel == null)
+							else if (lineSteel == null && material.MaterialType != eMaterialType.kConcrete)
 								lineSteel = line;
 						}
 					}
