@@ -329,6 +329,8 @@ namespace Autodesk.Revit.DB
     private readonly HashSet<ElementId> _temporaryHidden = new HashSet<ElementId>();
 
     public ViewType ViewType { get; internal set; }
+    /// <summary>No view here is a template.</summary>
+    public bool IsTemplate => false;
     public void HideElements(ICollection<ElementId> elementIds) { foreach (var id in elementIds) _hidden.Add(id); }
     public void HideElementsTemporary(ICollection<ElementId> elementIds) { foreach (var id in elementIds) _temporaryHidden.Add(id); }
     public void DisableTemporaryViewMode(TemporaryViewMode mode) => _temporaryHidden.Clear();

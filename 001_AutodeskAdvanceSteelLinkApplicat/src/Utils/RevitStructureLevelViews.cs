@@ -12,7 +12,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             var plansCollector = new FilteredElementCollector(revitDoc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>();
             foreach (ViewPlan view in plansCollector)
             {
-                if (view.ViewType == ViewType.EngineeringPlan && view.Discipline == ViewDiscipline.Structural)
+                if (view.ViewType == ViewType.EngineeringPlan && view.Discipline == ViewDiscipline.Structural && !view.IsTemplate && view.GenLevel != null)
                 {
                     var found = plans.FirstOrDefault(vp => vp.GenLevel.Id == view.GenLevel.Id);
                     if (found != null)
