@@ -440,7 +440,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             string newFloorType = FLOOR_TYPE_PREFIX + slab.Thickness.ToString("0.###") + " " + slab.MaterialId;
             var list = GenericTypes.GetValue<List<FloorType>>(typeof(FloorType));
 
-            FloorType fType = FloorTypeCreator.Create(doc, list.ElementAt(1), newFloorType, slab.Thickness, material.Id);
+            FloorType fType = FloorTypeCreator.Create(doc, list.FirstOrDefault<FloorType>(), newFloorType, slab.Thickness, material.Id);
 
             AddNewType(fType);
 
@@ -558,7 +558,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     {
                         foreach (var symId in symbolIds)
                         {
-                            var element = doc.GetElement(symbolIds.First());
+                            var element = doc.GetElement(symId);
 
                             if (element != null && element is FamilySymbol)
                             {
