@@ -647,7 +647,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             section.Class = "I";
             break;
           case StructuralSectionShape.WideFlanges:
-            section.Class = "W";
+            section.Class = "I";
             break;
           case StructuralSectionShape.BuildUpCTaper:
           case StructuralSectionShape.BuildUpC:
