@@ -155,7 +155,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 				App.Application.SharedParametersFilename = originalParameterFile;
 
 				if (transaction != null)
+				{
 					transaction.Commit();
+					transaction.Dispose();
+				}
             }
 			catch (Exception)
 			{ 

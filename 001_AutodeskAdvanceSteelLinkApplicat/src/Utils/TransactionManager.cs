@@ -30,6 +30,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 						transaction.SetFailureHandlingOptions(options);
 					}
 					transaction.Commit();
+					transaction.Dispose();
 				}
 			}
 			catch (Exception)
