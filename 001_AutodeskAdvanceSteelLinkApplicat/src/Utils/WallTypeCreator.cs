@@ -22,7 +22,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             }
             catch (Exception)
             {
-
+                if (result != null)
+                    doc.Delete(result.Id);
+                result = null;
             }
             return result;
         }
