@@ -53,7 +53,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
 
         public GeomMatrix3d Transpose()
         {
-            var temp = this;
+            var temp = new GeomMatrix3d { m_data = (double[,])m_data.Clone() };
             temp.TransposeIt();
             return temp;
         }
@@ -200,7 +200,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
  
         public GeomMatrix3d Inverse()
         {
-            var temp = this;
+            var temp = new GeomMatrix3d { m_data = (double[,])m_data.Clone() };
             temp.Invert();
             return temp;
         }
