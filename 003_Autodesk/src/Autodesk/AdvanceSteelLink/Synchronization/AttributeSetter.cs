@@ -107,6 +107,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
                         if (filerObj != null)
                         {
                             (filerObj as Plate).Thickness = ((IGREXPlate)fileObject).Thickness.MeterToMM();
+                            result = true;
                             fabricationTransaction.Commit();
                         }
                     }
