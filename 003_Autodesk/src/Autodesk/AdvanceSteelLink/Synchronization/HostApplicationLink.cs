@@ -956,7 +956,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
       if (element.IsOldSteelPlate())
       {
         success &= TransactionManager.StartAndCommit(doc, ResourceManager.GetString("S128"), () => RevitPlateObsolete.ConvertOldPlateToASPlate(doc, fileObject as IGREXPlate, element, App), null);
-        return string.Empty;
+        return success ? string.Empty : null;
       }
       else if (fileObject is IGREXJoint)   // Transactions should be splitted, attribute by attribute
       {
@@ -978,8 +978,8 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
         }, null);
       }
 
-      // Returns an empty string whatever the value of success.
-      return string.Empty;
+      // Returns an empty string on success, null otherwise.
+      return success ? string.Empty : null;
     }
 
     /// <summary>
@@ -1164,7 +1164,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
         }
         directory += @"\" + "IncompatibleSyncElements.txt";
         // Any write or lookup failure, including an object that is not an IGREXObject, is
-        // swallowed and no message is shown.
+        // reported to the user in a message.
         try
         {
           using (StreamWriter sw = new StreamWriter(directory))
@@ -1184,8 +1184,9 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             MessageBox.Show(ResourceManager.GetString("S127") + directory, ResourceManager.GetString("S100"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
           }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+          MessageBox.Show(ex.Message, ResourceManager.GetString("S100"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
       }
     }
