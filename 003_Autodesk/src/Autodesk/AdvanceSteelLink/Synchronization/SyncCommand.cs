@@ -127,9 +127,9 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             string hostPath = RevitLinkUtils.getActiveDocument(app).PathName;
             if (!string.IsNullOrEmpty(hostPath))
             {
-                // Only the file name without folder or extension is passed; an unsaved document
-                // uses the Documents folder instead.
-                filepath = Path.GetFileNameWithoutExtension(hostPath);
+                // The folder of the saved document is passed; an unsaved document uses the
+                // Documents folder instead.
+                filepath = Path.GetDirectoryName(hostPath);
             }
             else
             {
@@ -220,8 +220,9 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
                     tg.Dispose();
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                ExceptionDumper.DumpException(ex);
             }
             finally
             {
