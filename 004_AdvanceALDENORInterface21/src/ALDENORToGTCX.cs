@@ -48,14 +48,14 @@ namespace AdvanceALDENORInterface21
             string strFileExtentionName = GetFileExtentionName(documentPath);
 
             // The content type is built from the extension, so "card.aldenor" is stored as "data/aldenor".
-            var strExtentionMIMEType = "data/" + strFileExtentionName;
+            var strExtentionMIMEType = strFileExtentionName.Length > 0 ? "data/" + strFileExtentionName : "application/octet-stream";
 
             using (Package package = System.IO.Packaging.Package.Open(packagePath, FileMode.Create))
             { 
 
                 // The part URI is ALDENORFolder plus the file name. With ALDENORFolder "Docs" and
-                // "C:\Cards\card.aldenor" it becomes "/Docs/card.aldenor". The readers below treat the
-                // first part returned by GetParts as this document.
+                // "C:\Cards\card.aldenor" it becomes "/Docs/card.aldenor". The readers below find
+                // this document through the package relationship.
                 PackagePart documentPart = package.CreatePart(uriDocumentTarget, strExtentionMIMEType, CompressionOption.Normal);
                 // Copy the data to the Document Part
                 using (FileStream fileStream = new FileStream(documentPath, FileMode.Open, FileAccess.Read))
@@ -130,9 +130,8 @@ namespace AdvanceALDENORInterface21
         /// <param name="sPathName"></param>
         public void ExtractPackage(string packagePath, string NCID, string sPathName)
         {
-            // FileMode.Open with no access argument requests read and write, so the package file
-            // must be writable even though it is only read.
-            using (FileStream fileStream = new FileStream(packagePath, FileMode.Open))
+            // The package file is opened for reading only.
+            using (FileStream fileStream = new FileStream(packagePath, FileMode.Open, FileAccess.Read))
             {
                 // sPathName is the output folder and NCID the relationship ID; the callee takes
                 // them in that order.
@@ -164,7 +163,7 @@ namespace AdvanceALDENORInterface21
             using (Package package = Package.Open(packagePath, FileMode.Open, FileAccess.Read))
             {
                 // On a package with no parts this is null and the next line throws.
-                PackagePart firstPart = (package.GetParts()).FirstOrDefault();
+                PackagePart firstPart = GetDocumentPart(package);
                 strALDENORFileName = Path.Combine(extractPath, GetPartFileName(firstPart.Uri));
             }
             strExtractPath = extractPath;
@@ -192,6 +191,17 @@ namespace AdvanceALDENORInterface21
             // Last URI segment, unescaped, so "/References/My%20File.pdf" gives "My File.pdf".
             var segments = partUri.ToString().Split('/');
             return Path.GetFileName(Uri.UnescapeDataString(segments[segments.Length - 1]));
+        }
+
+        private static PackagePart GetDocumentPart(Package package)
+        {
+            // The central part is the target of the package-level document relationship.
+            foreach (PackageRelationship relationship in package.GetRelationshipsByType(
+                "http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument"))
+            {
+                return package.GetPart(PackUriHelper.ResolvePartUri(relationship.SourceUri, relationship.TargetUri));
+            }
+            return (package.GetParts()).FirstOrDefault();
         }
         /// <summary>
         /// UnzipALDENORFileFromStream
@@ -238,6 +248,7 @@ namespace AdvanceALDENORInterface21
             }
             using (Package package = System.IO.Packaging.Package.Open(source, FileMode.Open, FileAccess.Read))
             {
+                PackagePart documentPart = GetDocumentPart(package);
                 foreach (PackagePart part in package.GetParts())
                 {
                     var path = Path.Combine(baseFolder, GetPartFileName(part.Uri));
@@ -253,6 +264,9 @@ namespace AdvanceALDENORInterface21
                     }
                     catch (Exception ex)
                     {
+                        // A reference that cannot be written is skipped; the document must be.
+                        if (PackUriHelper.ComparePartUri(part.Uri, documentPart.Uri) == 0)
+                            throw;
                     }
                 }
             }
@@ -300,7 +314,7 @@ namespace AdvanceALDENORInterface21
         }
 
         /// <summary>
-        /// The three output arrays stay index-aligned: one entry per relationship of the first
+        /// The three output arrays stay index-aligned: one entry per relationship of the document
         /// part.
         /// </summary>
         public void GetExternalReferencesInfo(string packagePath, out string[] arrIDs, out string[] arrReferenceNames, out string[] arrReferenceTypes)
@@ -311,8 +325,8 @@ namespace AdvanceALDENORInterface21
 
             using (Package package = Package.Open(packagePath, FileMode.Open, FileAccess.Read))
             {
-                PackagePart firstPart = (package.GetParts()).FirstOrDefault();
-                // Only relationships from the first part are listed, which are the reference links
+                PackagePart firstPart = GetDocumentPart(package);
+                // Only relationships from the document part are listed, which are the reference links
                 // CreatePackage added, with the IDs it was given.
                 PackageRelationshipCollection relationshipCol = firstPart.GetRelationships();
                 foreach (PackageRelationship relationship in relationshipCol)
@@ -338,7 +352,7 @@ namespace AdvanceALDENORInterface21
         }
 
         /// <summary>
-        /// Writes only the part targeted by the first-part relationship whose ID equals NCID. An
+        /// Writes only the part targeted by the document-part relationship whose ID equals NCID. An
         /// unknown ID writes nothing.
         /// </summary>
         private void UnzipSpecificFileFromStream(Stream source, string baseFolder, string NCID)
@@ -348,10 +362,10 @@ namespace AdvanceALDENORInterface21
             {
                 Directory.CreateDirectory(baseFolder);
             }
-            // The package stream is opened for both reading and writing.
-            using (Package package = System.IO.Packaging.Package.Open(source, FileMode.Open))
+            // The package stream is opened for reading only.
+            using (Package package = System.IO.Packaging.Package.Open(source, FileMode.Open, FileAccess.Read))
             {
-                PackagePart part = (package.GetParts()).FirstOrDefault();
+                PackagePart part = GetDocumentPart(package);
                 PackageRelationshipCollection relationship = part.GetRelationships();
                 foreach (PackageRelationship pr in relationship)
                 {
@@ -375,7 +389,7 @@ namespace AdvanceALDENORInterface21
                         }
                         catch (Exception ex)
                         {
-                            return;
+                            throw;
                         }
                     }
                 }
