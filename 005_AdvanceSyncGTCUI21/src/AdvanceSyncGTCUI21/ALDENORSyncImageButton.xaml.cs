@@ -97,6 +97,7 @@ namespace AdvanceSyncGTCUI21
             if ((ButtonFontSize == "0") || (!int.TryParse(ButtonFontSize, out bFontSize)))
             { // If our Button Font size is not defined, set a default Size
                 ButtonFontSize = "14";
+                bFontSize = 14;
             }
 
             // Check if we have defined an icon for our image button, if not, hide the default area
