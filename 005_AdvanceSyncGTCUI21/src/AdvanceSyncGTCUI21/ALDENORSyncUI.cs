@@ -98,7 +98,18 @@ namespace AdvanceSyncGTCUI21
             {
                 if (_SyncWindow != null)
                 {
-                    _SyncWindow.Update(); 
+                    // Run the update on the window's thread when called from another thread
+                    if (_SyncWindow.Dispatcher.CheckAccess())
+                    {
+                        _SyncWindow.Update();
+                    }
+                    else
+                    {
+                        _SyncWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
+                        {
+                            _SyncWindow.Update();
+                        }));
+                    }
 
                 }
             }
