@@ -466,11 +466,14 @@ namespace AdvanceSyncGTCUI21
 
                     // the hidden colomns are kept in two lists
                     // (hidden from model objects and hidden from element file)
-                    if (_VisibleColumns.Contains(fldKey) && !bDuringRefresh)
+                    if (_VisibleColumns.Contains(fldKey))
                     {
                         // A column is shown only on a first fill whose saved keys include its key.
-                        // During a refresh, every newly built column goes to a hidden list.
-                        gridItems.Columns.Add(gc);
+                        // During a refresh, a column whose key is already shown is not built again.
+                        if (!bDuringRefresh)
+                        {
+                            gridItems.Columns.Add(gc);
+                        }
                     }
                     else
                     {
@@ -729,6 +732,7 @@ namespace AdvanceSyncGTCUI21
                                             IntPtr h = img.GetHbitmap();
                                             colItem.Image = Imaging.CreateBitmapSourceFromHBitmap(h, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                                             NativeMethods.DeleteObject(h);
+                                            img.Dispose();
 
                                             NativeMethods.DeleteObject(hBmp);
                                         }
