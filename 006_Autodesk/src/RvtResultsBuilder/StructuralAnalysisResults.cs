@@ -63,7 +63,7 @@ namespace RvtResultsBuilder
                             GetResultsAccessFromAnalyticalModel(doc, owner as AnalyticalElement, out resultCollection);
                             foreach (var kvp in resultCollection)
                             {
-                                connObjResults.Add(kvp.Key, kvp.Value);
+                                connObjResults[kvp.Key] = kvp.Value;
                             }
                         }
                     }
