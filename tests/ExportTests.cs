@@ -44,6 +44,7 @@ public class ExportTests
             ground.Name = "Ground";
             Level upper = Level.Create(doc, 10);
             upper.Name = "Upper";
+            steel.Family.StructuralSectionShape = Autodesk.Revit.DB.Structure.StructuralSections.StructuralSectionShape.WideFlanges;
             FamilyInstance beam = doc.Create.NewFamilyInstance(Line.CreateBound(new XYZ(0, 0, 10), new XYZ(20, 0, 10)), steel, upper, StructuralType.Beam);
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).Set(Material.Create(doc, "S355"));
             FamilyInstance column = doc.Create.NewFamilyInstance(new XYZ(20, 0, 0), steel, ground, StructuralType.Column);
@@ -66,7 +67,7 @@ public class ExportTests
             Assert.Equal(42, exportedBeam.ID);
             AssertPoint(0, 0, 3.048, exportedBeam.CADStart);
             AssertPoint(6.096, 0, 3.048, exportedBeam.CADEnd);
-            Assert.Equal("HEA200", exportedBeam.SectionStart.Name);
+            Assert.Equal(new[] { "HEA200", "I" }, new[] { exportedBeam.SectionStart.Name, exportedBeam.SectionStart.Class });
             Assert.Equal("S355", exportedBeam.Material.Name);
             Assert.Equal("Upper", exportedBeam.Level.Name);
             Assert.Contains(exportedBeam.Material, objects);
@@ -139,20 +140,29 @@ public class ExportTests
         for (int t = 0; t < types.Length; t++)
             package.SetLinearResults(analytical, load.Id, types[t], new List<UV> { new UV(0, 2 * t + 1), new UV(20, 2 * t + 2) });
 
-        var model = new GARRONOModelClass();
-        Assert.True(new Exporter(false).Export(Start(doc), model, ""));
-        string file = Path.GetTempFileName();
-        model.SaveToFile(file);
+        // the same with family mapping allowed (a settings key that is not there keeps it from the registry)
+        string key = HardcodedValues.RegSettings;
+        HardcodedValues.RegSettings = @"Software\SteelLinkTests" + Path.GetRandomFileName();
+        foreach (bool familyMapping in new[] { false, true })
+        {
+            Settings.AllowFamilyMapping = familyMapping;
+            var model = new GARRONOModelClass();
+            Assert.True(new Exporter(false).Export(Start(doc), model, ""));
+            Settings.AllowFamilyMapping = false;
+            string file = Path.GetTempFileName();
+            model.SaveToFile(file);
 
-        List<XElement> objects = XDocument.Load(file).Root.Elements("o").ToList();
-        XElement node = objects.Single(o => (string)o.Attribute("t") == "GARRONONode"
-            && (double)o.Elements("v").Single(v => (string)v.Attribute("n") == "Origin").Elements().First() > 6);
-        XElement effort = node.Elements("v").Single(v => (string)v.Attribute("n") == "Effort[]").Elements().Single();
-        Assert.Equal("ULS", (string)effort.Elements().Single(v => (string)v.Attribute("n") == "LoadCase"));
-        Assert.Equal("GARRONOBeam", (string)objects[(int)effort.Elements().Single(v => (string)v.Attribute("n") == "Link").Attribute("ref")].Attribute("t"));
-        var torsor = effort.Elements().Single(v => (string)v.Attribute("n") == "Torsor").Elements().ToDictionary(v => (string)v.Attribute("n"), v => (double)v);
-        // at the end: FX, FY, FZ, MX, MY, MZ as written, the beam's signs turn FZ, MX and MY
-        Assert.Equal(new Dictionary<string, double> { { "Fx", 12 }, { "Fy", 8 }, { "Fz", -10 }, { "Mx", -6 }, { "My", -2 }, { "Mz", 4 } }, torsor);
-        File.Delete(file);
+            List<XElement> objects = XDocument.Load(file).Root.Elements("o").ToList();
+            XElement node = objects.Single(o => (string)o.Attribute("t") == "GARRONONode"
+                && (double)o.Elements("v").Single(v => (string)v.Attribute("n") == "Origin").Elements().First() > 6);
+            XElement effort = node.Elements("v").Single(v => (string)v.Attribute("n") == "Effort[]").Elements().Single();
+            Assert.Equal("ULS", (string)effort.Elements().Single(v => (string)v.Attribute("n") == "LoadCase"));
+            Assert.Equal("GARRONOBeam", (string)objects[(int)effort.Elements().Single(v => (string)v.Attribute("n") == "Link").Attribute("ref")].Attribute("t"));
+            var torsor = effort.Elements().Single(v => (string)v.Attribute("n") == "Torsor").Elements().ToDictionary(v => (string)v.Attribute("n"), v => (double)v);
+            // at the end: FX, FY, FZ, MX, MY, MZ as written, the beam's signs turn FZ, MX and MY
+            Assert.Equal(new Dictionary<string, double> { { "Fx", 12 }, { "Fy", 8 }, { "Fz", -10 }, { "Mx", -6 }, { "My", -2 }, { "Mz", 4 } }, torsor);
+            File.Delete(file);
+        }
+        HardcodedValues.RegSettings = key;
     }
 }

@@ -179,15 +179,22 @@ public class ImportTests
         var section = new GARRONOSectionClass { Name = "R300x500", Class = "R", Standard = "Concrete", Family = eSectionFamily.eLibrary };
         section.put_DoubleParameter("WebWidth", 0.3);
         section.put_DoubleParameter("WebHeight", 0.5);
-        var footing = new GARRONOFootingIClass { Level = ground, Material = concrete, Origin = Point(2, 3, 0) };
+        var footing = new GARRONOFootingIClass { Level = ground, Material = concrete, Origin = Point(2, 3, 0), Angle = 0.3 };
         footing.put_Volume(1.2, 1.0, 0.5);
         var beam = Member(new GARRONOBeamClass(), section, ground, concrete, Point(0, 0, 3), Point(5, 0, 3));
+        var secondBeam = Member(new GARRONOBeamClass(), section, ground, concrete, Point(0, 2, 3), Point(5, 2, 3));
         var wall = ApplicationLinkTests.Surface(new GARRONOWallClass { Level = ground, Material = concrete }, new XYZ(0, 1, 0));
-        foreach (object o in new object[] { ground, concrete, section, footing, beam, wall })
+        var slab = ApplicationLinkTests.Surface(new GARRONOSlabClass { Level = ground, Material = concrete }, new XYZ(0, 0, 1));
+        foreach (object o in new object[] { ground, concrete, section, footing, beam, secondBeam, wall, slab })
             model.AddObject(o);
         var strip = new GARRONOFootingCClass { Level = ground, Material = concrete, Section = section, WallID = wall.ID,
             CADStartPoint = wall.CADStartPoint, CADEndPoint = wall.CADEndPoint, CADBulge = new GARRONOGeometryVectorClass() };
         model.AddObject(strip);
+
+        // a project with a single floor type
+        doc.Delete(new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Skip(1).Single().Id);
+        // a section of concrete members alone asks for a concrete family alone
+        Assert.True(RevitLinkUtils.GetDescriptors(model.Objects.Cast<IGREXObject>()).Single().IsConcrete);
 
         Assert.True(new Importer(false).Import(model, "concrete.smlx"));
 
@@ -198,6 +205,9 @@ public class ImportTests
         Assert.Equal(1.2 / Foot, pad.Symbol.get_Parameter(BuiltInParameter.STRUCTURAL_FOUNDATION_WIDTH).AsDouble(), 6);
         Assert.Equal(0.5 / Foot, pad.Symbol.LookupParameter("Thickness").AsDouble(), 6);
         AssertPoint(2, 3, 0, ((LocationPoint)pad.Location).Point);
+        // turned by its angle, with the quarter turn that a footing facing Y takes
+        Assert.Equal(Math.PI / 2 + 0.3, ((LocationPoint)pad.Location).Rotation, 6);
+        Assert.IsType<Floor>(doc.GetElement(StorageTableUtils.GetReferences(slab.ID).Single()));
         FamilyInstance member = imported(beam.ID);
         Assert.Equal(new[] { "Concrete-Rectangular Beam", "R300x500" }, new[] { member.Symbol.Family.Name, member.Symbol.Name });
         Assert.Equal(0.3 / Foot, member.Symbol.LookupParameter("b").AsDouble(), 6);

@@ -31,6 +31,11 @@ public class PackagesTests
         Assert.Equal("<model/>", File.ReadAllText(extracted));
         gtcx.ExtractPackage(package, "R2", Path.Combine(folder, "out"));
         Assert.Equal("second", File.ReadAllText(Path.Combine(folder, "out", "b.txt")));
+
+        // a document without an extension
+        gtcx.CreatePackage(Write(folder, "card", "<card/>"), package, new string[0], new string[0], "Document", new string[0]);
+        gtcx.ExtractALDENORFile(package, out extracted, out extractPath);
+        Assert.Equal("<card/>", File.ReadAllText(extracted));
     }
 
     [Fact]
