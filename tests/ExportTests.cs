@@ -1,4 +1,4 @@
-// J3: the export of a host document into an exchange model, through Exporter.Export as the
+// The export of a host document into an exchange model, through Exporter.Export as the
 // export command and the synchronization call it.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// J2: an exchange model imported into the host document through Importer.Import (no dialog), and
+// An exchange model imported into the host document through Importer.Import (no dialog), and
 // the rules the import rests on: a section that no family maps, and the exchange ids the document
 // keeps. (The order the kinds are imported in: ApplicationTests.ImportQueueTakesMembersFirstAndJointsLast.)
 using System;

@@ -20,7 +20,7 @@ public class SettingsTests
     static void Handle(SettingsDlg dlg, string handler) =>
         typeof(SettingsDlg).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
 
-    // J1: the dialog shows what the last start stored; OK stores the options and the folders under
+    // The dialog shows what the last start stored; OK stores the options and the folders under
     // the user's registry key, drops the folders taken out of the list, and indexes the folders
     // into the index file of the user folder.
     [Fact]

@@ -1,4 +1,4 @@
-// J4: the Synchronize command as the program joins it (the host link, the manager, the idle
+// The Synchronize command as the program joins it (the host link, the manager, the idle
 // handler), with the window's calls made in the order the window makes them: the window is WPF
 // and does not run here.
 using System;
