@@ -283,7 +283,7 @@ namespace Autodesk.AdvanceSteelLink.Application
 
                 // Looks up the element by both the family name and the type name, since the same
                 // type name can occur in several families.
-                FamilySymbol newWs = new FilteredElementCollector(doc).
+                FamilySymbol familySymbol = new FilteredElementCollector(doc).
                         OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().
                         Where(x => x.Family.Name.Equals(revitSectionClass)
                             && x.Name.Equals(revitSectionSize)).FirstOrDefault();
@@ -291,7 +291,7 @@ namespace Autodesk.AdvanceSteelLink.Application
                 if (!String.IsNullOrEmpty(syncSectionName) &&
                     !String.IsNullOrEmpty(revitSectionClass) &&
                     !String.IsNullOrEmpty(revitSectionSize) &&
-                    newWs != null)
+                    familySymbol != null)
                 {
                     // Registers the section-to-family direction; the next call registers the
                     // reverse with its arguments swapped.
@@ -302,13 +302,13 @@ namespace Autodesk.AdvanceSteelLink.Application
                                                syncSectionStd, syncSectionName,
                                                _unknownDescriptors[i].ObjectType);
 
-                    MappingElement app = new MappingElement(
+                    MappingElement mappingElement = new MappingElement(
                         _unknownDescriptors[i].ObjectType,
                         syncSectionStd, syncSectionName,
                         revitSectionClass, revitSectionSize,
-                        newWs.Id);
+                        familySymbol.Id);
 
-                    FamilyMappingUtils.Instance.AddType(app);
+                    FamilyMappingUtils.Instance.AddType(mappingElement);
                 }
             }
             // The button's DialogResult is OK, so the caller sees OK once the form closes.
@@ -451,11 +451,11 @@ namespace Autodesk.AdvanceSteelLink.Application
                         // and name, because no section has been matched yet; only the object type
                         // derived from the symbol, the family, the type and the element id are
                         // known.
-                        MappingElement app = new MappingElement(loadedSymbol.GetSyncObjectTypeFromSymbol(), FamilyMappingUtils.MissingKey, FamilyMappingUtils.MissingKey, loadedSymbol.Family.Name, symbolName,
+                        MappingElement mappingElement = new MappingElement(loadedSymbol.GetSyncObjectTypeFromSymbol(), FamilyMappingUtils.MissingKey, FamilyMappingUtils.MissingKey, loadedSymbol.Family.Name, symbolName,
                loadedSymbol
                            .Id);
 
-                        FamilyMappingUtils.Instance.AddType(app);
+                        FamilyMappingUtils.Instance.AddType(mappingElement);
                         // Runs for every loaded type, so the same file is indexed once per
                         // selected type.
                         indexingService.IndexFile(fileName);

@@ -62,19 +62,19 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                         PrintMessage(") ");
                     }
                 }
-                int tmp;
+                int offset;
                 if (frame.GetILOffset() != 0)
                 {
                     PrintMessage("+ ");
-                    tmp = frame.GetILOffset();
-                    PrintMessage(tmp.ToString());
+                    offset = frame.GetILOffset();
+                    PrintMessage(offset.ToString());
                     PrintMessage(" bytes(IL) ");
                 }
                 if (frame.GetNativeOffset() != 0)
                 {
                     PrintMessage("+ ");
-                    tmp = frame.GetNativeOffset();
-                    PrintMessage(tmp.ToString());
+                    offset = frame.GetNativeOffset();
+                    PrintMessage(offset.ToString());
                     PrintMessage(" bytes(Native) ");
                 }
 

@@ -109,7 +109,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             docInfo += fileName;
             report.AddReportLine(docInfo);
 
-            string lineValue;
+            string pathToLog;
 
             if (_logEntries.Count > 0)
             {
@@ -126,8 +126,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     report.AddReportLine(sLine);
                 }
             }
-            lineValue = Path.Combine(Path.GetTempPath(), "ASAC_Export_log ");
-            report.SetFileName(lineValue);
+            pathToLog = Path.Combine(Path.GetTempPath(), "ASAC_Export_log ");
+            report.SetFileName(pathToLog);
             report.DoReport();
         }
     }

@@ -543,13 +543,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			// Point on arc is on the middle of the chord
 			// Chord lenght is 2*radius*Sin(beta) where beta is the angle formed by one of the bounds of the bulge-arc
 			// So 2*Sin(beta) = ChordLn/radius
-			Vector3d v52 = new Vector3d(ptEnd.Subtract(ptBegin));
-			v52 *= 0.5;
+			Vector3d halfChord = new Vector3d(ptEnd.Subtract(ptBegin));
+			halfChord *= 0.5;
 
 			ptEnd = ptBeginRevit.ToPoint3d();
-			ptEnd.Add(v52);
-			Vector3d vec34 = ptArc.Subtract(ptEnd);
-			vecBulge = vec34.ToXYZ();
+			ptEnd.Add(halfChord);
+			Vector3d chordMidToArc = ptArc.Subtract(ptEnd);
+			vecBulge = chordMidToArc.ToXYZ();
 			return true;
 		}
 
@@ -837,13 +837,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			Autodesk.Revit.DB.XYZ bulgeV = bulge.ToXYZ();
 			if (!bulgeV.IsZeroLength())
 			{
-				Autodesk.Revit.DB.XYZ toStart = end.Subtract(start);
-				double halfLength = toStart.GetLength() / 2;
+				Autodesk.Revit.DB.XYZ startToEnd = end.Subtract(start);
+				double halfLength = startToEnd.GetLength() / 2;
 
-				toStart = toStart.Normalize();
-				toStart = toStart.Multiply(halfLength);
+				startToEnd = startToEnd.Normalize();
+				startToEnd = startToEnd.Multiply(halfLength);
 
-				midPoint = start.Add(toStart);
+				midPoint = start.Add(startToEnd);
 				midPoint = midPoint.Add(bulgeV);
 			}
 
@@ -1114,7 +1114,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			if (model == null || ignoreIds == null)
 				return createdObjects;
 
-			var joints = ((object[])((IGREXModel)model).Objects).OfType<IGREXJoint>();
+			var joints = ((object[])model.Objects).OfType<IGREXJoint>();
 			foreach (var ids in GetJointsIdsMap(joints, null, null).Values)
 			{
 				foreach (var id in ids.Where(x => ignoreIds.Contains(x) && !createdObjects.ContainsKey(x)))
@@ -1243,8 +1243,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 			}
 			else if (typeof(T) == typeof(Autodesk.Revit.DB.Element) && entireList[0] is Grid)
 			{
-				Grid tmp_grid = entireList[0] as Grid;
-				curPtVect = tmp_grid.Curve.GetEndPoint(1).ToPoint3d().Subtract(tmp_grid.Curve.GetEndPoint(0).ToPoint3d());
+				Grid grid = entireList[0] as Grid;
+				curPtVect = grid.Curve.GetEndPoint(1).ToPoint3d().Subtract(grid.Curve.GetEndPoint(0).ToPoint3d());
 			}
 
 			if (curPtVect.GetLength() > 0)
@@ -1280,13 +1280,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 					Autodesk.AdvanceSteel.Geometry.Line3d l = new Autodesk.AdvanceSteel.Geometry.Line3d();
 					if (gl is IGREXGridLine)
 					{
-						IGREXGridLine tmp_g = (gl as IGREXGridLine);
-						l.Set(tmp_g.Start.ToPoint3d(), tmp_g.End.ToPoint3d());
+						IGREXGridLine gridLine = (gl as IGREXGridLine);
+						l.Set(gridLine.Start.ToPoint3d(), gridLine.End.ToPoint3d());
 					}
 					else if (gl is Grid)
 					{
-						Grid tmp_g = (gl as Grid);
-						l.Set(tmp_g.Curve.GetEndPoint(0).ToPoint3d(), tmp_g.Curve.GetEndPoint(1).ToPoint3d());
+						Grid grid = (gl as Grid);
+						l.Set(grid.Curve.GetEndPoint(0).ToPoint3d(), grid.Curve.GetEndPoint(1).ToPoint3d());
 					}
 
 					Point3d[] ptIntersection;

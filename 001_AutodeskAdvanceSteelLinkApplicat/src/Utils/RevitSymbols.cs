@@ -510,10 +510,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 }
             }
 
-            FamilySymbol newType2 = IsolatedFootingCreator.Create(doc, symbol, newType, isoFooting.Width, isoFooting.Length, isoFooting.Height);
-            AddNewType(newType2);
+            FamilySymbol newSymbol = IsolatedFootingCreator.Create(doc, symbol, newType, isoFooting.Width, isoFooting.Length, isoFooting.Height);
+            AddNewType(newSymbol);
 
-            return newType2;
+            return newSymbol;
         }
 
 
@@ -1032,8 +1032,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 Parameter param = null;
 
                 param = symbol.get_Parameter(BuiltInParameter.STEEL_B);
-                var bb = zBeam.Bf1 + zBeam.Bf2 - zBeam.Tf;
-                ParameterUtils.SetParameterValue(ref param, bb.MeterToFeet());
+                var width = zBeam.Bf1 + zBeam.Bf2 - zBeam.Tf;
+                ParameterUtils.SetParameterValue(ref param, width.MeterToFeet());
 
                 param = symbol.get_Parameter(BuiltInParameter.STEEL_THICKNESS);
                 ParameterUtils.SetParameterValue(ref param, zBeam.Tf.MeterToFeet());
@@ -1048,8 +1048,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 ParameterUtils.SetParameterValue(ref param, zBeam.Bf2.MeterToFeet());
 
                 param = symbol.get_Parameter(BuiltInParameter.CHANNEL_WEB_THICKNESS);
-                var cc = zBeam.Dy + zBeam.Tf;
-                ParameterUtils.SetParameterValue(ref param, cc.MeterToFeet());
+                var webThickness = zBeam.Dy + zBeam.Tf;
+                ParameterUtils.SetParameterValue(ref param, webThickness.MeterToFeet());
             }
             catch (System.Exception)
             {

@@ -26,10 +26,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             if (ElementCouldNotBeExportedWarning == null)
             {
                 ElementCouldNotBeExportedWarning = new FailureDefinitionId(new Guid("E10CD51D-7386-4E3A-A3E1-4B4DCCF116D8"));
-                var test = RevitLinkUtils.TryCatch(() => FailureDefinition.CreateFailureDefinition(ElementCouldNotBeExportedWarning
+                var definition = RevitLinkUtils.TryCatch(() => FailureDefinition.CreateFailureDefinition(ElementCouldNotBeExportedWarning
                , FailureSeverity.Warning, ResourceManager.GetString("R183")));
 
-                if (test == null)
+                if (definition == null)
                 {
                     ElementCouldNotBeExportedWarning = null;
                 }
@@ -38,10 +38,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             if (BackgroundCalculationsInProgress == null)
             {
                 BackgroundCalculationsInProgress = new FailureDefinitionId(new Guid("1B13ADAC-EBC7-4642-81FC-07C9049360C1"));
-                var bret = RevitLinkUtils.TryCatch(() => FailureDefinition.CreateFailureDefinition(
+                var definition = RevitLinkUtils.TryCatch(() => FailureDefinition.CreateFailureDefinition(
                     BackgroundCalculationsInProgress, FailureSeverity.Warning, ResourceManager.GetString("R188")));
 
-                if (bret == null)
+                if (definition == null)
                 {
                     BackgroundCalculationsInProgress = null;
                 }

@@ -128,23 +128,23 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
       PutSectionParameters(section);
 
-      double web_width = ExtensionMethods.FeetToMeter(bf.AsDouble());
-      double web_height = ExtensionMethods.FeetToMeter(tw.AsDouble());
+      double flange_width = ExtensionMethods.FeetToMeter(bf.AsDouble());
+      double web_width = ExtensionMethods.FeetToMeter(tw.AsDouble());
       double height = ExtensionMethods.FeetToMeter(d.AsDouble());
-      double width = ExtensionMethods.FeetToMeter(tf.AsDouble());
+      double flange_height = ExtensionMethods.FeetToMeter(tf.AsDouble());
 
-      double fl_wid = (web_width - web_height)/2;
+      double fl_wid = (flange_width - web_width)/2;
 
       section.put_DoubleParameter("TopLeftFlangeWidth", fl_wid);
       section.put_DoubleParameter("TopRightFlangeWidth", fl_wid);
       section.put_DoubleParameter("BottomLeftFlangeWidth", fl_wid);
       section.put_DoubleParameter("BottomRightFlangeWidth", fl_wid);
-      section.put_DoubleParameter("WebWidth", web_height);
+      section.put_DoubleParameter("WebWidth", web_width);
       section.put_DoubleParameter("WebHeight", height);
-      section.put_DoubleParameter("TopLeftFlangeHeight", width);
-      section.put_DoubleParameter("TopRightFlangeHeight", width);
-      section.put_DoubleParameter("BottomLeftFlangeHeight", width);
-      section.put_DoubleParameter("BottomRightFlangeHeight", width);
+      section.put_DoubleParameter("TopLeftFlangeHeight", flange_height);
+      section.put_DoubleParameter("TopRightFlangeHeight", flange_height);
+      section.put_DoubleParameter("BottomLeftFlangeHeight", flange_height);
+      section.put_DoubleParameter("BottomRightFlangeHeight", flange_height);
       section.Class = "I";
       return true;
     }
@@ -169,13 +169,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
       PutSectionParameters(section);
 
-      double fwt = ExtensionMethods.FeetToMeter(family_width_bottom.AsDouble());
-      double fwb = ExtensionMethods.FeetToMeter(family_width_top.AsDouble());
+      double fwb = ExtensionMethods.FeetToMeter(family_width_bottom.AsDouble());
+      double fwt = ExtensionMethods.FeetToMeter(family_width_top.AsDouble());
       double ww = ExtensionMethods.FeetToMeter(web_width.AsDouble());
       double fh = ExtensionMethods.FeetToMeter(family_height.AsDouble());
       double fl = ExtensionMethods.FeetToMeter(flange_height.AsDouble());
-      double fwiTop = (fwb - ww) / 2;
-      double fwiBottom = (fwt - ww) / 2;
+      double fwiTop = (fwt - ww) / 2;
+      double fwiBottom = (fwb - ww) / 2;
 
       section.put_DoubleParameter("TopLeftFlangeWidth", fwiTop);
       section.put_DoubleParameter("TopRightFlangeWidth", fwiTop);
@@ -486,7 +486,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
           width = height;
           height = tmp;
         }
-        ExportRectangularSectionParams(symbol, width / 1000, height / 1000, section);
+        ExportRectangularSectionParams(symbol, width / ExtensionMethods.METER_2_MILLIMETER, height / ExtensionMethods.METER_2_MILLIMETER, section);
         return true;
       }
 

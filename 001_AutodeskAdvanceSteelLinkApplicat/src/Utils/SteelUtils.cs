@@ -361,9 +361,9 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
                     Vector3d vDir = infLine.GetTangentVector(intersectionPoint);
 
-                    double distS = deparam - dpar;
-                    double distE = dpar - dsparam;
-                    if (distS < distE)
+                    double distE = deparam - dpar;
+                    double distS = dpar - dsparam;
+                    if (distE < distS)
                     {
                         vDir *= -1;
                     }
@@ -396,7 +396,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                     cs.GetCoordSystem(out origin, out x, out y, out z);
 
                     Vector3d vTang = systemLineMain.GetTangentVector(origin);
-                    if (distE < distS)
+                    if (distS < distE)
                     {
                         end = Beam.eEnd.kStart;
                         if (z.DotProduct(vTang) > 0)
