@@ -129,7 +129,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             this.FileFormatGroup.Location = new System.Drawing.Point(255, 80);
             this.FileFormatGroup.Name = "FileFormatGroup";
             this.FileFormatGroup.Size = new System.Drawing.Size(368, 107);
-            this.FileFormatGroup.TabIndex = ((System.Int32)(3));
+            this.FileFormatGroup.TabIndex = 3;
             this.FileFormatGroup.TabStop = false;
             this.FileFormatGroup.Text = "Import file format";
             // 
@@ -187,7 +187,7 @@ namespace Autodesk.AdvanceSteelLink.Application
             this.ProceedButton.Location = new System.Drawing.Point(447, 263);
             this.ProceedButton.Name = "ProceedButton";
             this.ProceedButton.Size = new System.Drawing.Size(85, 24);
-            this.ProceedButton.TabIndex = ((System.Int32)(0));
+            this.ProceedButton.TabIndex = 0;
             this.ProceedButton.Text = "OK";
             this.ProceedButton.Click += new System.EventHandler(this.ProceedButton_Click);
             // 

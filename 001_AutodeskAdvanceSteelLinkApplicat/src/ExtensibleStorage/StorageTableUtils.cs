@@ -60,9 +60,7 @@ namespace Autodesk.AdvanceSteelLink.Application.ExtensibleStorage {
             if (garronoObject == null || model == null)
                 return;
 
-            var genNexId = model.GenerateNextID();
-
-            garronoObject.ID = genNexId;
+            garronoObject.ID = model.GenerateNextID();
             _mappingTable.Seed = model.Seed;
         }
 

@@ -150,7 +150,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             Parameter parameter = null;
             // Releases are set on the analytical counterpart of the beam. Without a counterpart,
             // nothing is set.
-            AnalyticalElement modelElement = (element as Element).GetCounterPart<AnalyticalElement>((element as Element).Document);
+            AnalyticalElement modelElement = element.GetCounterPart<AnalyticalElement>(element.Document);
             if (null != modelElement)
             {
                 if (null != releaseStart)

@@ -40,8 +40,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         {
             if (cs == null || matrix == null)
                 return null;
-            Matrix3d sourceMatrix = matrix * cs.ToMatrix3d();
-            return sourceMatrix.ToCoordinateSystem();
+            return (matrix * cs.ToMatrix3d()).ToCoordinateSystem();
         }
 
         public static Point3d GetOrigin(this Matrix3d mat)
@@ -98,9 +97,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         {
             if (icon == null)
                 return null;
-            var src = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty,
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
-            return src;
         }
 
         public static ImageSource ToImageSource(this System.Drawing.Bitmap image)
@@ -110,9 +108,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             System.IntPtr hBitmap = image.GetHbitmap();
             try
             {
-                var src = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero,
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero,
                     System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                return src;
             }
             finally
             {
@@ -1390,7 +1387,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
                 return new List<IGREXMember>();
             List<IGREXMember> result = new List<IGREXMember>();
             int id = 0;  
-            var objects = ((object[]) ((IGREXModel) model).Objects).OfType<IGREXMember>();
+            var objects = ((object[]) model.Objects).OfType<IGREXMember>();
             foreach (var reference in references)
             {
                 id = StorageTableUtils.GetValue(reference);

@@ -73,10 +73,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             {
                 double length = 0, width = 0, ymin = 0, ymax = 0;
                 NativeMethods.GetProfileInformation(internalName, ref ymin, ref ymax, ref length, ref width);
-                ymin = ExtensionMethods.MeterToFeet(ymin / 1000.0);
-                ymax = ExtensionMethods.MeterToFeet(ymax / 1000.0);
-                length = ExtensionMethods.MeterToFeet(length / 1000.0);
-                width = ExtensionMethods.MeterToFeet(width / 1000.0);
+                ymin = ExtensionMethods.MeterToFeet(ymin / ExtensionMethods.METER_2_MILLIMETER);
+                ymax = ExtensionMethods.MeterToFeet(ymax / ExtensionMethods.METER_2_MILLIMETER);
+                length = ExtensionMethods.MeterToFeet(length / ExtensionMethods.METER_2_MILLIMETER);
+                width = ExtensionMethods.MeterToFeet(width / ExtensionMethods.METER_2_MILLIMETER);
 
                 OffsetYCenterOrigin = width / 2.0 - ymin;
                 OffsetZCenterOrigin = length / 2.0 - ymax;

@@ -131,8 +131,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             // the member system, and then the axes are swapped into the member frame.
             Matrix3d matSysAsXY2Sys = GetMatSysAsXY2Sys();
             Matrix3d matSys2Phys2D = GetMatSys2Phys2d();
-            Matrix3d matProfToLocal = matSysAsXY2Sys * matSys2Phys2D;
-            return matProfToLocal;
+            return matSysAsXY2Sys * matSys2Phys2D;
         }
 
         /// <summary>
@@ -194,9 +193,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
             // In order of application: move the reference point to the origin, rotate, then shift
             // by the offset.
-            Matrix3d matSys2Phys2d = translationMatrix * matReferencePointToSystem * matPointPhysicalToReferencePoint;
-
-            return matSys2Phys2d;
+            return translationMatrix * matReferencePointToSystem * matPointPhysicalToReferencePoint;
         }
 
         /// <summary>
@@ -220,8 +217,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             {
                 NativeMethods.getRefOffsets(_internalName, RevitLinkUtils.ConvertRefAxis(_referenceAxis), ref refXOffset, ref refYOffset);
                 // The native values are divided by 1000, so 150 becomes 0.15.
-                refXOffset /= 1000.0;
-                refYOffset /= 1000.0;
+                refXOffset /= ExtensionMethods.METER_2_MILLIMETER;
+                refYOffset /= ExtensionMethods.METER_2_MILLIMETER;
             }
 
             // Negated so the translation moves the reference point onto the origin. With a
@@ -260,9 +257,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
             Point3d origin = Point3d.kOrigin;
 
-            Matrix3d matUcsAsXY2Ucs = new Matrix3d().SetCoordSystem(origin, vX, vY, vZ);
-
-            return matUcsAsXY2Ucs;
+            return new Matrix3d().SetCoordSystem(origin, vX, vY, vZ);
         }
 
         /// <summary>

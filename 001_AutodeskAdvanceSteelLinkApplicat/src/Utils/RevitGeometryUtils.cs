@@ -127,9 +127,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
         if (minFaceArea == -1)
           minFaceArea = double.MaxValue;
 
-        var computedCuts = GetCuttingPlanesFromBody(startPoint, endPoint, solids.FirstOrDefault(), minFaceArea);
-
-        return computedCuts;
+        return GetCuttingPlanesFromBody(startPoint, endPoint, solids.FirstOrDefault(), minFaceArea);
       }
 
       return new List<RevitCuttingPlane>();

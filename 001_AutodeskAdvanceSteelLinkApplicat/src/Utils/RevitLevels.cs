@@ -114,7 +114,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
                     revitLevel.Name = level.Name;
 
-                    var vft = Utilities.GetElementsFromModel<ViewFamilyType>(app).Cast<ViewFamilyType>()
+                    var vft = Utilities.GetElementsFromModel<ViewFamilyType>(app)
                         .Where(param => param.ViewFamily == ViewFamily.FloorPlan).FirstOrDefault();            
 
                     if (vft != null)

@@ -497,7 +497,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
 
       // young modulus
       param = matProperties.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MODULUS_OF_ELASTICITY);
-      if (param != null) material.Young = param.AsDouble() / 0.3048;
+      if (param != null) material.Young = param.AsDouble() / ExtensionMethods.FEET_2_METER;
 
       // poisson
       param = matProperties.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_POISSON_RATIO);
@@ -512,7 +512,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
       if (material.MaterialType == ADVANCEEXCHANGEMODELLib21.eMaterialType.eMaterialConcrete)
       {
         param = matProperties.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_CONCRETE_COMP_STRENGTH);
-        if (param != null) material.Fck = param.AsDouble() / 0.3048;
+        if (param != null) material.Fck = param.AsDouble() / ExtensionMethods.FEET_2_METER;
 
         material.Fyk = 500000000.0;
       }
@@ -520,10 +520,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
       {
 
         param = matProperties.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_STRENGTH);
-        if (param != null) material.Fy = param.AsDouble() / 0.3048;
+        if (param != null) material.Fy = param.AsDouble() / ExtensionMethods.FEET_2_METER;
 
         param = matProperties.get_Parameter(BuiltInParameter.STRUCTURAL_ASSET_MIN_TENSILE_STRENGTH);
-        if (param != null) material.Fu = param.AsDouble() / 0.3048;
+        if (param != null) material.Fu = param.AsDouble() / ExtensionMethods.FEET_2_METER;
 
       }
 
