@@ -83,29 +83,29 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 {
                     foreach (var relation in relationDrivingGroup[j])
                     {
-                        if (dictPlateFolds.TryGetValue(relation.DriverId, out PlateFold plateFold_1) &&
-                            plateFold_1 != null)
+                        if (dictPlateFolds.TryGetValue(relation.DriverId, out PlateFold driverFold) &&
+                            driverFold != null)
                         {
                             // get the normal direction for the extendby(), so we can go different direction
-                            if (dictPlateFolds.TryGetValue(relation.DrivenId, out PlateFold plateFold_2) &&
-                                plateFold_2 != null)
+                            if (dictPlateFolds.TryGetValue(relation.DrivenId, out PlateFold drivenFold) &&
+                                drivenFold != null)
                             {
                                 Vector3d direction = null;
                                 var len = 0.0;
-                                plateFold_1.GetOuterContour(new Matrix3d(), false, true, Autodesk.AdvanceSteel.Modeler.BodyContext.eBodyContext.kPartDefinition).GetCurves(out Curve3d[] curves);
+                                driverFold.GetOuterContour(new Matrix3d(), false, true, Autodesk.AdvanceSteel.Modeler.BodyContext.eBodyContext.kPartDefinition).GetCurves(out Curve3d[] curves);
                                 if (curves != null)
                                 {
                                     // the direction from the relation.startpoint to the closest curves on the contour
-                                    var tempD = double.MaxValue;
+                                    var minDistance = double.MaxValue;
                                     foreach (var c in curves)
                                     {
                                         if (c.HasStartPoint(out Point3d start) && c.HasEndPoint(out Point3d end))
                                         {
                                             var closest = c.GetClosestPointTo(relation.StartPoint);
                                             var distance = closest.DistanceTo(relation.StartPoint);
-                                            if (distance < tempD && closest != start && closest != end)
+                                            if (distance < minDistance && closest != start && closest != end)
                                             {
-                                                tempD = distance;
+                                                minDistance = distance;
                                                 len = c.GetLength();
                                                 direction = (end - start).Normalize();
                                             }
@@ -118,7 +118,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                                     // find the two endpoints to form the folding line    
                                     var midPoint1 = relation.StartPoint - direction * len / 2;
                                     var midPoint2 = relation.StartPoint + direction * len / 2;
-                                    foldPlate.ExtendBy(plateFold_2, j, midPoint1, midPoint2);
+                                    foldPlate.ExtendBy(drivenFold, j, midPoint1, midPoint2);
                                 }                               
                             }
                         }
@@ -175,8 +175,8 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 foldRelation.StartPoint = relation.StartPoint.MMToMeter().ToGeometryPoint();
                 model.AddObject(foldRelation);
 
-                if (dictFolds.TryGetValue(relation.DrivenId, out GARRONOPlateFold foldDriven0) && foldDriven0 != null)
-                    foldRelation.Fold1 = foldDriven0;
+                if (dictFolds.TryGetValue(relation.DrivenId, out GARRONOPlateFold foldDriven) && foldDriven != null)
+                    foldRelation.Fold1 = foldDriven;
 
                 if (dictFolds.TryGetValue(relation.DriverId, out GARRONOPlateFold foldDriver) && foldDriver != null)
                     foldDriver.AddFoldRelation(foldRelation);

@@ -145,7 +145,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             {
                 aldenorPlate.Thickness = _thickness;
                 aldenorPlate.Normal = _normal.ToGeometryVector();
-                aldenorPlate.Offset = _offset / 1000.0;
+                aldenorPlate.Offset = _offset / ExtensionMethods.METER_2_MILLIMETER;
                 for (int i = 0; i < _outerContour.VertexCount; ++i)
                 {
                     Point3d pt1 = _outerContour.Vertices[i];
@@ -393,7 +393,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         /// <returns></returns>
         private Autodesk.Revit.DB.Element CreateExtrusion(UIApplication app, Autodesk.Revit.DB.Document doc)
         {
-            var result = TransactionManager.StartAndCommit(doc, ResourceManager.GetString("R181"),
+            return TransactionManager.StartAndCommit(doc, ResourceManager.GetString("R181"),
              new Func<Autodesk.Revit.DB.Extrusion>(() =>
              {
                  Autodesk.Revit.Creation.FamilyItemFactory factory = doc.FamilyCreate;
@@ -442,9 +442,6 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
                  return extrusion;
              }), null);
-
-
-            return result;
         }
 
         /// <summary>
@@ -541,8 +538,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 double bulge = bulges[i];
                 if (bulge.ISEQUAL(0, 1e-09))
                 {
-                    VertexInfo vtxTemp = new VertexInfo();
-                    vtxInfo.Add(vtxTemp);
+                    vtxInfo.Add(new VertexInfo());
                     continue;
                 }
 
@@ -1005,12 +1001,12 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                 var extrusion = CreateExtrusion(app, rvtFamilyDoc);
                 if (extrusion != null)
                 {
-                    string strFamilyTemplate2 = RevitPlateObsolete.FamilyPlate + _id.ToString();
-                    string path = RevitFamily.SaveAsAndCloseFamily(rvtFamilyDoc, strFamilyTemplate2);
+                    string familyName = RevitPlateObsolete.FamilyPlate + _id.ToString();
+                    string path = RevitFamily.SaveAsAndCloseFamily(rvtFamilyDoc, familyName);
                     rvtFamilyDoc = null;
 
                     // and insert the new family into the current document
-                    Autodesk.Revit.DB.FamilySymbol symbol = RevitFamily.LoadFamily(revitDoc, path, strFamilyTemplate2);
+                    Autodesk.Revit.DB.FamilySymbol symbol = RevitFamily.LoadFamily(revitDoc, path, familyName);
                     if (symbol != null)
                     {
                         if (!symbol.IsActive) { symbol.Activate(); }

@@ -77,21 +77,21 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
         var startPoint = points[i];
         var endPoint = points[i + 1];
 
-        var beam_ = new GARRONOBeam();
-        ((IGREXBeam)beam_).CADStart = startPoint.ToGeometryPoint();
-        ((IGREXBeam)beam_).CADEnd = endPoint.ToGeometryPoint();
+        var segment = new GARRONOBeam();
+        ((IGREXBeam)segment).CADStart = startPoint.ToGeometryPoint();
+        ((IGREXBeam)segment).CADEnd = endPoint.ToGeometryPoint();
 
         var material = RevitLinkUtils.TryCatch(() => ((IGREXPolyBeam)beam).Material);
         if (material != null)
-          ((IGREXBeam)beam_).Material = material;
+          ((IGREXBeam)segment).Material = material;
 
         var level = RevitLinkUtils.TryCatch(() => ((IGREXPolyBeam)beam).Level);
         if (level != null)
-          ((IGREXBeam)beam_).Level = level;
+          ((IGREXBeam)segment).Level = level;
 
-        ((IGREXBeam)beam_).SectionStart = ((IGREXPolyBeam)beam).SectionStart;
-        ((IGREXBeam)beam_).SectionEnd = ((IGREXPolyBeam)beam).SectionEnd;
-        ((IGREXBeam)beam_).IsMirrored = ((IGREXPolyBeam)beam).IsMirrored;
+        ((IGREXBeam)segment).SectionStart = ((IGREXPolyBeam)beam).SectionStart;
+        ((IGREXBeam)segment).SectionEnd = ((IGREXPolyBeam)beam).SectionEnd;
+        ((IGREXBeam)segment).IsMirrored = ((IGREXPolyBeam)beam).IsMirrored;
 
         var beamNormal = normals[i];
         if (poly[i].Type == VertexInfo.VertexInfoType.ARC)
@@ -115,31 +115,31 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
           chordMiddle.Add(chord);
 
           var bulgeVector = arcMiddle.Subtract(chordMiddle);
-          ((IGREXBeam)beam_).CADBulge = bulgeVector.ToGeometryVector();
+          ((IGREXBeam)segment).CADBulge = bulgeVector.ToGeometryVector();
           beamNormal = new Autodesk.AdvanceSteel.Geometry.Vector3d(0, 0, 1);
           var tangent = arc.GetTangentVector(startPoint);
           beamNormal = beamNormal.RotateBy(angle, tangent);
         }
         else
         {
-          ((IGREXBeam)beam_).CADBulge = new GARRONOGeometryVector();
+          ((IGREXBeam)segment).CADBulge = new GARRONOGeometryVector();
         }
 
-        ((IGREXBeam)beam_).Normal = beamNormal.ToGeometryVector();
+        ((IGREXBeam)segment).Normal = beamNormal.ToGeometryVector();
 
         var releaseStart = RevitLinkUtils.TryCatch(() => ((IGREXPolyBeam)beam).ReleaseStart);
         if (releaseStart != null)
-          ((IGREXBeam)beam_).ReleaseStart = releaseStart;
+          ((IGREXBeam)segment).ReleaseStart = releaseStart;
 
         var releaseEnd = RevitLinkUtils.TryCatch(() => ((IGREXPolyBeam)beam).ReleaseEnd);
         if (releaseEnd != null)
-          ((IGREXBeam)beam_).ReleaseEnd = releaseEnd;
+          ((IGREXBeam)segment).ReleaseEnd = releaseEnd;
 
-        ((IGREXBeam)beam_).ReferenceAxis = ((IGREXPolyBeam)beam).ReferenceAxis;
-        ((IGREXObject4)beam_).OffsetOnX = ((IGREXObject4)beam).OffsetOnX;
-        ((IGREXObject4)beam_).OffsetOnY = ((IGREXObject4)beam).OffsetOnY;
+        ((IGREXBeam)segment).ReferenceAxis = ((IGREXPolyBeam)beam).ReferenceAxis;
+        ((IGREXObject4)segment).OffsetOnX = ((IGREXObject4)beam).OffsetOnX;
+        ((IGREXObject4)segment).OffsetOnY = ((IGREXObject4)beam).OffsetOnY;
 
-        _ALDENORSegments.Add(beam_);
+        _ALDENORSegments.Add(segment);
       }
 
       return true;

@@ -150,10 +150,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
                     WeldType = asWeld.GetWeldType(WeldPattern.eSeamPosition.kFront);
                     SurfaceType = asWeld.GetFaceShape(WeldPattern.eSeamPosition.kFront);
 
-                    asWeld.GetConnectedObjects(out IEnumerable<Autodesk.AdvanceSteel.CADLink.Database.ObjectId> oids, Autodesk.AdvanceSteel.ConstructionTypes.AtomicElement.eAssemblyLocation.kSite);
-                    asWeld.GetConnectedObjects(out IEnumerable<Autodesk.AdvanceSteel.CADLink.Database.ObjectId> oids_2, Autodesk.AdvanceSteel.ConstructionTypes.AtomicElement.eAssemblyLocation.kWorkshop);
+                    asWeld.GetConnectedObjects(out IEnumerable<Autodesk.AdvanceSteel.CADLink.Database.ObjectId> siteIds, Autodesk.AdvanceSteel.ConstructionTypes.AtomicElement.eAssemblyLocation.kSite);
+                    asWeld.GetConnectedObjects(out IEnumerable<Autodesk.AdvanceSteel.CADLink.Database.ObjectId> workshopIds, Autodesk.AdvanceSteel.ConstructionTypes.AtomicElement.eAssemblyLocation.kWorkshop);
 
-                    var objectIds = oids.Union(oids_2);
+                    var objectIds = siteIds.Union(workshopIds);
                     foreach (var oid in objectIds)
                     {
                         FilerObject filerObj = DatabaseManager.Open(oid);

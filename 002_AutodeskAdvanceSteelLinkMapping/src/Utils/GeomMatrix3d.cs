@@ -324,89 +324,89 @@ namespace Autodesk.AdvanceSteelLink.Mapping.Utils
             m_data = trans.m_data;
             return this;
         }
-        public static GeomMatrix3d operator *(GeomMatrix3d a1, GeomMatrix3d a2)
+        public static GeomMatrix3d operator *(GeomMatrix3d left, GeomMatrix3d right)
         {
-            GeomMatrix3d MxM = new GeomMatrix3d();
-            MxM.m_data[0, 0] = a1.m_data[0, 0] * a2.m_data[0, 0]
-                                    + a1.m_data[0, 1] * a2.m_data[1, 0]
-                                    + a1.m_data[0, 2] * a2.m_data[2, 0]
-                                    + a1.m_data[0, 3] * a2.m_data[3, 0];
+            GeomMatrix3d product = new GeomMatrix3d();
+            product.m_data[0, 0] = left.m_data[0, 0] * right.m_data[0, 0]
+                                    + left.m_data[0, 1] * right.m_data[1, 0]
+                                    + left.m_data[0, 2] * right.m_data[2, 0]
+                                    + left.m_data[0, 3] * right.m_data[3, 0];
             
-            MxM.m_data[0, 1] = a1.m_data[0, 0] * a2.m_data[0, 1]
-                                    + a1.m_data[0, 1] * a2.m_data[1, 1]
-                                    + a1.m_data[0, 2] * a2.m_data[2, 1]
-                                    + a1.m_data[0, 3] * a2.m_data[3, 1];
+            product.m_data[0, 1] = left.m_data[0, 0] * right.m_data[0, 1]
+                                    + left.m_data[0, 1] * right.m_data[1, 1]
+                                    + left.m_data[0, 2] * right.m_data[2, 1]
+                                    + left.m_data[0, 3] * right.m_data[3, 1];
            
-            MxM.m_data[0, 2] = a1.m_data[0, 0] * a2.m_data[0, 2]
-                                    + a1.m_data[0, 1] * a2.m_data[1, 2]
-                                    + a1.m_data[0, 2] * a2.m_data[2, 2]
-                                    + a1.m_data[0, 3] * a2.m_data[3, 2];
+            product.m_data[0, 2] = left.m_data[0, 0] * right.m_data[0, 2]
+                                    + left.m_data[0, 1] * right.m_data[1, 2]
+                                    + left.m_data[0, 2] * right.m_data[2, 2]
+                                    + left.m_data[0, 3] * right.m_data[3, 2];
             
-            MxM.m_data[0, 3] = a1.m_data[0, 0] * a2.m_data[0, 3]
-                                    + a1.m_data[0, 1] * a2.m_data[1, 3]
-                                    + a1.m_data[0, 2] * a2.m_data[2, 3]
-                                    + a1.m_data[0, 3] * a2.m_data[3, 3];
+            product.m_data[0, 3] = left.m_data[0, 0] * right.m_data[0, 3]
+                                    + left.m_data[0, 1] * right.m_data[1, 3]
+                                    + left.m_data[0, 2] * right.m_data[2, 3]
+                                    + left.m_data[0, 3] * right.m_data[3, 3];
 
-            MxM.m_data[1, 0] = a1.m_data[1, 0] * a2.m_data[0, 0]
-                                    + a1.m_data[1, 1] * a2.m_data[1, 0]
-                                    + a1.m_data[1, 2] * a2.m_data[2, 0]
-                                    + a1.m_data[1, 3] * a2.m_data[3, 0];
+            product.m_data[1, 0] = left.m_data[1, 0] * right.m_data[0, 0]
+                                    + left.m_data[1, 1] * right.m_data[1, 0]
+                                    + left.m_data[1, 2] * right.m_data[2, 0]
+                                    + left.m_data[1, 3] * right.m_data[3, 0];
 
-            MxM.m_data[1, 1] = a1.m_data[1, 0] * a2.m_data[0, 1]
-                                    + a1.m_data[1, 1] * a2.m_data[1, 1]
-                                    + a1.m_data[1, 2] * a2.m_data[2, 1]
-                                    + a1.m_data[1, 3] * a2.m_data[3, 1];
+            product.m_data[1, 1] = left.m_data[1, 0] * right.m_data[0, 1]
+                                    + left.m_data[1, 1] * right.m_data[1, 1]
+                                    + left.m_data[1, 2] * right.m_data[2, 1]
+                                    + left.m_data[1, 3] * right.m_data[3, 1];
 
-            MxM.m_data[1, 2] = a1.m_data[1, 0] * a2.m_data[0, 2]
-                                    + a1.m_data[1, 1] * a2.m_data[1, 2]
-                                    + a1.m_data[1, 2] * a2.m_data[2, 2]
-                                    + a1.m_data[1, 3] * a2.m_data[3, 2];
+            product.m_data[1, 2] = left.m_data[1, 0] * right.m_data[0, 2]
+                                    + left.m_data[1, 1] * right.m_data[1, 2]
+                                    + left.m_data[1, 2] * right.m_data[2, 2]
+                                    + left.m_data[1, 3] * right.m_data[3, 2];
 
-            MxM.m_data[1, 3] = a1.m_data[1, 0] * a2.m_data[0, 3]
-                                    + a1.m_data[1, 1] * a2.m_data[1, 3]
-                                    + a1.m_data[1, 2] * a2.m_data[2, 3]
-                                    + a1.m_data[1, 3] * a2.m_data[3, 3];
+            product.m_data[1, 3] = left.m_data[1, 0] * right.m_data[0, 3]
+                                    + left.m_data[1, 1] * right.m_data[1, 3]
+                                    + left.m_data[1, 2] * right.m_data[2, 3]
+                                    + left.m_data[1, 3] * right.m_data[3, 3];
 
-            MxM.m_data[2, 0] = a1.m_data[2, 0] * a2.m_data[0, 0]
-                                    + a1.m_data[2, 1] * a2.m_data[1, 0]
-                                    + a1.m_data[2, 2] * a2.m_data[2, 0]
-                                    + a1.m_data[2, 3] * a2.m_data[3, 0];
+            product.m_data[2, 0] = left.m_data[2, 0] * right.m_data[0, 0]
+                                    + left.m_data[2, 1] * right.m_data[1, 0]
+                                    + left.m_data[2, 2] * right.m_data[2, 0]
+                                    + left.m_data[2, 3] * right.m_data[3, 0];
 
-            MxM.m_data[2, 1] = a1.m_data[2, 0] * a2.m_data[0, 1]
-                                    + a1.m_data[2, 1] * a2.m_data[1, 1]
-                                    + a1.m_data[2, 2] * a2.m_data[2, 1]
-                                    + a1.m_data[2, 3] * a2.m_data[3, 1];
+            product.m_data[2, 1] = left.m_data[2, 0] * right.m_data[0, 1]
+                                    + left.m_data[2, 1] * right.m_data[1, 1]
+                                    + left.m_data[2, 2] * right.m_data[2, 1]
+                                    + left.m_data[2, 3] * right.m_data[3, 1];
             
-            MxM.m_data[2, 2] = a1.m_data[2, 0] * a2.m_data[0, 2]
-                                    + a1.m_data[2, 1] * a2.m_data[1, 2]
-                                    + a1.m_data[2, 2] * a2.m_data[2, 2]
-                                    + a1.m_data[2, 3] * a2.m_data[3, 2];
+            product.m_data[2, 2] = left.m_data[2, 0] * right.m_data[0, 2]
+                                    + left.m_data[2, 1] * right.m_data[1, 2]
+                                    + left.m_data[2, 2] * right.m_data[2, 2]
+                                    + left.m_data[2, 3] * right.m_data[3, 2];
             
-            MxM.m_data[2, 3] = a1.m_data[2, 0] * a2.m_data[0, 3]
-                                    + a1.m_data[2, 1] * a2.m_data[1, 3]
-                                    + a1.m_data[2, 2] * a2.m_data[2, 3]
-                                    + a1.m_data[2, 3] * a2.m_data[3, 3];
+            product.m_data[2, 3] = left.m_data[2, 0] * right.m_data[0, 3]
+                                    + left.m_data[2, 1] * right.m_data[1, 3]
+                                    + left.m_data[2, 2] * right.m_data[2, 3]
+                                    + left.m_data[2, 3] * right.m_data[3, 3];
             
-            MxM.m_data[3, 0] = a1.m_data[3, 0] * a2.m_data[0, 0]
-                                    + a1.m_data[3, 1] * a2.m_data[1, 0]
-                                    + a1.m_data[3, 2] * a2.m_data[2, 0]
-                                    + a1.m_data[3, 3] * a2.m_data[3, 0];
+            product.m_data[3, 0] = left.m_data[3, 0] * right.m_data[0, 0]
+                                    + left.m_data[3, 1] * right.m_data[1, 0]
+                                    + left.m_data[3, 2] * right.m_data[2, 0]
+                                    + left.m_data[3, 3] * right.m_data[3, 0];
             
-            MxM.m_data[3, 1] = a1.m_data[3, 0] * a2.m_data[0, 1]
-                                    + a1.m_data[3, 1] * a2.m_data[1, 1]
-                                    + a1.m_data[3, 2] * a2.m_data[2, 1]
-                                    + a1.m_data[3, 3] * a2.m_data[3, 1];
+            product.m_data[3, 1] = left.m_data[3, 0] * right.m_data[0, 1]
+                                    + left.m_data[3, 1] * right.m_data[1, 1]
+                                    + left.m_data[3, 2] * right.m_data[2, 1]
+                                    + left.m_data[3, 3] * right.m_data[3, 1];
             
-            MxM.m_data[3, 2] = a1.m_data[3, 0] * a2.m_data[0, 2]
-                                    + a1.m_data[3, 1] * a2.m_data[1, 2]
-                                    + a1.m_data[3, 2] * a2.m_data[2, 2]
-                                    + a1.m_data[3, 3] * a2.m_data[3, 2];
+            product.m_data[3, 2] = left.m_data[3, 0] * right.m_data[0, 2]
+                                    + left.m_data[3, 1] * right.m_data[1, 2]
+                                    + left.m_data[3, 2] * right.m_data[2, 2]
+                                    + left.m_data[3, 3] * right.m_data[3, 2];
             
-            MxM.m_data[3, 3] = a1.m_data[3, 0] * a2.m_data[0, 3]
-                                    + a1.m_data[3, 1] * a2.m_data[1, 3]
-                                    + a1.m_data[3, 2] * a2.m_data[2, 3]
-                                    + a1.m_data[3, 3] * a2.m_data[3, 3];
-            return MxM;
+            product.m_data[3, 3] = left.m_data[3, 0] * right.m_data[0, 3]
+                                    + left.m_data[3, 1] * right.m_data[1, 3]
+                                    + left.m_data[3, 2] * right.m_data[2, 3]
+                                    + left.m_data[3, 3] * right.m_data[3, 3];
+            return product;
         }
         public double this[int i, int j]
         {

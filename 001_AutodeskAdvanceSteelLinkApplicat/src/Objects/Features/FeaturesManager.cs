@@ -264,10 +264,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                 return;
             }
 
-            var i_ids_holes = atomicElement.GetFeatures(true);
-            foreach (ObjectId f_hole in i_ids_holes)
+            var featureIds = atomicElement.GetFeatures(true);
+            foreach (ObjectId featureId in featureIds)
             {
-                FilerObject f = DatabaseManager.Open(f_hole);
+                FilerObject f = DatabaseManager.Open(featureId);
                 if (f != null)
                 {
                     RevitFeatureBase feat = null;

@@ -33,7 +33,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
         /// <summary>
         /// The shape of the CutOut
         /// </summary>
-        private CutOutShape _featureType;
+        private CutOutShape _shape;
 
         /// <summary>
         /// The contour of the CutOut
@@ -58,7 +58,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
         {
             _contour = new Polyline3d();
             BuildClips(eZClip.eNoClip, 0, 0,null);
-            _featureType = CutOutShape.NotSet;
+            _shape = CutOutShape.NotSet;
             _upperRange = 0.0;
             _lowerRange = 0.0;
         }
@@ -67,7 +67,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
         {
             _contour = new Polyline3d(contour);
             BuildClips(eZClip.eNoClip, 0, 0,null);
-            _featureType = CutOutShape.NotSet;
+            _shape = CutOutShape.NotSet;
             _upperRange = 0.0;
             _lowerRange = 0.0;
             BuildContourType();
@@ -262,11 +262,11 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
         {
             get
             {
-                if (_featureType == CutOutShape.NotSet)
+                if (_shape == CutOutShape.NotSet)
                 {
                     BuildContourType();
                 }
-                return _featureType;
+                return _shape;
             }
         }
 
@@ -308,17 +308,17 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
 
                     if (v1.IsParallelTo(v2, tolerance) && v3.IsParallelTo(v4, tolerance) && v1.IsPerpendicularTo(v3, tolerance))
                     {
-                        _featureType = CutOutShape.Rectangular;
+                        _shape = CutOutShape.Rectangular;
                         return;
                     }
                 }
                 //circle shape
                 else if (numOfVertices == 1 && hasBulge)
                 {
-                    _featureType = CutOutShape.Circular;
+                    _shape = CutOutShape.Circular;
                     return;
                 }
-                _featureType = CutOutShape.Polygonal;
+                _shape = CutOutShape.Polygonal;
             }
         }
 

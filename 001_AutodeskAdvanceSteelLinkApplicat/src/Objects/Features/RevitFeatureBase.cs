@@ -294,59 +294,59 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
 
         protected override Autodesk.AdvanceSteel.Contours.Hole CreateHole()
         {
-            Autodesk.AdvanceSteel.Contours.ExtendedHole rHook = null;
+            Autodesk.AdvanceSteel.Contours.ExtendedHole extendedHole = null;
 
 
             switch (HoleType)
             {
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeAngular:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extAngularRefHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeCountersunk:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extCountersunkHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeSquare:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extSquareHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeRound:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extRoundHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeRoundRefHole:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extRoundRefHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeSlotted:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extSlottedHole);
                     break;
                 case ADVANCEEXCHANGEMODELLib21.eHoleType.gHoleTypeSquareRefHole:
-                    rHook =
+                    extendedHole =
                         new Autodesk.AdvanceSteel.Contours.ExtendedHole(Autodesk.AdvanceSteel.Contours.Hole.eHoleType
                             .extSquareRefHole);
                     break;
             }
 
-            if (rHook != null)
+            if (extendedHole != null)
             {
-                rHook.Alpha_e = Alpha_e;
-                rHook.Diameter = Diameter.FeetToMM();
-                rHook.HeadDiameter = HeadDiameter.FeetToMM();
-                rHook.IsTappingRight = IsTappingRight;
-                rHook.SunkDepth = SunkDepth.FeetToMM();
+                extendedHole.Alpha_e = Alpha_e;
+                extendedHole.Diameter = Diameter.FeetToMM();
+                extendedHole.HeadDiameter = HeadDiameter.FeetToMM();
+                extendedHole.IsTappingRight = IsTappingRight;
+                extendedHole.SunkDepth = SunkDepth.FeetToMM();
             }
 
 
-            return rHook;
+            return extendedHole;
         }
     }
 }

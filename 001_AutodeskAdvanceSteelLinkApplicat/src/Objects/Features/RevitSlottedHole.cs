@@ -161,11 +161,11 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
             // base
             base.SetFromAS(doc, fo);
 
-            var hh = (fo as ConnectionHoleFeature).Hole as Autodesk.AdvanceSteel.Contours.SlottedHole;
+            var slottedHole = (fo as ConnectionHoleFeature).Hole as Autodesk.AdvanceSteel.Contours.SlottedHole;
 
-            Length = hh.SlotLength.MMToFeet();
+            Length = slottedHole.SlotLength.MMToFeet();
 
-            if (hh.SlotDirection == Autodesk.AdvanceSteel.Contours.SlottedHole.eDirection.SLOT2D)
+            if (slottedHole.SlotDirection == Autodesk.AdvanceSteel.Contours.SlottedHole.eDirection.SLOT2D)
             {
                 // revolve fo cs
                 Point3d p;
