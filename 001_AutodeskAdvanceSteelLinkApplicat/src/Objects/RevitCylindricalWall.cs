@@ -84,7 +84,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             }
             if (wall.Location != null && wall.Location is LocationCurve)
             {
-                Autodesk.Revit.DB.Curve curve = (wall.Location as LocationCurve).Curve as Autodesk.Revit.DB.Curve;
+                Autodesk.Revit.DB.Curve curve = (wall.Location as LocationCurve).Curve;
                 StartPoint = RevitLinkUtils.GetCurveEndPoint(curve, 0).ToPoint3d();
                 EndPoint = RevitLinkUtils.GetCurveEndPoint(curve, 1).ToPoint3d();
             }

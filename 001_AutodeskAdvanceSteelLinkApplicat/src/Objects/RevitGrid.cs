@@ -125,8 +125,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         if (gridLine != null)
         {
-          Line gridLine2 = Line.CreateBound((gridLine.Start).ToXYZ().MeterToFeet(), (gridLine.End).ToXYZ().MeterToFeet());
-          grid = Autodesk.Revit.DB.Grid.Create(doc, gridLine2);
+          grid = Autodesk.Revit.DB.Grid.Create(doc, Line.CreateBound((gridLine.Start).ToXYZ().MeterToFeet(), (gridLine.End).ToXYZ().MeterToFeet()));
         }
 
         // handle visibility
@@ -498,11 +497,10 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
             gridLine.Start = rvtAxis.m_StartPoint.FeetToMeter().ToGeometryPoint();
             gridLine.End = rvtAxis.m_EndPoint.FeetToMeter().ToGeometryPoint();
             gridLine.Name = rvtAxis.Label;
-            ADVANCEEXCHANGEMODELLib21.GARRONOGridLine grLeft = gridLine;
 
             //if we have x and y axes for one grid line we only need one so just skip the seconday stuff since its only compartison made
             //by the receiving software.
-            grid.AddGridLineX(grLeft);
+            grid.AddGridLineX(gridLine);
           }
 
           model.AddObject(grid);
@@ -526,13 +524,12 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
       {
         foreach (AldenorToRevitAxis specView in m_SpecificViews)
         {
-          ADVANCEEXCHANGEMODELLib21.GARRONOGrid s_GarronoAxisGrid = garronoAxisGrid;
           ADVANCEEXCHANGEMODELLib21.GARRONOGridLine gridLine = new ADVANCEEXCHANGEMODELLib21.GARRONOGridLine();
 
           gridLine.Start = specView._startPoint.FeetToMeter().ToGeometryPoint();
           gridLine.End = specView._endPoint.FeetToMeter().ToGeometryPoint();
           gridLine.Name = this.Label;
-          s_GarronoAxisGrid.AddGridLineX(gridLine);
+          garronoAxisGrid.AddGridLineX(gridLine);
         }
       }
 

@@ -137,7 +137,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects
 
         double maxZ = ptMax.z;
 
-        var type = RevitSymbols.GetOrCreateSymbol<FloorType>(app, this) as Autodesk.Revit.DB.FloorType;
+        var type = RevitSymbols.GetOrCreateSymbol<FloorType>(app, this);
         if (type == null)
           return null;
 

@@ -56,8 +56,7 @@ namespace Autodesk.AdvanceSteelLink.Mapping.FamilyProfile
         if (fi.Mirrored)
           revitAngle = Math.PI;
 
-        double toSet = Utils.Utilities.SetAngleRange(revitAngle - info.Angle.ToRadians());
-        _data.Angle = toSet;
+        _data.Angle = Utils.Utilities.SetAngleRange(revitAngle - info.Angle.ToRadians());
         XYZ adsStart;
         XYZ adsEnd;
 

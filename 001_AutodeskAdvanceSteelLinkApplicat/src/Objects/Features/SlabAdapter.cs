@@ -66,10 +66,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Features
                 return null;
             }
 
-            IGREXCutOut feature = null;
-            feature = _item.get_CutOut(index);
-
-            return feature;
+            return _item.get_CutOut(index);
         }
 
         public override GARRONOHole GetHole(int index)

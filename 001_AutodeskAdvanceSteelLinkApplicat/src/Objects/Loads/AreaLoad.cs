@@ -180,9 +180,7 @@ namespace Autodesk.AdvanceSteelLink.Application.Objects.Loads
             if (!IsValid)
                 return null;
 
-            Element rvtLoad = null;
-
-            return rvtLoad;
+            return null;
         }
 
         public override GARRONOGeometryTorsor Create(XYZ forceVector, XYZ momentVector)
