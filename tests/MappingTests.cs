@@ -137,7 +137,7 @@ public class MappingTests
     {
         Document doc = NewDocument(0, out Level level, out FamilySymbol symbol);
         FamilyInstance column = doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), symbol, level, StructuralType.Column);
-        column.get_Parameter(BuiltInParameter.SLANTED_COLUMN_TYPE_PARAM).Set(2);
+        column.get_Parameter(BuiltInParameter.SLANTED_COLUMN_TYPE_PARAM).Set((int)Autodesk.AdvanceSteelLink.Synchronization.Slanted.SlantedVertical);
         ((LocationCurve)column.Location).Curve = Line.CreateBound(new XYZ(0, 0, 0), new XYZ(4, 0, 12));
         column.get_Parameter(BuiltInParameter.SLANTED_COLUMN_BASE_EXTENSION).Set(0.3);
         column.get_Parameter(BuiltInParameter.SLANTED_COLUMN_TOP_EXTENSION).Set(0.4);

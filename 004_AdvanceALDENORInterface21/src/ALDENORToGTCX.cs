@@ -34,7 +34,7 @@ namespace AdvanceALDENORInterface21
             // Reference relationships use the same type URI as the document relationship, so
             // readers tell them apart by their source: references hang off the document part, the
             // document off the package.
-            const string strthumbnailRelationshipType =
+            const string strreferenceRelationshipType =
                 "http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument";
 
             // Create the Package
@@ -100,20 +100,20 @@ namespace AdvanceALDENORInterface21
                             // Default location, for example "References/a.pdf".
                             folderpath = "References/" + Path.GetFileName(fileIdentifier);
                         }
-                        Uri uriThumbnailTarget = PackUriHelper.CreatePartUri(new Uri(folderpath, UriKind.Relative));
+                        Uri uriReferenceTarget = PackUriHelper.CreatePartUri(new Uri(folderpath, UriKind.Relative));
 
                         // CreatePart throws if two entries resolve to the same part URI, which
                         // ends the whole package creation.
-                        PackagePart thumbnailPart = package.CreatePart(uriThumbnailTarget, "text/xml", CompressionOption.Normal);
+                        PackagePart referencePart = package.CreatePart(uriReferenceTarget, "text/xml", CompressionOption.Normal);
 
                         // Copy the data to the reference part
                         using (FileStream fileStream = new FileStream(fileIdentifier, FileMode.Open, FileAccess.Read))
                         {
-                            CopyStream(fileStream, thumbnailPart.GetStream());
+                            CopyStream(fileStream, referencePart.GetStream());
                         }
 
                         // Add Relationship from the Document part to the reference part
-                        documentPart.CreateRelationship(thumbnailPart.Uri, TargetMode.Internal, strthumbnailRelationshipType, IDs[iIndex]);
+                        documentPart.CreateRelationship(referencePart.Uri, TargetMode.Internal, strreferenceRelationshipType, IDs[iIndex]);
 
                     }
                     iIndex++;
@@ -297,17 +297,17 @@ namespace AdvanceALDENORInterface21
             byte[] buf = new byte[bufSize];
             int bytesRead = 0;
 
-            int nSpecialCount = 0;
+            int nBytesSinceFlush = 0;
             while ((bytesRead = source.Read(buf, 0, bufSize)) > 0)
             {
-                nSpecialCount += bytesRead;
+                nBytesSinceFlush += bytesRead;
 
                 // The target is flushed each time more than 10,000,000 bytes have built up since
                 // the last flush, and the count then restarts.
-                if (nSpecialCount > 10000000)
+                if (nBytesSinceFlush > 10000000)
                 {
                     target.Flush();
-                    nSpecialCount = 0;
+                    nBytesSinceFlush = 0;
                 }
                 target.Write(buf, 0, bytesRead);
             }
@@ -373,12 +373,12 @@ namespace AdvanceALDENORInterface21
                     {
                         // GetPart throws if the relationship points at a part that is not in the
                         // package.
-                        PackagePart tPart = package.GetPart(pr.TargetUri);
+                        PackagePart targetPart = package.GetPart(pr.TargetUri);
                         string strFilename = GetPartFileName(pr.TargetUri);
                         var path = Path.Combine(baseFolder, strFilename);
                         try
                         {
-                            using (Stream sourceStream = tPart.GetStream())
+                            using (Stream sourceStream = targetPart.GetStream())
                             {
                                 using (FileStream fileStream = new FileStream(path, FileMode.Create))
                                 {

@@ -23,18 +23,18 @@ namespace AdvanceALDENORInterface21
                 if (document != null)
                 {
                     // promptId is an int, so the query only ever receives a number.
-                    XPathNavigator nav1 = document.CreateNavigator().SelectSingleNode("/dataroot/Prompt[Id = " + promptId + "]");
-                    if (nav1 != null)
+                    XPathNavigator promptNode = document.CreateNavigator().SelectSingleNode("/dataroot/Prompt[Id = " + promptId + "]");
+                    if (promptNode != null)
                     {
                         // VerifyNCName throws on a langId that is not a valid element name. That
                         // exception, or a missing language element (null node), lands in the
                         // catch, and the method returns false without trying ENU.
-                        promptValue = nav1.SelectSingleNode(XmlConvert.VerifyNCName(langId)).Value;
+                        promptValue = promptNode.SelectSingleNode(XmlConvert.VerifyNCName(langId)).Value;
                         // The ENU text is the fallback only when the requested language element
                         // exists but is empty.
                         if(promptValue== "")
                         {
-                            promptValue = nav1.SelectSingleNode("ENU").Value;
+                            promptValue = promptNode.SelectSingleNode("ENU").Value;
                         }
                     }
 

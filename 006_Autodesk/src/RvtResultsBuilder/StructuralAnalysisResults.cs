@@ -51,12 +51,12 @@ namespace RvtResultsBuilder
             try
             {
                 var connectorManager = hub.GetHubConnectorManager();
-                foreach (Connector c in connectorManager.Connectors)
+                foreach (Connector connector in connectorManager.Connectors)
                 {
-                    ConnectorSet refs = c.AllRefs;
-                    foreach (Connector cc in refs)
+                    ConnectorSet refs = connector.AllRefs;
+                    foreach (Connector refConnector in refs)
                     {
-                        var owner = doc.GetElement(cc.Owner.Id);
+                        var owner = doc.GetElement(refConnector.Owner.Id);
                         if (owner is AnalyticalElement)
                         {
                             Dictionary<ElementId, List<object[]>> resultCollection;
@@ -216,12 +216,12 @@ namespace RvtResultsBuilder
                 return 0;
             }
             XYZ globalUpDirection = new XYZ(0, 0, 1);
-            XYZ origin = structuralModel.FacingFlipped ? structuralModel.FacingOrientation.Negate() : structuralModel.FacingOrientation;
+            XYZ facingDirection = structuralModel.FacingFlipped ? structuralModel.FacingOrientation.Negate() : structuralModel.FacingOrientation;
 
             if (analyticalElement.GetCurve() != null)
             {
-                var direction = analyticalElement.GetCurve().GetEndPoint(0);
-                var localZ = analyticalElement.GetCurve().GetEndPoint(1).Subtract(direction).CrossProduct(origin);
+                var startPoint = analyticalElement.GetCurve().GetEndPoint(0);
+                var localZ = analyticalElement.GetCurve().GetEndPoint(1).Subtract(startPoint).CrossProduct(facingDirection);
 
                 if (!localZ.IsZeroLength())
                 {

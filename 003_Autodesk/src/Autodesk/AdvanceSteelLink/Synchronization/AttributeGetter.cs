@@ -74,20 +74,20 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
                     // Section classes R and C are reported as "R<height>x<width>" instead of the
                     // section name. For class C, the web width is used for both dimensions. The
                     // numbers use the current culture's default ToString format.
-                    string associatedobject = section.Class.ToUpperInvariant();
-                    if (!string.IsNullOrEmpty(associatedobject))
+                    string sectionClass = section.Class.ToUpperInvariant();
+                    if (!string.IsNullOrEmpty(sectionClass))
                     {
-                        if (associatedobject.Equals("R") || associatedobject.Equals("C"))
+                        if (sectionClass.Equals("R") || sectionClass.Equals("C"))
                         {
                             double width = 0;
                             double height = 0;
 
-                            if (associatedobject.Equals("R"))
+                            if (sectionClass.Equals("R"))
                             {
                                 width = section.DoubleParameter["WebWidth"];
                                 height = section.DoubleParameter["WebHeight"];
                             }
-                            else if (associatedobject.Equals("C"))
+                            else if (sectionClass.Equals("C"))
                             {
                                 width = section.DoubleParameter["WebWidth"];
                                 height = section.DoubleParameter["WebWidth"];
@@ -183,10 +183,10 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
                 // The outline is moved along the plate normal by the offset, so the reported
                 // corners sit on the offset face rather than the reference face. Both stay in
                 // meters, the unit FormatXYZ takes.
-                double thickness = plate.Offset;
+                double offset = plate.Offset;
                 var polyline3D = plate.ToPolyline();
                 var normalForPlate = plate.Normal.ToVector3d();
-                polyline3D.TransformBy(Matrix3d.GetTranslation(thickness * normalForPlate));
+                polyline3D.TransformBy(Matrix3d.GetTranslation(offset * normalForPlate));
                 var list = polyline3D.Vertices.OfType<Point3d>().ToList();
 
                 List<Autodesk.Revit.DB.XYZ> listOfRevitPoint = new List<Autodesk.Revit.DB.XYZ>();
@@ -211,18 +211,18 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
             else if (obj is ADVANCEEXCHANGEMODELLib21.GARRONOGrid)
             {
                 ADVANCEEXCHANGEMODELLib21.GARRONOGrid grid = (ADVANCEEXCHANGEMODELLib21.GARRONOGrid)obj;
-                ADVANCEEXCHANGEMODELLib21.GARRONOGridLine minLine = null;
+                ADVANCEEXCHANGEMODELLib21.GARRONOGridLine firstLine = null;
                 // Only one grid line stands for the whole grid, and a Y line is preferred over an
                 // X line. A grid with no lines at all gives null.
                 if (grid.NbOfYGridLines > 0)
-                    minLine = grid.get_GridLineY(0); //get the first grid
+                    firstLine = grid.get_GridLineY(0); //get the first grid
                 else if (grid.NbOfXGridLines > 0)
-                    minLine = grid.get_GridLineX(0);
+                    firstLine = grid.get_GridLineX(0);
 
-                if (minLine != null)
+                if (firstLine != null)
                 {
-                    Autodesk.Revit.DB.XYZ startPoint = minLine.Start.ToXYZ();
-                    Autodesk.Revit.DB.XYZ endPoint = minLine.End.ToXYZ();
+                    Autodesk.Revit.DB.XYZ startPoint = firstLine.Start.ToXYZ();
+                    Autodesk.Revit.DB.XYZ endPoint = firstLine.End.ToXYZ();
                     outValue = startPoint.FormatXYZ(document, ",") + sep + endPoint.FormatXYZ(document, ",");
                 }
             }

@@ -1012,8 +1012,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
           // The point map is static Importer state, set here from the last model assignment and
           // shared by every importer.
           Importer.PointsOnCreatedObjectsMap = _pointsOnCreatedObjectsMap;
-          var res = importer.ImportElement(fileObject as IGREXObject, App, true);
-          return res;
+          return importer.ImportElement(fileObject as IGREXObject, App, true);
         }, null);
     }
 

@@ -34,7 +34,7 @@ namespace Autodesk.AdvanceSteelLink.Synchronization
         {
             if (!_isLock)
             {
-                return (SyncArguments)this.Dequeue();
+                return this.Dequeue();
             }
             else
             {                
