@@ -1,4 +1,4 @@
-// Part 001 as the jobs join it: the link objects built for each exchange kind, the values every
+// The add-in (Autodesk.AdvanceSteelLink.Application) as the jobs join it: the link objects built for each exchange kind, the values every
 // member keeps, the resolution of sections to family types.
 using System.Collections.Generic;
 using System.IO;

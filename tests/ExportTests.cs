@@ -126,7 +126,7 @@ public class ExportTests
     }
 
     // A node where a steel beam ends carries, for each load combination, the forces and moments
-    // that the analysis results give at that end of the beam (part 006, with its signs), linked to
+    // that the analysis results give at that end of the beam (Autodesk.AdvanceSteelLink.Analysis, with its signs), linked to
     // the exported beam; the exchange file keeps them.
     [Fact]
     public void NodeCarriesTheEffortsAtItsEndOfTheBeam()

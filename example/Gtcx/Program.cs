@@ -1,4 +1,4 @@
-// Example caller of part 004, the COM-visible library: packs a document with its references into a
+// Example caller of AdvanceALDENORInterface21, the COM-visible library: packs a document with its references into a
 // .gtcx package, lists and extracts them again, and reads prompts by id.
 // Usage: Gtcx <package.gtcx> <document> <prompts.xml> <reference>...
 using System;

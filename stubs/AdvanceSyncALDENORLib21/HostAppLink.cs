@@ -1,7 +1,7 @@
 /*
  * Stand-in for the host-link interfaces of the synchronization manager COM library
  * (AdvanceSyncALDENORLib21): what the manager calls on the host application. Their members are
- * the ones the host's link (part 003, HostApplicationLink) provides; each later version adds to
+ * the ones the host's link (Autodesk.AdvanceSteelLink.Synchronization, HostApplicationLink) provides; each later version adds to
  * the one before, as the COM interfaces do.
  */
 using System;

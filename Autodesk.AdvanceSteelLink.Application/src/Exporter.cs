@@ -24,7 +24,7 @@ namespace Autodesk.AdvanceSteelLink.Application
 
         /// <summary>
         /// The structural analysis results of the document being exported: an object with
-        /// GetResultsAccessFromHub (part 006), which RevitNode calls by reflection; null when the
+        /// GetResultsAccessFromHub (Autodesk.AdvanceSteelLink.Analysis), which RevitNode calls by reflection; null when the
         /// document has no results.
         /// </summary>
         public static object Analyser { get; private set; }
