@@ -124,6 +124,9 @@ public class ImportTests
         Document doc = NewDocument(out _, "HEA|HEA200|OST_StructuralColumns", "IPE|IPE300|OST_StructuralFraming");
         ResourceManager.Init(Autodesk.Revit.ApplicationServices.LanguageType.English_US);
         GARRONOModel model = NewModel();
+        var cutColumn = model.Objects.OfType<GARRONOColumn>().Single();
+        cutColumn.CutBackStart = 0.1;
+        cutColumn.CutBackEnd = 0.2;
         string fileName = Path.GetRandomFileName() + ".smlx";
         DateTime start = DateTime.Now.AddMinutes(-1);
 
@@ -148,6 +151,9 @@ public class ImportTests
         var column = (FamilyInstance)imported(objects.OfType<GARRONOColumn>().Single().ID);
         Assert.Equal("HEA200", column.Symbol.Name);
         AssertCurve(column, 0, 0, 0, 0, 0, 3.5);
+        // the column's start is its base: its cut-back there cuts the bottom
+        Assert.Equal(-0.1 / Foot, column.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_BOTTOM).AsDouble(), 6);
+        Assert.Equal(-0.2 / Foot, column.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_TOP).AsDouble(), 6);
 
         // the plate is the steel-detailing object behind its element, contour in millimeters
         Element plateElement = imported(objects.OfType<GARRONOPlate>().Single().ID);

@@ -129,13 +129,13 @@ namespace Autodesk.AdvanceSteelLink.Application.Utils
             {
                 if (!RevitLinkUtils.ISEQUAL(data.StartExtension, 0, 1e-9))
                 {
-                    param = element.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_TOP);
+                    param = element.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_BOTTOM);
                     ParameterUtils.SetParameterValue(ref param, -data.StartExtension);
                 }
 
                 if (!RevitLinkUtils.ISEQUAL(data.EndExtension, 0, 1e-9))
                 {
-                    param = element.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_BOTTOM);
+                    param = element.get_Parameter(BuiltInParameter.STRUCTURAL_COLUMN_CUT_OFFSET_TOP);
                     ParameterUtils.SetParameterValue(ref param, -data.EndExtension);
                 }
             }
